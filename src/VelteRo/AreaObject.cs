@@ -561,7 +561,7 @@ namespace VelteRo
 		/// <summary>
 		/// Stretches the Left and Right walls, the VR back walls and the floor to the current size.
 		/// It does nothing until both the wall and floor objects exist. Colliders are rebuilt only
-		/// in AreaMode NONE.
+		/// in AreaMode SHOP.
 		/// </summary>
 		public void UpdateAreaSize()
 		{
@@ -705,9 +705,9 @@ namespace VelteRo
 				}
 			}
 
-			// Colliders are built only in AreaMode NONE. The KITCHEN branch in CreateCollider is
+			// Colliders are built only in AreaMode SHOP. The KITCHEN branch in CreateCollider is
 			// only reached through direct calls.
-			if (AreaSetting.AreaMode.NONE == areaMode_) {
+			if (AreaSetting.AreaMode.SHOP == areaMode_) {
 				CreateCollider();
 			}
 		}

@@ -1483,7 +1483,7 @@ namespace VelteRo
 			{
 				var connect = SvrConnect.UpdateDeck(jsonArray);
 				yield return connect.Connect(3);
-				if (connect.result == SvrConnect.RESULT.SUCCESS)
+				if (connect.result == SvrConnect.Result.SUCCESSED)
 				{
 					var responceJson = connect.GetResponceJson();
 					var result = responceJson.getInt("result");
@@ -1514,7 +1514,7 @@ namespace VelteRo
 			{
 				var connect = SvrConnect.UpdateDeckSlot();
 				yield return connect.Connect(3);
-				if (connect.result == SvrConnect.RESULT.SUCCESS)
+				if (connect.result == SvrConnect.Result.SUCCESSED)
 				{
 					var responceJson = connect.GetResponceJson();
 					var result = responceJson.getInt("result");

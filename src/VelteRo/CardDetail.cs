@@ -1053,7 +1053,7 @@ namespace VelteRo
 			SvrConnect s = SvrConnect.CardSell (selectCard_, sale_cnt_);
 			yield return s.Connect (1);
 			
-			if (s.result == FrameValue.CONNECT_SUCCEEDED) {
+			if (s.result == SvrConnect.Result.SUCCESSED) {
 				JSON2Object res = s.GetResponceJson ();
 				
 				int result = res.getInt ("result");
@@ -1162,7 +1162,7 @@ namespace VelteRo
 			SvrConnect s = SvrConnect.CardEv (selectCard_, haveCard.imageChange);
 			yield return s.Connect (3);
 			
-			if (s.result == FrameValue.CONNECT_SUCCEEDED) {
+			if (s.result == SvrConnect.Result.SUCCESSED) {
 				JSON2Object res = s.GetResponceJson ();
 
 				int result = res.getInt ("result");

@@ -283,13 +283,13 @@ namespace VelteRo
 
 		private void InitMainStep()
 		{
-			UIOButton btnQuest = UIHelper.CreateUIOButton(uio_card_party_, "btn_return", SoundManager.SeType.NO);
+			UIOButton btnQuest = UIHelper.CreateUIOButton(uio_card_party_, "btn_return");
 			btnQuest.onClick.AddListener(()=>{mainExec_=MainExec.RETURN;});
 
-			UIOButton tradeAct = UIHelper.CreateUIOButton(uio_card_party_, "bt_plus_01", SoundManager.SeType.NO);
+			UIOButton tradeAct = UIHelper.CreateUIOButton(uio_card_party_, "bt_plus_01");
 			tradeAct.onClick.AddListener(()=>{mainExec_=MainExec.ADD_MONEY;});
 
-			UIOButton btnCoin = UIHelper.CreateUIOButton(uio_card_party_, "bt_plus_02", SoundManager.SeType.NO);
+			UIOButton btnCoin = UIHelper.CreateUIOButton(uio_card_party_, "bt_plus_02");
 			btnCoin.onClick.AddListener(()=>{mainExec_=MainExec.ADD_DIA;});
 
 			SlideArea slideArea = new SlideArea();

@@ -5,7 +5,6 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-using MiniJSON;
 
 namespace VelteRo {
   public class CharaPlayer : MonoBehaviour {

@@ -1361,7 +1361,7 @@ namespace VelteRo {
             // is 0. Any other result, or a connection failure, leaves local data unchanged.
             SvrConnect connect = SvrConnect.UpdateAvatar(avatar_);
             yield return connect.Connect();
-            if (SvrConnect.Result.OK == connect.result) {
+            if (SvrConnect.Result.SUCCESSED == connect.result) {
                 JSON2Object json = connect.GetResponceJson();
                 int result = json.getInt("result");
                 if (0 == result) {
@@ -1427,7 +1427,7 @@ namespace VelteRo {
             // The result of this call is only logged, and a failure does not roll back local
             // favourites.
             yield return connect.Connect(3);
-            if (SvrConnect.Result.OK == connect.result) {
+            if (SvrConnect.Result.SUCCESSED == connect.result) {
                 JSON2Object json = connect.GetResponceJson();
                 int result = json.getInt("result");
                 if (0 == result) {

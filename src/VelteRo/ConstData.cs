@@ -38,8 +38,10 @@ namespace VelteRo {
 		/// SetServerVersion so the API and download paths build on a set host.
 		/// </summary>
 		public static void SetServer(int index) {
-			webServer = "https://app.game-server.example/";
-			webServerRes = "https://res.game-server.example/";
+			// The setting VELTERO_SERVER (e.g. "http://127.0.0.1:8080/") points both hosts at another server.
+			string server = System.Environment.GetEnvironmentVariable("VELTERO_SERVER");
+			webServer = string.IsNullOrEmpty(server) ? "https://app.game-server.example/" : server;
+			webServerRes = string.IsNullOrEmpty(server) ? "https://res.game-server.example/" : server;
 			Util.Tr("web : " + webServer);
 			Util.Tr("res : " + webServerRes);
 		}

@@ -2309,10 +2309,10 @@ namespace VelteRo
       if (!DebugFlag.Value(DebugFlag.Type.COOK_NO_COST))
       {
         SvrConnect connect = SvrConnect.CreateFood(this.selectFood_, this.createNum_);
-        // RETURN_RETRY mode is used here, while the favourites sync uses IGNORE.
-        yield return connect.Connect(ConstData.SvrConnectMode.RETURN_RETRY);
+        // Retried up to three times here, while the favourites sync tries once.
+        yield return connect.Connect();
 
-        if (connect.result == SvrConnect.Result.ACCEPT)
+        if (connect.result == SvrConnect.Result.SUCCESSED)
         {
           jp_co_norterix_data.JSON2Object json = connect.GetResponceJson();
 
@@ -2785,11 +2785,11 @@ namespace VelteRo
     private IEnumerator FoodFav()
     {
       SvrConnect connect = SvrConnect.FoodFav(this.foodFavOn_, this.foodFavOff_);
-      // Favourite sync uses IGNORE mode. The result is only logged, and nothing is rolled back
+      // Favourite sync tries once. The result is only logged, and nothing is rolled back
       // locally.
-      yield return connect.Connect(ConstData.SvrConnectMode.IGNORE);
+      yield return connect.Connect(1);
 
-      if (connect.result == SvrConnect.Result.ACCEPT)
+      if (connect.result == SvrConnect.Result.SUCCESSED)
       {
         jp_co_norterix_data.JSON2Object json = connect.GetResponceJson();
 

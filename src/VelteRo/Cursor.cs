@@ -2,7 +2,6 @@ using UnityEngine;
 
 using VelteRo;
 
-using scm = VelteRo.StaticConstMaster;
 
 namespace VelteRo
 {

@@ -1588,8 +1588,8 @@ namespace VelteRo
             SvrConnect connect = SvrConnect.DanceResult( jewel, chara, clientCnt, support, tapObjects );
             yield return connect.Connect( 1 );
 
-            EM_ServerConnect result = connect.result;
-			if( EM_ServerConnect.DONE == result ) {
+            SvrConnect.Result result = connect.result;
+			if( SvrConnect.Result.SUCCESSED == result ) {
 				JSON2Object responce = connect.GetResponceJson ();
 				int ret = responce.getInt ("result");
                 if (0 == ret) {
@@ -1641,8 +1641,8 @@ namespace VelteRo
             SvrConnect connect = SvrConnect.DanceFever( use_ticket );
             yield return connect.Connect( 1 );
 
-            EM_ServerConnect result = connect.result;
-            if( EM_ServerConnect.DONE == result ) {
+            SvrConnect.Result result = connect.result;
+            if( SvrConnect.Result.SUCCESSED == result ) {
                 JSON2Object responce = connect.GetResponceJson ();
                 int ret = responce.getInt ("result");
                 if( 0 == ret ) {

@@ -1276,7 +1276,7 @@ namespace VelteRo
 			// through ConnectError(0).
 			yield return connect.Connect(3);
 
-			if (SvrConnect.State.FINISHED == connect.result)
+			if (SvrConnect.Result.SUCCESSED == connect.result)
 			{
 				var json = connect.GetResponceJson();
 				var result = json.getInt("result");
@@ -1406,7 +1406,7 @@ namespace VelteRo
 			var connect = SvrConnect.DanceCancel();
 			yield return connect.Connect(3);
 
-			if (SvrConnect.State.FINISHED == connect.result)
+			if (SvrConnect.Result.SUCCESSED == connect.result)
 			{
 				var json = connect.GetResponceJson();
 				var result = json.getInt("result");

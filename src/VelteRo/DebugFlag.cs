@@ -27,7 +27,7 @@ namespace VelteRo
 		/// </summary>
 		public static bool Value(Type type)
 		{
-			if(ConstData.appMode == ConstData.AppMode.Release)
+			if(ConstData.appMode == ConstData.APP_MODE.RELEASE)
 			{
 				return false;
 			}
@@ -36,7 +36,7 @@ namespace VelteRo
 		
 		public static void On(Type type)
 		{
-			if(ConstData.appMode == ConstData.AppMode.Release)
+			if(ConstData.appMode == ConstData.APP_MODE.RELEASE)
 			{
 				return;
 			}
@@ -49,7 +49,7 @@ namespace VelteRo
 		}
 		public static void Off(Type type)
 		{
-			if(ConstData.appMode == ConstData.AppMode.Release)
+			if(ConstData.appMode == ConstData.APP_MODE.RELEASE)
 			{
 				return;
 			}
@@ -57,7 +57,7 @@ namespace VelteRo
 		}
 		public static void Reverse(Type type)
 		{
-			if(ConstData.appMode == ConstData.AppMode.Release)
+			if(ConstData.appMode == ConstData.APP_MODE.RELEASE)
 			{
 				return;
 			}

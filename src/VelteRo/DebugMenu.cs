@@ -1233,7 +1233,7 @@ namespace VelteRo
             // The call blocks the coroutine until the connection finishes. A response "result" of
             // 0 means the server accepted the request.
             yield return sc.Connect(3);
-            if (sc.result == SvrConnect.Result.SUCCESS)
+            if (sc.result == SvrConnect.Result.SUCCESSED)
             {
                 var response = sc.GetResponceJson();
                 int result = response.getInt("result");
@@ -1255,7 +1255,7 @@ namespace VelteRo
         {
             SvrConnect sc = SvrConnect.DebugGetItemSum(item_type, add_num);
             yield return sc.Connect(3);
-            if (sc.result == SvrConnect.Result.SUCCESS)
+            if (sc.result == SvrConnect.Result.SUCCESSED)
             {
                 var response = sc.GetResponceJson();
                 int result = response.getInt("result");
@@ -1359,7 +1359,7 @@ namespace VelteRo
         {
             SvrConnect sc = SvrConnect.DebugSetMoney(money);
             yield return sc.Connect(3);
-            if (sc.result == SvrConnect.Result.SUCCESS)
+            if (sc.result == SvrConnect.Result.SUCCESSED)
             {
                 var response = sc.GetResponceJson();
                 int result = response.getInt("result");
@@ -1460,7 +1460,7 @@ namespace VelteRo
         {
             SvrConnect sc = SvrConnect.DebugSetDia(dia);
             yield return sc.Connect(3);
-            if (sc.result == SvrConnect.Result.SUCCESS)
+            if (sc.result == SvrConnect.Result.SUCCESSED)
             {
                 var response = sc.GetResponceJson();
                 int result = response.getInt("result");
@@ -1606,7 +1606,7 @@ namespace VelteRo
         {
             SvrConnect sc = SvrConnect.DebugSetPlayerExp(userData_.playerLv, userData_.playerExp);
             yield return sc.Connect(3);
-            if (sc.result == SvrConnect.Result.SUCCESS)
+            if (sc.result == SvrConnect.Result.SUCCESSED)
             {
                 var response = sc.GetResponceJson();
                 int result = response.getInt("result");
@@ -1787,7 +1787,7 @@ namespace VelteRo
             // synced by this single call.
             SvrConnect sc = SvrConnect.DebugSetCharaExp(userData_.captureTarget);
             yield return sc.Connect(3);
-            if (sc.result == SvrConnect.Result.SUCCESS)
+            if (sc.result == SvrConnect.Result.SUCCESSED)
             {
                 var response = sc.GetResponceJson();
                 int result = response.getInt("result");
@@ -1810,7 +1810,7 @@ namespace VelteRo
         {
             SvrConnect sc = SvrConnect.DebugDanceCoolDown();
             yield return sc.Connect(3);
-            if (sc.result == SvrConnect.Result.SUCCESS)
+            if (sc.result == SvrConnect.Result.SUCCESSED)
             {
                 var response = sc.GetResponceJson();
                 int result = response.getInt("result");
@@ -2396,7 +2396,7 @@ namespace VelteRo
         {
             SvrConnect sc = SvrConnect.DebugFoodCreateCount(item_id, item_num);
             yield return sc.Connect(3);
-            if (sc.result == SvrConnect.Result.SUCCESS)
+            if (sc.result == SvrConnect.Result.SUCCESSED)
             {
                 var response = sc.GetResponceJson();
                 int result = response.getInt("result");
@@ -2813,7 +2813,7 @@ namespace VelteRo
         {
             SvrConnect sc = SvrConnect.DebugJewelCount();
             yield return sc.Connect(3);
-            if (sc.result == SvrConnect.Result.SUCCESS)
+            if (sc.result == SvrConnect.Result.SUCCESSED)
             {
                 var response = sc.GetResponceJson();
                 int result = response.getInt("result");

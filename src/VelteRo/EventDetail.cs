@@ -5,8 +5,6 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using norterix_data;
-using norterix_model;
 using jp_co_norterix_data;
 
 namespace VelteRo {
@@ -1695,7 +1693,7 @@ public class EventDetail : SubScene {
 		SvrConnect connect = SvrConnect.NakamaGetMember( selectEventID_ );
 		yield return connect.Connect();
 
-		if( connect.result == SvrConnect.Result.SUCESSED ) {
+		if( connect.result == SvrConnect.Result.SUCCESSED ) {
 			JSON2Object responceJson = connect.GetResponceJson();
 			int result = responceJson.getInt("result");
 			if (result == 0) {
@@ -1821,7 +1819,7 @@ public class EventDetail : SubScene {
 		SvrConnect connect = SvrConnect.NakamaCancel(selectEventID_, selectItem_);
 		yield return connect.Connect();
 
-		if (connect.result == SvrConnect.Result.SUCESSED) {
+		if (connect.result == SvrConnect.Result.SUCCESSED) {
 			JSON2Object responceJson = connect.GetResponceJson();
 			int result = responceJson.getInt("result");
 
@@ -1848,7 +1846,7 @@ public class EventDetail : SubScene {
 		SvrConnect connect = SvrConnect.NakamaOk(selectEventID_, selectItem_);
 		yield return connect.Connect();
 
-		if (connect.result == SvrConnect.Result.SUCESSED) {
+		if (connect.result == SvrConnect.Result.SUCCESSED) {
 			JSON2Object responceJson = connect.GetResponceJson();
 			int result = responceJson.getInt("result");
 
@@ -1896,7 +1894,7 @@ public class EventDetail : SubScene {
 		SvrConnect connect = SvrConnect.NakamaNg(selectEventID_, selectItem_);
 		yield return connect.Connect();
 
-		if (connect.result == SvrConnect.Result.SUCESSED) {
+		if (connect.result == SvrConnect.Result.SUCCESSED) {
 			JSON2Object responceJson = connect.GetResponceJson();
 			int result = responceJson.getInt("result");
 
@@ -1932,7 +1930,7 @@ public class EventDetail : SubScene {
 
 		ReleaseUserModel();
 
-		if( connect.result == SvrConnect.Result.SUCESSED ) {
+		if( connect.result == SvrConnect.Result.SUCCESSED ) {
 			JSON2Object responceJson = connect.GetResponceJson();
 			int result = responceJson.getInt("result");
 
@@ -2007,7 +2005,7 @@ public class EventDetail : SubScene {
 		SvrConnect connect = SvrConnect.NakamaRequest(event_id, selectItem_);
 		yield return connect.Connect();
 
-		if (connect.result == SvrConnect.Result.SUCESSED) {
+		if (connect.result == SvrConnect.Result.SUCCESSED) {
 			JSON2Object responceJson = connect.GetResponceJson();
 			int result = responceJson.getInt("result");
 			if( result == 0 ) {
@@ -2739,7 +2737,7 @@ public class EventDetail : SubScene {
 	{
 		SvrConnect connect = SvrConnect.TradeEventPrize( prize_id, qty, use_dia );
 		yield return connect.Connect();
-		if( connect.result == SvrConnect.Result.SUCESSED ) {
+		if( connect.result == SvrConnect.Result.SUCCESSED ) {
 			JSON2Object responceJson = connect.GetResponceJson();
 			int result = responceJson.getInt("result");
 

@@ -1716,7 +1716,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.GetFriend();
 			yield return connect.Connect();
 
-			if (SvrConnect.Result.SUCCESS == connect.result){
+			if (SvrConnect.Result.SUCCESSED == connect.result){
 				JSON2Object json = connect.GetResponceJson();
 				int result = json.getInt("result");
 				if (result == 0){
@@ -1883,7 +1883,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.FriendOrder(selectUser_);
 			yield return connect.Connect();
 
-			if (SvrConnect.Result.SUCCESS == connect.result){
+			if (SvrConnect.Result.SUCCESSED == connect.result){
 				JSON2Object json = connect.GetResponceJson();
 				int result = json.getInt("result");
 				bool erase = false;
@@ -1950,7 +1950,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.FriendOrderCancel(selectUser_);
 			yield return connect.Connect();
 			
-			if (SvrConnect.Result.SUCCESS == connect.result){
+			if (SvrConnect.Result.SUCCESSED == connect.result){
 				JSON2Object json = connect.GetResponceJson();
 				int result = json.getInt("result");
 
@@ -1980,7 +1980,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.FriendAgree(selectUser_);
 			yield return connect.Connect();
 
-			if (SvrConnect.Result.SUCCESS == connect.result){
+			if (SvrConnect.Result.SUCCESSED == connect.result){
 				JSON2Object json = connect.GetResponceJson();
 				int result = json.getInt("result");
 				// 正常終了
@@ -2034,7 +2034,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.FriendReject(selectUser_);
 			yield return connect.Connect();
 
-			if (SvrConnect.Result.SUCCESS == connect.result){
+			if (SvrConnect.Result.SUCCESSED == connect.result){
 				JSON2Object json = connect.GetResponceJson();
 				int result = json.getInt("result");
 				// 正常終了
@@ -2063,7 +2063,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.FriendRemove(selectUser_);
 			yield return connect.Connect();
 
-			if (SvrConnect.Result.SUCCESS == connect.result){
+			if (SvrConnect.Result.SUCCESSED == connect.result){
 				JSON2Object json = connect.GetResponceJson();
 				int result = json.getInt("result");
 				// 正常終了
@@ -2098,7 +2098,7 @@ namespace VelteRo
 			// model.
 			ReleaseUserModel();
 
-			if (SvrConnect.Result.SUCCESS == connect.result){
+			if (SvrConnect.Result.SUCCESSED == connect.result){
 				JSON2Object json = connect.GetResponceJson();
 				int result = json.getInt("result");
 				// 正常終了

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using UIO;
 using ConstValue = jp_co_norterix_data.ConstValue;
 using JSON2Array = jp_co_norterix_data.JSON2Array;
 using JSON2Object = jp_co_norterix_data.JSON2Object;
@@ -947,7 +948,7 @@ namespace VelteRo
 
 			SvrConnect connect = SvrConnect.ReceiveGift(request_receive_ids);
 			yield return connect.Connect();
-			if( connect.result == SvrConnect.Result.SUCCESS ){
+			if( connect.result == SvrConnect.Result.SUCCESSED ){
 				JSON2Object responce = connect.GetResponceJson();
 				int result = responce.getInt("result");
 
@@ -988,7 +989,7 @@ namespace VelteRo
 
 			SvrConnect connect = SvrConnect.GiftHistory();
 			yield return connect.Connect();
-			if( connect.result == SvrConnect.Result.SUCCESS ){
+			if( connect.result == SvrConnect.Result.SUCCESSED ){
 				JSON2Object responce = connect.GetResponceJson();
 				int result = responce.getInt("result");
 
@@ -1100,7 +1101,7 @@ namespace VelteRo
 			switch( gift_item.type ){
 			case ConstValue.GIFT_TYPE_MONEY:
 				{
-					MUtility.One utility = masterData_.mUtility;
+					MUtility utility = masterData_.mUtility;
 					int index = utility.money_icon;
 					if( cacheTextures_[(int)TextureType.MONEY].ContainsKey(index) == false ){
 						cacheTextures_[(int)TextureType.MONEY][index] = materialData_.GetCommonIcon(index);
@@ -1110,7 +1111,7 @@ namespace VelteRo
 				break;
 			case ConstValue.GIFT_TYPE_DIA:
 				{
-					MUtility.One utility = masterData_.mUtility;
+					MUtility utility = masterData_.mUtility;
 					int index = utility.dia_icon;
 					if( cacheTextures_[(int)TextureType.DIA].ContainsKey(index) == false ){
 						cacheTextures_[(int)TextureType.DIA][index] = materialData_.GetCommonIcon(index);
@@ -1194,7 +1195,7 @@ namespace VelteRo
 				break;
 			case ConstValue.GIFT_TYPE_VOICE:
 				{
-					MUtility.One utility = masterData_.mUtility;
+					MUtility utility = masterData_.mUtility;
 					int index = utility.voice_icon;
 					if( cacheTextures_[(int)TextureType.VOICE].ContainsKey(index) == false ){
 						cacheTextures_[(int)TextureType.VOICE][index] = materialData_.GetCommonIcon(index);

@@ -929,7 +929,7 @@ namespace VelteRo
 			// The argument to Connect is passed as given and is not interpreted here.
 			yield return connect.Connect(3);
 
-			if (SvrConnect.Result.SUCCESS == connect.result) {
+			if (SvrConnect.Result.SUCCESSED == connect.result) {
 				// 結果取得
 				JSON2Object json = connect.GetResponceJson();
 				int result = json.getInt("result");

@@ -1177,10 +1177,10 @@ namespace VelteRo
     {
       var connect = SvrConnect.PurchaseFoodMaterial( selectKitchen_, selectIndex_ );
       yield return connect.Connect( 3 );
-      if ( connect.result == SvrConnect.Result.SUCCESS ) {
+      if ( connect.result == SvrConnect.Result.SUCCESSED ) {
         var response = connect.GetResponceJson();
         int result = response.getInt( "result" );
-        if ( result == ServerFlag.CommonError.SUCCESS ) {
+        if ( result == SvrConnect.ResultCode.OK ) {
           Util.Tr( "KITCHEN QUICK SUCCESSED" );
           sound_.PlaySe( Sound.SeID.BUTTON );
           // データ更新
@@ -1348,10 +1348,10 @@ namespace VelteRo
     {
       var connect = SvrConnect.AddKitchenStock( selectKitchen_ );
       yield return connect.Connect( 1 );
-      if ( connect.result == SvrConnect.Result.SUCCESS ) {
+      if ( connect.result == SvrConnect.Result.SUCCESSED ) {
         var response = connect.GetResponceJson();
         int result = response.getInt( "result" );
-        if ( result == ServerFlag.CommonError.SUCCESS ) {
+        if ( result == SvrConnect.ResultCode.OK ) {
           Util.Tr( "ADD KITCHEN STOCK SUCCESSED" );
           sound_.PlaySe( Sound.SeID.OK );
           userData_.OpenKitchenStock( selectKitchen_ );
@@ -1426,10 +1426,10 @@ namespace VelteRo
       createItems_.Clear();
 
       yield return connect.Connect( 1 );
-      if ( connect.result == SvrConnect.Result.SUCCESS ) {
+      if ( connect.result == SvrConnect.Result.SUCCESSED ) {
         var response = connect.GetResponceJson();
         int result = response.getInt( "result" );
-        if ( result == ServerFlag.CommonError.SUCCESS ) {
+        if ( result == SvrConnect.ResultCode.OK ) {
           Util.Tr( "CREATE FOOD MAT SUCCESSED" );
           // 食材の作成は行わない
         }
@@ -1454,10 +1454,10 @@ namespace VelteRo
 
       var connect = SvrConnect.CancelFoodMat( selectKitchen_, slot );
       yield return connect.Connect( 1 );
-      if ( connect.result == SvrConnect.Result.SUCCESS ) {
+      if ( connect.result == SvrConnect.Result.SUCCESSED ) {
         var response = connect.GetResponceJson();
         int result = response.getInt( "result" );
-        if ( result == ServerFlag.CommonError.SUCCESS ) {
+        if ( result == SvrConnect.ResultCode.OK ) {
           Util.Tr( "CANCEL FOOD MAT SUCCESSED" );
           sound_.PlaySe( Sound.SeID.CANCEL );
           // 食材データ

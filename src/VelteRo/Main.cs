@@ -1006,7 +1006,7 @@ public class Main : SceneBase
             SvrConnect connect = SvrConnect.UpdateInteriorSet();
             yield return connect.Connect(3);
 
-            if (connect.result == SvrConnect.Result.SUCCESS)
+            if (connect.result == SvrConnect.Result.SUCCESSED)
             {
                 JSON2Object json = connect.GetResponceJson();
                 int result = json.getInt("result");
@@ -1992,7 +1992,7 @@ public class Main : SceneBase
 
         yield return connect.Connect();
 
-        if (connect.result == SvrConnect.Result.SUCCESS)
+        if (connect.result == SvrConnect.Result.SUCCESSED)
         {
             JSON2Object json = connect.GetResponceJson();
             int result = json.getInt("result");
@@ -2090,7 +2090,7 @@ public class Main : SceneBase
 
         yield return connect.Connect();
 
-        if (connect.result == SvrConnect.Result.SUCCESS)
+        if (connect.result == SvrConnect.Result.SUCCESSED)
         {
             JSON2Object json = connect.GetResponceJson();
             int result = json.getInt("result");
@@ -2122,7 +2122,7 @@ public class Main : SceneBase
         SvrConnect connect = SvrConnect.MypageCheck();
         yield return connect.Connect(3);			// リトライ3
 
-        if (connect.result == SvrConnect.Result.SUCCESS)
+        if (connect.result == SvrConnect.Result.SUCCESSED)
         {
             JSON2Object json = connect.GetResponceJson();
             int result = json.getInt("result");
@@ -2173,7 +2173,7 @@ public class Main : SceneBase
             SvrConnect connect = SvrConnect.UpdateInteriorSet();
             yield return connect.Connect(3);
 
-            if (connect.result == SvrConnect.Result.SUCCESS)
+            if (connect.result == SvrConnect.Result.SUCCESSED)
             {
                 JSON2Object json = connect.GetResponceJson();
                 int result = json.getInt("result");
@@ -2215,7 +2215,7 @@ public class Main : SceneBase
             SvrConnect connect = SvrConnect.OrderCancel(slots);
             yield return connect.Connect();
 
-            if (connect.result == SvrConnect.Result.SUCCESS)
+            if (connect.result == SvrConnect.Result.SUCCESSED)
             {
                 JSON2Object json = connect.GetResponceJson();
                 int result = json.getInt("result");
@@ -2308,7 +2308,7 @@ public class Main : SceneBase
         {
             SvrConnect connect = SvrConnect.VersionCheck();
             yield return connect.Connect(3);
-            if (connect.result == SvrConnect.Result.SUCCESS)
+            if (connect.result == SvrConnect.Result.SUCCESSED)
             {
                 JSON2Object json = connect.GetResponceJson();
                 var result = json.getInt("result");

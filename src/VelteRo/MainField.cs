@@ -2826,7 +2826,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.OrderCancel( slots );
 			yield return connect.Connect( 3 );
 
-			if( SvrConnect.ErrorCode.NONE == connect.result ) {
+			if( SvrConnect.Result.SUCCESSED == connect.result ) {
 				JSON2Object responceJson = connect.GetResponceJson();
 				int result = responceJson.getInt( "result" );
 				if ( 0 == result ) {
@@ -3735,7 +3735,7 @@ namespace VelteRo
 		public void OnMenuApp()
 		{
 			// The debug menu button toggles only outside release builds.
-			if( AppMode.TYPE.RELEASE != ConstData.appMode ) {
+			if( ConstData.APP_MODE.RELEASE != ConstData.appMode ) {
 				menuButton_.SetActive( !menuButton_.activeSelf );
 			}
 		}
@@ -3872,7 +3872,7 @@ namespace VelteRo
 		}
 
 		#region Tutorial
-		public IEnumerator Tutorial_clientSet(int order_id, int client_id, bool is_instant)
+		public IEnumerator Tutorial_clientSet(int order_id, int client_id, bool is_instant = true)
 		{
             ClientOrder.Order order = new ClientOrder.Order(0, order_id, client_id, 0, 0);
             MClient.One mClient = masterData_.mClient.Get(order.client_id);

@@ -4,7 +4,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine.Events;
-using jp.co.norterix.data;
+using jp_co_norterix_data;
 
 namespace VelteRo
 {
@@ -685,7 +685,7 @@ namespace VelteRo
 		{
 			SvrConnect connect = SvrConnect.VisitUser(owner_user_id_);
 			yield return StartCoroutine(connect.Connect(3));
-			if (connect.result == SvrConnect.Result.SUCCEED) {
+			if (connect.result == SvrConnect.Result.SUCCESSED) {
 				Util.Tr("SUCCESSED");
 			} else if (connect.result == SvrConnect.Result.FAILED) {
 				Util.Tr("FAILED");
@@ -1257,8 +1257,8 @@ namespace VelteRo
 		{
 			sound_.PlaySe(Sound.SeID.OPEN_MENU);
 
-			foreach (var button in logWindowButtons_) {
-				Util.DestroyGameObject(button.gameObject);
+			foreach (var logButton in logWindowButtons_) {
+				Util.DestroyGameObject(logButton.gameObject);
 			}
 			logWindowButtons_.Clear();
 
@@ -1296,8 +1296,8 @@ namespace VelteRo
 		{
 			sound_.PlaySe(Sound.SeID.OPEN_MENU);
 
-			foreach (var button in logWindowButtons_) {
-				Util.DestroyGameObject(button.gameObject);
+			foreach (var logButton in logWindowButtons_) {
+				Util.DestroyGameObject(logButton.gameObject);
 			}
 			logWindowButtons_.Clear();
 
@@ -1608,7 +1608,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.MessageSend(to_user_id, message, x, z, r);
 			yield return connect.Connect(3);
 
-			if (connect.result == SvrConnect.Result.SUCCEED) {
+			if (connect.result == SvrConnect.Result.SUCCESSED) {
 				JSON2Object json = connect.GetResponceJson();
 
 				int result = json.getInt("result");
@@ -1638,7 +1638,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.MessageGetSendList();
 			yield return connect.Connect(3);
 
-			if (connect.result == SvrConnect.Result.SUCCEED) {
+			if (connect.result == SvrConnect.Result.SUCCESSED) {
 				JSON2Object json = connect.GetResponceJson();
 
 				int result = json.getInt("result");
@@ -1665,7 +1665,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.MessageGetList(owner_user_id_);
 			yield return connect.Connect(3);
 
-			if (connect.result == SvrConnect.Result.SUCCEED) {
+			if (connect.result == SvrConnect.Result.SUCCESSED) {
 				JSON2Object json = connect.GetResponceJson();
 
 				int result = json.getInt("result");
@@ -1728,7 +1728,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.MessageDel(message_id);
 			yield return connect.Connect(3);
 
-			if (connect.result == SvrConnect.Result.SUCCEED) {
+			if (connect.result == SvrConnect.Result.SUCCESSED) {
 				JSON2Object json = connect.GetResponceJson();
 
 				int result = json.getInt("result");
@@ -1752,7 +1752,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.FriendOrder(select_user_id_);
 			yield return connect.Connect(3);
 
-			if (connect.result == SvrConnect.Result.SUCCEED) {
+			if (connect.result == SvrConnect.Result.SUCCESSED) {
 				JSON2Object json = connect.GetResponceJson();
 
 				int result = json.getInt("result");
@@ -1801,7 +1801,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.NakamaRequest(event_id, select_user_id_);
 			yield return connect.Connect(3);
 
-			if (connect.result == SvrConnect.Result.SUCCEED) {
+			if (connect.result == SvrConnect.Result.SUCCESSED) {
 				JSON2Object json = connect.GetResponceJson();
 
 				int result = json.getInt("result");

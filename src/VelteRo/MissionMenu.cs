@@ -119,14 +119,14 @@ namespace VelteRo
             // The top dialog hangs under UIO_Top and the detail dialog under UIO_Dialog, and both
             // start hidden.
             uio_mission_1_ = UIOHelper.LoadBinary(mission_1, assets[mission_1],
-                uiCanvasScaler_, uioTopRect_, uioPrefab_, useSpot: false);
+                uiCanvasScaler_, uioTopRect_, uioPrefab_);
             uio_mission_1_.Setup(textures);
             uio_mission_1_.SetActive(false);
 
             //----------------------------------------
             string mission_2 = "mission_dialog_2.uio";
             uio_mission_2_ = UIOHelper.LoadBinary(mission_2, assets[mission_2],
-                uiCanvasScaler_, uioDialogRect_, uioPrefab_, useSpot: false);
+                uiCanvasScaler_, uioDialogRect_, uioPrefab_);
             uio_mission_2_.Setup(textures);
             uio_mission_2_.SetActive(false);
 
@@ -444,7 +444,7 @@ namespace VelteRo
             UIO.UIOSpot scroll_bar_area = uio_mission_1_.FindSpot("scroll_bar_area");
 
             {
-                GameObject scrollbar = UIOHelper.SetScrollBarAuto(uioTopRect_.transform, uio_mission_1_.m_uioScene,
+                GameObject scrollbar = UIOHelper.SetScrollBarAuto(uioTopRect_, uio_mission_1_.m_uioScene,
                                         scrollUpButton, scrollDownButton, scrollTopButton, scrollBottomButton, scrollBody, scrollKnob, scroll_bar_area);
                 missionScrollBar_ = scrollbar.transform.Find("ScrollBar").GetComponent<Scrollbar>();
 
@@ -472,7 +472,7 @@ namespace VelteRo
                 obj.name = (i + 1).ToString();    //インデックス
 
                 UIOHelper bg = UIOHelper.LoadBinary(mission_1_2, assets[mission_1_2],
-                    uiCanvasScaler_, canvasRt, uioPrefab_, useSpot: false);
+                    uiCanvasScaler_, canvasRt, uioPrefab_);
                 bg.Setup(textures);
                 // Moves the freshly loaded row off view until the scroll object positions it.
                 bg.SetScrollPosition(720);  //見えなくする用
@@ -841,7 +841,7 @@ namespace VelteRo
             // The argument 3 is passed to Connect as given.
             yield return connect.Connect(3);
 
-            if (connect.result == SvrConnect.Result.SUCCEEDED)
+            if (connect.result == SvrConnect.Result.SUCCESSED)
             {
                 //通信成功.
                 JSON2Object json = connect.GetResponceJson();

@@ -366,7 +366,7 @@ namespace VelteRo {
 				Vector3 localPosition = LocalRounding(position);
 				isUpdate = true;
 
-				if (AreaObject.Mode.STAGE == areaObject_.areaSetting.areaMode) {
+				if (AreaSetting.AreaMode.SHOP == areaObject_.areaSetting.areaMode) {
 					// 当たり判定設定.
 					MInterior.One mInterior = masterData_.mInterior.Get(areaObject_.stage_id);
 					MInteriorFigureType.One figureType = masterData_.mInteriorFigureType.Get(mInterior.figure_type);
@@ -635,7 +635,7 @@ namespace VelteRo {
 
 			// 移動範囲内に位置調整を行います.
 			Vector3 position = LocalRounding(selectObjectPosition_);
-			if (AreaObject.Mode.STAGE == areaObject_.areaSetting.areaMode) {
+			if (AreaSetting.AreaMode.SHOP == areaObject_.areaSetting.areaMode) {
 				// 当たり判定設定.
 				MInterior.One mInterior = masterData_.mInterior.Get(areaObject_.stage_id);
 				MInteriorFigureType.One figureType = masterData_.mInteriorFigureType.Get(mInterior.figure_type);
@@ -930,7 +930,7 @@ namespace VelteRo {
 				}
 				
 				// 出入口-タイル生成.
-				if (AreaObject.Mode.STAGE == areaObject_.areaSetting.areaMode && AreaObject.EnterSide.NONE != areaObject_.enterSide) {
+				if (AreaSetting.AreaMode.SHOP == areaObject_.areaSetting.areaMode && AreaObject.EnterSide.NONE != areaObject_.enterSide) {
 					GameObject tileObj = Util.InstantiateGameObject(tileBase);
 					tileObj.name = "SetTile";
 					tileObj.transform.SetParent(areaObject_.tempInteriorLayer);

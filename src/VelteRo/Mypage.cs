@@ -323,7 +323,7 @@ namespace VelteRo
                 string file_name = "user_profile_1.uio";
                 uio_profile_1_ = UIOHelper.LoadBinary(
                     file_name, archive[file_name],
-                    uiCanvasScaler_, uioProfileRect_, uioPrefab_, isPreload: false);
+                    uiCanvasScaler_, uioProfileRect_, uioPrefab_);
                 uio_profile_1_.Setup(textures);
 
                 UIO.UIOSpot spot = uio_profile_1_.FindSpot("anime_gacha1");
@@ -356,7 +356,7 @@ namespace VelteRo
                 string file_name2 = "user_profile_2_1.uio";
                 uio_profile_2_ = UIOHelper.LoadBinary(
                     file_name2, archive[file_name2],
-                    uiCanvasScaler_, uioProfile2Rect_, uioPrefab_, isPreload: false);
+                    uiCanvasScaler_, uioProfile2Rect_, uioPrefab_);
                 uio_profile_2_.Setup(textures);
 
                 // 子の座標基準を左下にしたいため、中間的な親を生成.
@@ -373,7 +373,7 @@ namespace VelteRo
                 string file_name3 = "user_profile_3.uio";
                 uio_profile_3_ = UIOHelper.LoadBinary(
                     file_name3, archive[file_name3],
-                    uiCanvasScaler_, uioProfile3Rect_, uioPrefab_, isPreload: false);
+                    uiCanvasScaler_, uioProfile3Rect_, uioPrefab_);
                 uio_profile_3_.Setup(textures);
 
                 // マスクのサイズが子に反映されてしまうので、元の大きさに戻してからページの配置更新.
@@ -390,7 +390,7 @@ namespace VelteRo
 				string file_name = "data_inheriting_issue.uio";
                 uio_inheriting_issue_ = UIOHelper.LoadBinary(
                     file_name, archive[file_name],
-                    dialogCanvasScaler_, uioDialogRect_, uioPrefab_, isPreload: false);
+                    dialogCanvasScaler_, uioDialogRect_, uioPrefab_);
                 uio_inheriting_issue_.Setup(textures);
 
                 // ルートの大元が有効なときは無効にする.
@@ -401,7 +401,7 @@ namespace VelteRo
 				string file_name = "data_inheriting_issue_2.uio";
 				uio_inheriting_issue_2_ = UIOHelper.LoadBinary(
 					file_name, archive[file_name],
-					dialogCanvasScaler_, uioDialog2Rect_, uioPrefab_, isPreload: false);
+					dialogCanvasScaler_, uioDialog2Rect_, uioPrefab_);
 				uio_inheriting_issue_2_.Setup(textures);
 
 				// ルートの大元が有効なときは無効にする.
@@ -412,7 +412,7 @@ namespace VelteRo
 				string file_name = "user_profile_dialog_1.uio";
 				uio_profile_dialog_1_ = UIOHelper.LoadBinary(
 					file_name, archive[file_name],
-					dialogCanvasScaler_, uioDialog3Rect_, uioPrefab_, isPreload: false);
+					dialogCanvasScaler_, uioDialog3Rect_, uioPrefab_);
 				uio_profile_dialog_1_.Setup(textures);
 
 				// ルートの大元が有効なときは無効にする.
@@ -1014,7 +1014,7 @@ namespace VelteRo
                 RectTransform rt = obj.AddComponent<RectTransform>();
                 UIOHelper uio = UIOHelper.LoadBinary(
                     file_name, archive[file_name],
-                    uiCanvasScaler_, rt, uioPrefab_, isPreload: false);
+                    uiCanvasScaler_, rt, uioPrefab_);
                 uio.Setup(textures);
 
 				// 初期スクロール位置を移動させてよろしく.
@@ -1307,7 +1307,7 @@ namespace VelteRo
                 RectTransform rt = obj.AddComponent<RectTransform>();
                 UIOHelper uio = UIOHelper.LoadBinary(
                     file_name, archive[file_name],
-                    uiCanvasScaler_, rt, uioPrefab_, isPreload: false);
+                    uiCanvasScaler_, rt, uioPrefab_);
                 uio.Setup(textures);
 
 				// 初期スクロール位置を移動させてよろしく.
@@ -1543,7 +1543,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.PlayerName (name_);
 			// 最大三回通信試行.
 			yield return connect.Connect (3);
-			if(SvrConnect.Result.SUCCEED == connect.result)
+			if(SvrConnect.Result.SUCCESSED == connect.result)
 			{
 				var json = connect.GetResponceJson();
 				int result = json.getInt ("result");
@@ -1572,7 +1572,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.HeroineName(heroine_name_);
 			// 最大三回通信試行.
 			yield return connect.Connect(3);
-			if(SvrConnect.Result.SUCCEED == connect.result)
+			if(SvrConnect.Result.SUCCESSED == connect.result)
 			{
 				var json = connect.GetResponceJson();
 				int result = json.getInt ("result");
@@ -1599,7 +1599,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.Profile(profile_);
 			// 最大三回通信試行.
 			yield return connect.Connect(3);
-			if(SvrConnect.Result.SUCCEED == connect.result)
+			if(SvrConnect.Result.SUCCESSED == connect.result)
 			{
 				var json = connect.GetResponceJson();
 				int result = json.getInt ("result");
@@ -1628,7 +1628,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.SetComment(list);
 			// 最大三回通信試行.
 			yield return connect.Connect(3);
-			if(SvrConnect.Result.SUCCEED == connect.result)
+			if(SvrConnect.Result.SUCCESSED == connect.result)
 			{
 				var json = connect.GetResponceJson();
 				int result = json.getInt ("result");
@@ -1848,7 +1848,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.GetTakeoverCode ();
 			// 最大三回通信試行.
 			yield return connect.Connect (3);
-			if (SvrConnect.Result.SUCCEED == connect.result) {
+			if (SvrConnect.Result.SUCCESSED == connect.result) {
 				JSON2Object json = connect.GetResponceJson ();
 				int result = json.getInt ("result");
 				if (0 == result) {
@@ -1869,7 +1869,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.SetMovePassword (password_);
 			// 最大三回通信試行.
 			yield return connect.Connect (3);
-			if (SvrConnect.Result.SUCCEED == connect.result) {
+			if (SvrConnect.Result.SUCCESSED == connect.result) {
 				JSON2Object json = connect.GetResponceJson ();
 				int result = json.getInt ("result");
 				if (0 == result) {

@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using Valbetix;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

@@ -4,7 +4,6 @@ using UnityEngine;
 using UnityEngine.Events;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
-using Valbetix;
 using jp_co_norterix_data;
 
 namespace VelteRo {
@@ -387,7 +386,7 @@ namespace VelteRo {
 				yield return connect.Connect();
 
 			//通信が成功したか
-			if(connect.result == SvrConnect.Result.OK) {
+			if(connect.result == SvrConnect.Result.SUCCESSED) {
 
 				//返り値のＪＳＯＮを取得
 				jp_co_norterix_data.JSON2Object json = connect.GetResponceJson();

@@ -5,8 +5,8 @@ using System.Linq;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using UIO;
-using JSON2Object = jp.co.norterix.data.JSON2Object;
-using JSON2Array = jp.co.norterix.data.JSON2Array;
+using JSON2Object = jp_co_norterix_data.JSON2Object;
+using JSON2Array = jp_co_norterix_data.JSON2Array;
 
 namespace VelteRo
 {

@@ -427,7 +427,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.ShopPaymentList();
 			yield return connect.Connect();
 
-			if (SvrConnect.Result.SUCCESS == connect.result)
+			if (SvrConnect.Result.SUCCESSED == connect.result)
 			{
 				// 成功
 				jp_co_norterix_data.JSON2Object json = connect.GetResponceJson();
@@ -559,7 +559,7 @@ namespace VelteRo
 
 			iapManager_.onPurchased = (IAPManager.PurchaseResult result, int money, int worth) =>
 			{
-				if (IAPManager.PurchaseResult.SUCCESS == result)
+				if (IAPManager.PurchaseResult.Succeeded == result)
 				{
 					Util.Tr("onPurchased SUCCEEDED");
 					StartCoroutine(SucceedDialog());
@@ -646,7 +646,7 @@ namespace VelteRo
 			SvrConnect connect = SvrConnect.ShopPaymentReserve(selectPaymentID_);
 			yield return connect.Connect();
 
-			if (SvrConnect.Result.SUCCESS == connect.result)
+			if (SvrConnect.Result.SUCCESSED == connect.result)
 			{
 				// 成功
 				jp_co_norterix_data.JSON2Object json = connect.GetResponceJson();
@@ -683,7 +683,7 @@ namespace VelteRo
 			IAPManager.RequestPurchaseResult result = iapManager_.RequestPurchase(productID);
 			// A successful request only starts the store flow; the outcome arrives later through
 			// onPurchased.
-			if (IAPManager.RequestPurchaseResult.SUCCESS == result)
+			if (IAPManager.RequestPurchaseResult.Succeeded == result)
 			{
 				Util.Tr("RequestPurchase SUCCEEDED : " + productID);
 			}

@@ -1897,11 +1897,11 @@ namespace VelteRo
             // ボタン
             this.choiceDR_.OnSelectEvent = delegate (int index)
             {
-                if ( index == (int)Choice.Type.YES )
+                if ( index == 0 )
                 {
                     this.hasEndRequestDR_ = true;
                 }
-                else if ( index == (int)Choice.Type.NO )
+                else if ( index == 1 )
                 {
                 }
                 is_running = false;

@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
-using OpenCategory = MStorageGroup.Category;
+using OpenCategory = VelteRo.MStorageGroup.Category;
 
 namespace VelteRo {
 /// <summary>

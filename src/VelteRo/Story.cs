@@ -884,7 +884,7 @@ namespace VelteRo
       SvrConnect connect = SvrConnect.ReadStory(selectStoryType, selectStory);
       yield return connect.Connect();
 
-      if (SvrConnect.Result.OK == connect.result)
+      if (SvrConnect.Result.SUCCESSED == connect.result)
       {
         jp_co_norterix_data.JSON2Object json = connect.GetResponceJson();
         int result = json.getInt("result");

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using UnityEngine.UI;
 using System.IO;
 using Firebase.Messaging;
-using Stores;
 using jp_co_norterix_data;
 using UIOSpot = UIO.UIOSpot;
 
@@ -304,7 +303,7 @@ namespace VelteRo
             // step goes straight to the fade.
             switch (userData_.tutorialStep)
             {
-                case TutorialStep.NAME_ENTRY:
+                case int step when step == TutorialStep.NAME_ENTRY:
                     // LoadTutorialUIO only builds the tutorial dialogs the first time it is
                     // called. On later passes through Start it just shows their container again.
                     LoadTutorialUIO();

@@ -1,4 +1,3 @@
-using MiniJSON;
 using jp_co_norterix_data;
 using System;
 using System.Collections;
@@ -332,7 +331,7 @@ namespace VelteRo
 			subScenes_.Add(script);
 
 			var tradeInfo = masterData_.mTrade.Get(selectTradeID_);
-			script.SetText(ConstText.Trade(tradeInfo.price_dia, tradeInfo.money), (int)SimpleDialog.Pattern.OK_NG | (int)SimpleDialog.Pattern.SPAN_MIDDLE);
+			script.SetText(ConstText.Trade(tradeInfo.price_dia, tradeInfo.money), SimpleDialog.Pattern.PINK_YES);
 			yield return script.Drive();
 			if (script.result == SimpleDialog.Result.OK)
 			{
@@ -363,7 +362,7 @@ namespace VelteRo
 		{
 			SvrConnect connect = SvrConnect.ShopBuy(selectTradeID_, selectTradeNum_);
 			yield return connect.Connect(1);
-			if (connect.result == SvrConnect.Result.SUCCEEDED)
+			if (connect.result == SvrConnect.Result.SUCCESSED)
 			{
 				var json = connect.GetResponceJson();
 				int result = json.getInt("result");
@@ -422,10 +421,10 @@ namespace VelteRo
 			SimpleDialog script = obj.GetComponent<SimpleDialog>();
 			subScenes_.Add(script);
 
-			int pattern = (int)(SimpleDialog.Pattern.OK_ONLY | SimpleDialog.Pattern.SPAN_MIDDLE);
+			int pattern = SimpleDialog.Pattern.PINK_OK;
 			if (mute)
 			{
-				pattern |= (int)SimpleDialog.Pattern.MUTE;
+				pattern |= SimpleDialog.Pattern.AWAKE_MUTE;
 			}
 			script.SetText(title, texts, pattern);
 			yield return script.Drive();

@@ -96,8 +96,8 @@ namespace VelteRo
 			// Strictly less than: once CHARA_ORDER has been reached, the level and experience of
 			// this capture target are left as they are.
 			if(userData_.tutorialStep < TutorialStep.CHARA_ORDER) {
-				userData_.captureTarget[(int)UserData.CaptureTargetID.HITOMI].DebugSetLv(1);
-				userData_.captureTarget[(int)UserData.CaptureTargetID.HITOMI].DebugSetExp(0);
+				userData_.captureTarget[TutorialStep.ORDER_CLIENT_CHARA_ID_2].DebugSetLv(1);
+				userData_.captureTarget[TutorialStep.ORDER_CLIENT_CHARA_ID_2].DebugSetExp(0);
 			}
 
 			// 開始画面はロードなし
@@ -960,9 +960,8 @@ namespace VelteRo
 
 			SvrConnect svrConnect = SvrConnect.TutorialStep(nextStep);
 
-			// Step saves use the RETRY failure mode; only the gacha save uses SELECT.
-			yield return svrConnect.Connect((int)SvrConnect.FailedFlag.RETRY);
-			if(SvrConnect.ResultType.SUCCESS == svrConnect.result) {
+			yield return svrConnect.Connect();
+			if(SvrConnect.Result.SUCCESSED == svrConnect.result) {
 				jp_co_norterix_data.JSON2Object json = svrConnect.GetResponceJson();
 				int result = json.getInt("result");
 				if(0 == result) {
@@ -987,8 +986,8 @@ namespace VelteRo
 
 			SvrConnect svrConnect = SvrConnect.TutorialGacha(card_id, nextStep);
 
-			yield return svrConnect.Connect((int)SvrConnect.FailedFlag.SELECT);
-			if(SvrConnect.ResultType.SUCCESS == svrConnect.result) {
+			yield return svrConnect.Connect();
+			if(SvrConnect.Result.SUCCESSED == svrConnect.result) {
 				jp_co_norterix_data.JSON2Object json = svrConnect.GetResponceJson();
 				int result = json.getInt("result");
 				if(0 == result) {
@@ -1027,8 +1026,8 @@ namespace VelteRo
 
 			SvrConnect svrConnect = SvrConnect.TutorialUpdateDeck(jsonArray, nextStep);
 
-			yield return svrConnect.Connect((int)SvrConnect.FailedFlag.RETRY);
-			if(SvrConnect.ResultType.SUCCESS == svrConnect.result) {
+			yield return svrConnect.Connect();
+			if(SvrConnect.Result.SUCCESSED == svrConnect.result) {
 				jp_co_norterix_data.JSON2Object json = svrConnect.GetResponceJson();
 				int result = json.getInt("result");
 				if(0 == result) {
@@ -1053,8 +1052,8 @@ namespace VelteRo
 
 			SvrConnect svrConnect = SvrConnect.TutorialDance(dance_id, nextStep);
 
-			yield return svrConnect.Connect((int)SvrConnect.FailedFlag.RETRY);
-			if(SvrConnect.ResultType.SUCCESS == svrConnect.result) {
+			yield return svrConnect.Connect();
+			if(SvrConnect.Result.SUCCESSED == svrConnect.result) {
 				jp_co_norterix_data.JSON2Object json = svrConnect.GetResponceJson();
 				int result = json.getInt("result");
 				if(0 == result) {
@@ -1082,8 +1081,8 @@ namespace VelteRo
 
 			SvrConnect svrConnect = SvrConnect.TutorialEnd();
 
-			yield return svrConnect.Connect((int)SvrConnect.FailedFlag.RETRY);
-			if(SvrConnect.ResultType.SUCCESS == svrConnect.result) {
+			yield return svrConnect.Connect();
+			if(SvrConnect.Result.SUCCESSED == svrConnect.result) {
 				jp_co_norterix_data.JSON2Object json = svrConnect.GetResponceJson();
 				int result = json.getInt("result");
 				if(0 == result) {

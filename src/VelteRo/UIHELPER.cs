@@ -96,7 +96,7 @@ namespace VelteRo {
         }
 
         // ストリーム便利関数
-        public static UIOButton CreateUIOButton(UIOHelper uio, string spot, int off, int on, bool isListIn = true)
+        public static UIOButton CreateUIOButton(UIOHelper uio, string spot, int off = 0, int on = 1, bool isListIn = true)
         {
             // Assumes uio.CreateSpotObject returns a live object; if it returned null,
             // CreateUIOButton would return null and SetPointerFunc would throw.

@@ -164,7 +164,7 @@ namespace VelteRo {
 		/// Every spot setter below does nothing when the name is not found or the helper was
 		/// released.
 		/// </summary>
-		public void SetSpotBar( string spotName, float rate, bool isAnimation ) {
+		public void SetSpotBar( string spotName, float rate, bool isAnimation = true ) {
 			UIO.UIOSpot spot = FindSpot( spotName );
 			if( null == spot ) {
 				return;
@@ -262,7 +262,7 @@ namespace VelteRo {
 		}
 
 		// スポットのタグを変更する
-		public void ChangeSpotTag( string spotName, int tagID, int frame = 0, bool isAnimation = true ) {
+		public void ChangeSpotTag( string spotName, int tagID = 0, int frame = 0, bool isAnimation = true ) {
 			UIO.UIOSpot spot = FindSpot( spotName );
 			if( null == spot ) {
 				return;

@@ -3478,7 +3478,7 @@ namespace VelteRo {
 		/// Coroutine. The callback runs only when both the connection and the server result
 		/// succeed.
 		/// </summary>
-		public IEnumerator GiftCheck(SimpleFunc OkFunc) {
+		public IEnumerator GiftCheck(SimpleFunc OkFunc = null) {
 			var connect = SvrConnect.GiftList();
 			yield return connect.Connect(3);
 			if (connect.result == 0) {

@@ -117,7 +117,7 @@ namespace VelteRo
 
 		/// <summary>ディレクトリを削除する</summary>
 		/// <param name="path">ディレクトリパス</param>
-		public static void RemoveDirectory(string path)
+		public static void RemoveDirectory(string path = "")
 		{
 			Tr("RemoveDirectory : " + path);
 
@@ -464,7 +464,7 @@ namespace VelteRo
 		/// <summary>トレース用</summary>
 		public static void Tr(string str)
 		{
-			if (ConstData.appMode != ConstData.AppMode.Release)
+			if (ConstData.appMode != ConstData.APP_MODE.RELEASE)
 			{
 				print("■■■" + str);
 			}
@@ -472,7 +472,7 @@ namespace VelteRo
 		/// <summary>エラー用</summary>
 		public static void Err(string str)
 		{
-			if (ConstData.appMode != ConstData.AppMode.Release)
+			if (ConstData.appMode != ConstData.APP_MODE.RELEASE)
 			{
 				print("■■■" + str);
 			}
@@ -484,7 +484,7 @@ namespace VelteRo
 			return UnityEngine.Random.Range(min, max + 1);
 		}
 		/// <summary>ランダム関数</summary>
-		public static float RandFloat(float min, float max)
+		public static float RandFloat(float min = 0.0f, float max = 1.0f)
 		{
 			return UnityEngine.Random.Range(min, max);
 		}

@@ -113,7 +113,8 @@ namespace UnityEngine
 		public void Play(string stateName) { Play(stateName, -1, 0); }
 		public void Play(string stateName, int layer) { Play(stateName, layer, 0); }
 		public void Play(string stateName, int layer, float normalizedTime) { state = stateName; started = Time.time - normalizedTime * ClipLength(); }
-		public void Play(int stateNameHash) { state = stateNameHash.ToString(); started = Time.time; }
+		public void Play(int stateNameHash) { Play(stateNameHash, -1, 0); }
+		public void Play(int stateNameHash, int layer, float normalizedTime) { Play(stateNameHash.ToString(), layer, normalizedTime); }
 		public void CrossFade(string stateName, float transitionDuration) { Play(stateName); }
 		public void CrossFade(string stateName, float transitionDuration, int layer) { Play(stateName); }
 		float ClipLength()

@@ -231,15 +231,19 @@ namespace UnityEngine
 		}
 		static string clipboard = "";
 
+		string text;
 		object Answer(string member, object[] args, Type type)
 		{
 			if (member == "SDK_INT") return SdkLevel();
 			if (member == "getString" && args.Length > 1 && "android_id".Equals(args[args.Length - 1])) return AndroidId();
-			if (member == "setText" || member == "setPrimaryClip") { clipboard = Convert.ToString(args.LastOrDefault()); return null; }
-			if ((member == "getText" || member == "toString" || member == "coerceToText") && className == "clipboard") return clipboard;
-			if (type == typeof(AndroidJavaObject)) return new AndroidJavaObject(member == "getSystemService" || member == "getText" ? "clipboard" : member);
+			if (member == "runOnUiThread") { foreach (object a in args) (a as AndroidJavaRunnable)?.Invoke(); return null; }
+			if (member == "newPlainText") return new AndroidJavaObject(member) { text = Convert.ToString(args.LastOrDefault()) };
+			if (member == "setPrimaryClip") { clipboard = (args.FirstOrDefault() as AndroidJavaObject)?.text ?? ""; return null; }
+			if (member == "getPrimaryClip" || member == "getItemAt") return new AndroidJavaObject(member) { text = clipboard };
+			if (member == "getText") return text ?? "";
+			if (type == typeof(AndroidJavaObject)) return new AndroidJavaObject(member);
 			if (type == typeof(string)) return "";
-			return type.IsValueType ? Activator.CreateInstance(type) : null;
+			return type.IsValueType && type != typeof(void) ? Activator.CreateInstance(type) : null;
 		}
 		T As<T>(object v) { return v is T ? (T)v : default(T); }
 		public T Call<T>(string method, params object[] args) { return As<T>(Answer(method, args, typeof(T))); }
@@ -253,6 +257,11 @@ namespace UnityEngine
 	public class AndroidJavaClass : AndroidJavaObject
 	{
 		public AndroidJavaClass(string className) : base(className) { }
+	}
+	public delegate void AndroidJavaRunnable();
+	public class UnityException : Exception
+	{
+		public UnityException(string message) : base(message) { }
 	}
 	public class AndroidJavaProxy
 	{
@@ -279,6 +288,7 @@ namespace UnityEngine
 		void Resize(int w, int h) { width = w; height = h; pixels = new Color32[w * h]; }
 		public void Apply() { }
 		public void Apply(bool updateMipmaps) { }
+		public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 		public void Compress(bool highQuality) { }
 		public void ReadPixels(Rect source, int destX, int destY) { }
 		public void SetPixels32(Color32[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }

@@ -369,3 +369,9 @@ namespace UnityEngine
 {
 	public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
 }
+
+namespace UnityEngine.UI
+{
+	[RequireComponent(typeof(Canvas))]
+	public class GraphicRaycaster : UIBehaviour { }
+}

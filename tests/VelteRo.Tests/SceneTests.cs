@@ -13,7 +13,7 @@ namespace VelteRo.Tests
 	public class SceneTests : IDisposable
 	{
 		readonly string dir = Directory.CreateTempSubdirectory ("velte").FullName;
-		readonly Player.Player player = new Player.Player ();
+		readonly UnityPlayer.Player player = new UnityPlayer.Player ();
 
 		public SceneTests ()
 		{
