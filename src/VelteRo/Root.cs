@@ -62,7 +62,11 @@ namespace VelteRo
 			UIOZipDataHolder.CreateInstance();
 
 			// 効果音関連
-			Util.InstantiateGameObject( soundPrefab ).transform.SetParent( transform, false );
+			GameObject soundObj = Util.InstantiateGameObject( soundPrefab );
+			soundObj.transform.SetParent( transform, false );
+			// The prefab carries the sound and material managers that Sound.Get and MaterialData.Get return.
+			soundObj.GetComponent<Sound>();
+			soundObj.GetComponent<MaterialData>();
 
 			// Without this, loading the next scene in Start would destroy the root, the sound
 			// object and the swipe effect.
