@@ -72,9 +72,9 @@ namespace VelteRo
 			if(is_encript && FileCacheMode.UseCDN)
 			{
 				byte[] enc_data = Util.Encrypt(data, CDN_ENCRYPT_KEY, Util.CipherType.XorCBC);
-				return Utils.File.Save(FileDownloader.CachePath(path), enc_data, add);
+				return Utils.File.Save(FileDownloader.CachePath(path), enc_data, !add);
 			}
-			return Utils.File.Save(FileDownloader.CachePath(path), data, add);
+			return Utils.File.Save(FileDownloader.CachePath(path), data, !add);
 		}
 		/// <summary>キャッシュファイルを読み込む</summary>
 		/// <param name="path">パス</param>
