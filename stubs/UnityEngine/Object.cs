@@ -77,7 +77,12 @@ namespace UnityEngine
 			Engine.Register(this);
 			foreach (Type t in types) AddComponent(t);
 		}
-		internal GameObject(string name, bool placeholder) : this(name) { this.placeholder = placeholder; }
+		/// <summary>A placeholder: scene content, where UI objects have a RectTransform from the start.</summary>
+		internal GameObject(string name, bool placeholder) : this(name)
+		{
+			this.placeholder = placeholder;
+			transform_.SwapFor(new RectTransform());
+		}
 
 		internal void Attach(Component c) { c.gameObject_ = this; components.Add(c); }
 

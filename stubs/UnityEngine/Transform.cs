@@ -47,6 +47,7 @@ namespace UnityEngine
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			if (p == parent_) return;
+			if (p != null && p.IsChildOf(this)) { Debug.LogError("Cannot set the parent of " + name + " to itself or its child"); return; }
 			Vector3 wp = position; Quaternion wr = rotation;
 			bool before = gameObject_.activeInHierarchy;
 			if (parent_ != null) parent_.children.Remove(this);
@@ -69,9 +70,7 @@ namespace UnityEngine
 				if (next == null)
 				{
 					if (!t.gameObject_.placeholder) return null;
-					GameObject go = new GameObject(part, true);
-					if (t is RectTransform) go.AddComponent<RectTransform>();
-					next = go.transform;
+					next = new GameObject(part, true).transform;
 					next.SetParent(t, false);
 				}
 				t = next;

@@ -235,12 +235,23 @@ namespace UnityEngine.UI
 			string v = "";
 			foreach (char c in input)
 			{
-				char ch = onValidateInput != null ? onValidateInput(v, v.Length, c) : c;
+				char ch = onValidateInput != null ? onValidateInput(v, v.Length, c) : Validate(v, c);
 				if (ch != '\0') v += ch;
 			}
 			text = v;
 			isFocused = false;
 			onEndEdit.Invoke(text_);
+		}
+		/// <summary>The characters each content type accepts, as Unity's input field checks them.</summary>
+		char Validate(string v, char c)
+		{
+			switch (contentType)
+			{
+				case ContentType.IntegerNumber: case ContentType.Pin: return char.IsDigit(c) || (c == '-' && v.Length == 0 && contentType == ContentType.IntegerNumber) ? c : '\0';
+				case ContentType.DecimalNumber: return char.IsDigit(c) || (c == '-' && v.Length == 0) || (c == '.' && !v.Contains(".")) ? c : '\0';
+				case ContentType.Alphanumeric: return c < 128 && char.IsLetterOrDigit(c) ? c : '\0';
+			}
+			return c;
 		}
 		public void ActivateInputField() { isFocused = true; }
 		public void DeactivateInputField() { isFocused = false; }

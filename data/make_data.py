@@ -1,0 +1,91 @@
+#!/usr/bin/env python3
+"""make_data.py: remakes every binary data file from the plain sources beside it (Python 3, standard library only).
+
+  data/uio/<name>.json   -> src/Resources/UIO/<name>.bytes       the archives the client loads with Resources.Load
+  data/uio/<theme>.json  -> data/game_resources/uio/<theme>.zip  the theme archives csv/uio.csv lists (uio_file = theme)
+  PLACEHOLDERS           -> data/game_resources/<path>           files Init downloads that hold nothing the start reads:
+      "bundle"  an empty file (the engine stand-in's AssetBundle only needs the file to exist)
+      "png"     a 1x1 white PNG (the client decodes images it reads, so an image is never empty)
+      "zip"     an empty zip archive (read through the encrypted cache, which cannot hold an empty file)
+
+The CSVs under data/game_resources are plain text, kept as they are. Run: python3 data/make_data.py
+"""
+import os
+import struct
+import subprocess
+import sys
+import zlib
+
+DATA = os.path.dirname(os.path.abspath(__file__))
+RESOURCES = os.path.join(DATA, "..", "src", "Resources", "UIO")
+CDN = os.path.join(DATA, "game_resources")
+
+RESOURCE_ARCHIVES = ["title", "loading", "dialog", "maintenance", "notice"]
+THEME_ARCHIVES = ["top_ui", "storehouse", "menu"]
+
+PLACEHOLDERS = {
+    # Init, always: the shared bundles (common_anim is read without a null check, MaterialData.LoadCharaCommonAnimCtrl).
+    "AssetBundlesAnd/chara_anim/common_anim": "bundle",
+    "AssetBundlesAnd/chara_anim/face_anim": "bundle",
+    "AssetBundlesAnd/system/closet_field": "bundle",
+    "AssetBundlesAnd/system/cooking_dish": "bundle",
+    # Init, per chara.csv row: the small picture, the profile emote (prof_emote = chara_id); the free talk CSVs are plain.
+    "chara_small/chara_small_1.png": "png",
+    "chara_small/chara_small_2.png": "png",
+    "chara_small/chara_small_3.png": "png",
+    "emote/emote_1.zip": "zip",
+    "emote/emote_2.zip": "zip",
+    "emote/emote_3.zip": "zip",
+    # Init, per avatar.csv row (the five default parts of the new player): the icon and the model bundle.
+    "avatar_icon/avatar_1.png": "png",
+    "AssetBundlesAnd/avatar/avatar_1": "bundle",
+    "avatar_icon/avatar_2.png": "png",
+    "AssetBundlesAnd/avatar/avatar_2": "bundle",
+    "avatar_icon/avatar_3.png": "png",
+    "AssetBundlesAnd/avatar/avatar_3": "bundle",
+    "avatar_icon/avatar_4.png": "png",
+    "AssetBundlesAnd/avatar/avatar_4": "bundle",
+    "avatar_icon/avatar_5.png": "png",
+    "AssetBundlesAnd/avatar/avatar_5": "bundle",
+    # Init, per common_icon.csv row: the icon (utility client_wait_icon_user = 1 is read at the start).
+    "common_icon/client_user.png": "png",
+    # Init, per interior.csv row (model_id = interior_id): the icon and the model bundle.
+    "interior_icon/interior_1.png": "png",
+    "AssetBundlesAnd/interior/interior_1": "bundle",
+}
+
+
+def png_1x1():
+    def chunk(kind, body):
+        return struct.pack(">I", len(body)) + kind + body + struct.pack(">I", zlib.crc32(kind + body))
+    return (b"\x89PNG\r\n\x1a\n" + chunk(b"IHDR", struct.pack(">IIBBBBB", 1, 1, 8, 6, 0, 0, 0))
+            + chunk(b"IDAT", zlib.compress(b"\x00\xff\xff\xff\xff")) + chunk(b"IEND", b""))
+
+
+CONTENT = {
+    "bundle": lambda: b"",
+    "png": png_1x1,
+    # End of central directory record with no entries.
+    "zip": lambda: b"PK\x05\x06" + b"\x00" * 18,
+}
+
+
+def main():
+    make_uio = os.path.join(DATA, "uio", "make_uio.py")
+    os.makedirs(RESOURCES, exist_ok=True)
+    os.makedirs(os.path.join(CDN, "uio"), exist_ok=True)
+    for name in RESOURCE_ARCHIVES:
+        subprocess.check_call([sys.executable, make_uio, os.path.join(DATA, "uio", name + ".json"),
+                               os.path.join(RESOURCES, name + ".bytes")])
+    for theme in THEME_ARCHIVES:
+        subprocess.check_call([sys.executable, make_uio, os.path.join(DATA, "uio", theme + ".json"),
+                               os.path.join(CDN, "uio", theme + ".zip")])
+    for path, kind in sorted(PLACEHOLDERS.items()):
+        target = os.path.join(CDN, path)
+        os.makedirs(os.path.dirname(target), exist_ok=True)
+        with open(target, "wb") as f:
+            f.write(CONTENT[kind]())
+
+
+if __name__ == "__main__":
+    main()

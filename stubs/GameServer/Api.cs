@@ -1,0 +1,555 @@
+// Stands in for the game's API server (<svrver>/if/ms_if.php): each operation the client sends, answered from
+// the users' state (made at registration, kept in memory, written to the state file after each call) and
+// from the master CSVs the client downloads. Fields of a user that start with "_" are the server's own.
+using System.Globalization;
+using System.Text.Encodings.Web;
+using System.Text.Json;
+using System.Text.Json.Nodes;
+using jp_co_norterix_data;
+
+namespace GameServer
+{
+	public class Api
+	{
+		// Result codes the client knows (SvrConnect).
+		public const int OK = 0, Mainte = 1, SessionOut = 1001001, NoUser = 1100101, MoveMistake = 1100301,
+			CannotCreate = 1100201, AlreadyCreate = 1100202, OutOfSale = 1080002;
+		// The stand-in's own code for a request it refuses: an unknown id, too little money or dia, or an
+		// operation it does not make (the client shows its connect-error dialog with the code).
+		public const int Refused = 9;
+		const int NameEntry = 1, TutorialEnd = 10000;	// TutorialStep
+		static readonly string[] Jewels = { "da_s", "da_m", "da_l", "vo_s", "vo_m", "vo_l", "rh_s", "rh_m", "rh_l" };
+		// The deck's slots and the fields of a dance result that carry them (UserData.SetDanceResult).
+		static readonly string[][] DanceSlots = { new[] { "center", "center" }, new[] { "leftside", "left" }, new[] { "rightside", "right" },
+			new[] { "support1", "support1" }, new[] { "support2", "support2" }, new[] { "support3", "support3" } };
+
+		class Session { public JsonObject user; public string day; }
+
+		readonly Master master;
+		readonly string stateFile;
+		readonly JsonObject state;
+		readonly Dictionary<string, Session> sessions = new Dictionary<string, Session>();
+		readonly Random random = new Random();
+		string sessionOutSeen;
+
+		public Api(string csvDir, string stateFile)
+		{
+			master = new Master(csvDir);
+			this.stateFile = stateFile;
+			state = File.Exists(stateFile) ? JsonNode.Parse(File.ReadAllText(stateFile)).AsObject()
+				: new JsonObject { ["next_id"] = 1, ["users"] = new JsonArray() };
+		}
+
+		JsonArray Users { get { return state["users"].AsArray(); } }
+		JsonObject Find(string key, string value) { return value == "" ? null : Users.OfType<JsonObject>().FirstOrDefault(u => S(u[key]) == value); }
+
+		void Save()
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(stateFile)));
+			File.WriteAllText(stateFile + ".tmp", state.ToJsonString(new JsonSerializerOptions { WriteIndented = true, Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping }));
+			File.Move(stateFile + ".tmp", stateFile, true);
+		}
+
+		// One API call. Maintenance answers result 1 with mainte_info. VELTERO_SERVER_SESSION_OUT, when it
+		// turns on or takes a new value, ends every session given so far, so the next call answers 1001001 and
+		// the client logs in again. A session begun on an earlier server day (see VELTERO_SERVER_DAY_CHANGE)
+		// gets is_himatagi 1, which the client reads as the day change.
+		public JsonObject Call(JSON2Object q)
+		{
+			string mainte = Server.Maintenance();
+			if (mainte != null) return new JsonObject { ["result"] = Mainte, ["mainte_info"] = mainte };
+			string sessionOut = Server.Setting("VELTERO_SERVER_SESSION_OUT");
+			if (sessionOut != null && sessionOut != sessionOutSeen) sessions.Clear();
+			sessionOutSeen = sessionOut;
+			string ope = q.getString("ope");
+			JsonObject reply;
+			if (ope.StartsWith("Login/", StringComparison.Ordinal)) reply = Login(ope, q);
+			else if (!sessions.TryGetValue(q.getString("sess"), out Session s)) return Result(SessionOut);
+			else
+			{
+				reply = Op(ope, q, s.user);
+				if (s.day != Server.Today()) reply["is_himatagi"] = 1;
+			}
+			Save();
+			return reply;
+		}
+
+		static JsonObject Result(int result) { return new JsonObject { ["result"] = result }; }
+
+		JsonObject Login(string ope, JSON2Object q)
+		{
+			JsonObject u;
+			string udid = q.getString("udid");
+			switch (ope)
+			{
+				case "Login/login":	// by udid; an unknown one answers "no user", so the client registers
+					u = Find("_udid", udid);
+					return u == null ? Result(NoUser) : NewSession(u, "user_id", "uid", "tutorial", "user_code");
+				case "Login/Login":	// by uid, from a device with no udid
+					u = Find("_uid", q.getString("uid"));
+					return u == null ? Result(NoUser) : NewSession(u, "user_id", "user_code");
+				case "Login/regist":
+					if (udid == "") return Result(Refused);
+					Detach(udid);
+					u = NewUser(udid);
+					Users.Add(u);
+					return NewSession(u, "user_id", "uid", "user_code");
+				case "Login/move":	// the takeover code and password move that user to this device
+					u = Find("_code", q.getString("code"));
+					if (u == null || udid == "" || S(u["_password"]) == "" || S(u["_password"]) != q.getString("password"))
+						return Result(MoveMistake);
+					Detach(udid);
+					u["_udid"] = udid;
+					u["_password"] = "";
+					return Result(OK);
+			}
+			return Result(Refused);
+		}
+
+		void Detach(string udid) { foreach (JsonObject other in Users.OfType<JsonObject>().Where(o => S(o["_udid"]) == udid)) other["_udid"] = ""; }
+
+		// A login's answer. A user whose name is set is past the tutorial (TutorialStep.END), so a
+		// returning player goes straight to Main; one without a name goes to name entry.
+		JsonObject NewSession(JsonObject u, params string[] keys)
+		{
+			string sess = Guid.NewGuid().ToString("N");
+			sessions[sess] = new Session { user = u, day = Server.Today() };
+			JsonObject r = Result(OK);
+			r["sess"] = sess;
+			foreach (string k in keys)
+				r[k] = k == "uid" ? S(u["_uid"]) : k == "tutorial" ? (S(u["name"]) == "" ? NameEntry : TutorialEnd) : u[k].DeepClone();
+			return r;
+		}
+
+		// A new user from the master data: init.csv (key/value rows, as MInit reads them for the local
+		// tutorial), the default avatars of avatar.csv, the target characters of chara.csv, the kitchens of the
+		// placed interiors (interior.csv kitchen_id, kitchen.csv stock) and card_deck_max decks (utility.csv).
+		JsonObject NewUser(string udid)
+		{
+			int id = (int)L(state["next_id"]);
+			state["next_id"] = id + 1;
+			List<Dictionary<string, string>> init = master.Rows("init");
+			IEnumerable<Dictionary<string, string>> Init(string key) { return init.Where(r => Get(r, "key") == key); }
+			int V(string key) { return Init(key).Select(r => N(r, "value1")).LastOrDefault(); }
+			JsonObject u = new JsonObject
+			{
+				["user_id"] = id, ["user_code"] = (100000000 + id * 7919 % 900000000).ToString(), ["name"] = "", ["sname"] = "", ["profile"] = "",
+				["birthday"] = 0, ["lv"] = Math.Max(1, V("lv")), ["exp"] = V("exp"), ["money"] = V("money"), ["dia"] = V("coin"), ["deck_slot"] = 0,
+				["room"] = new JsonObject
+				{
+					["stage_id"] = V("stage"), ["wall_id"] = V("area_wall"), ["floor_id"] = V("area_floor"), ["door_id"] = V("door"),
+					["size_max"] = V("shop_size_max"), ["size_x"] = V("shop_size_x"), ["size_z"] = V("shop_size_z"), ["kitchen_wall_id"] = V("kitchen_wall_id"),
+					["kitchen_floor_id"] = V("kitchen_floor_id"), ["background_id"] = V("background_id"),
+					["items"] = new JsonArray(Init("interior_set").Select(r => (JsonNode)new JsonObject { ["item_id"] = N(r, "value1"), ["x"] = N(r, "value2"), ["z"] = N(r, "value3"), ["r"] = N(r, "value4") }).ToArray()),
+				},
+				["comment"] = new JsonObject(), ["notify"] = new JsonObject { ["event"] = 1, ["prepare"] = 1 }, ["set_avatar"] = new JsonObject(),
+				["jewel"] = new JsonObject { ["support"] = new JsonArray(), ["client_cnt"] = 0 }, ["_bonus"] = new JsonObject(),
+				["_udid"] = udid, ["_uid"] = Guid.NewGuid().ToString("N"), ["_code"] = "", ["_password"] = "", ["_gift_next"] = 1, ["_bonus_day"] = "", ["_max_client"] = 0,
+			};
+			foreach (string list in "interior kitchen card deck avatar chara food food_mat item client chara_client client_user story collection event card_grow _gift _history _gacha".Split(' '))
+				u[list] = new JsonArray();
+			foreach (string j in Jewels) u["jewel"][j] = 0;
+			// owned interiors: the placed ones and the room's stage, wall, floor and door; a kitchen for each placed kitchen interior
+			List<int> owned = Init("interior_set").Select(r => N(r, "value1")).Concat(new[] { V("stage"), V("area_wall"), V("area_floor"), V("door") }.Where(i => i > 0)).ToList();
+			foreach (IGrouping<int, int> g in owned.GroupBy(i => i)) A(u, "interior").Add(new JsonObject { ["item_id"] = g.Key, ["count"] = g.Count() });
+			foreach (int kitchen in owned.Select(i => N(Row("interior", "interior_id", i), "kitchen_id")).Where(k => k > 0).Distinct())
+				A(u, "kitchen").Add(new JsonObject { ["kitchen_id"] = kitchen, ["max_stock"] = N(Row("kitchen", "kitchen_id", kitchen), "stock"), ["kitchen"] = new JsonArray() });
+			foreach (int card in Init("card").Select(r => N(r, "value1")).Distinct()) A(u, "card").Add(NewCard(card));
+			for (int slot = 0; slot < Math.Max(1, N(master.Utility(), "card_deck_max")); slot++)
+			{
+				JsonObject deck = new JsonObject { ["slot"] = slot, ["name"] = "" };
+				foreach (string[] p in DanceSlots) deck[p[1]] = V("deck_" + p[1]);
+				A(u, "deck").Add(deck);
+			}
+			// avatars: the is_default ones of avatar.csv; worn: init's player_avatar of each type, else the type's first default
+			List<Dictionary<string, string>> defaults = master.Rows("avatar").Where(r => N(r, "is_default") != 0).ToList();
+			List<int> have = defaults.Select(r => N(r, "avatar_id")).ToList();
+			string[] parts = { "", "hair", "face", "top", "bottom", "eye" };	// MAvatar.Type 1..5
+			for (int type = 1; type <= 5; type++)
+			{
+				int avatar = Init("player_avatar").Where(r => N(r, "value1") == type).Select(r => N(r, "value2")).LastOrDefault();
+				if (avatar <= 0) avatar = defaults.Where(r => N(r, "type") == type).Select(r => N(r, "avatar_id")).FirstOrDefault();
+				u["set_avatar"][parts[type]] = avatar;
+				if (avatar > 0) have.Add(avatar);
+			}
+			foreach (int avatar in have.Distinct()) A(u, "avatar").Add(new JsonObject { ["item_id"] = avatar, ["fav"] = 0 });
+			foreach (Dictionary<string, string> c in master.Rows("chara").Where(r => N(r, "is_target") != 0))
+			{
+				Dictionary<string, string> lv = Init("chara").LastOrDefault(r => N(r, "value1") == N(c, "chara_id"));
+				A(u, "chara").Add(new JsonObject { ["chara_id"] = N(c, "chara_id"), ["lv"] = Math.Max(1, N(lv, "value2")), ["exp"] = N(lv, "value3") });
+			}
+			return u;
+		}
+
+		static JsonObject NewCard(int card) { return new JsonObject { ["card_id"] = card, ["over"] = 0, ["skill"] = 1, ["fav"] = 0, ["ev"] = 0 }; }
+
+		JsonObject Op(string ope, JSON2Object q, JsonObject u)
+		{
+			JsonObject r = Result(OK);
+			int id;
+			if (ope.StartsWith("Tutorial/") && q.has("step")) u["_tutorial"] = q.getInt("step");	// the step the tutorial reports, kept
+			switch (ope)
+			{
+				case "Tutorial/setName":
+					if (S(u["name"]) != "") return Result(AlreadyCreate);
+					if (q.getString("name") == "" || q.getString("sname") == "") return Result(CannotCreate);
+					Copy(u, q, "name", "sname", "birthday");
+					return r;
+				case "Player/LoadUser":
+					foreach (KeyValuePair<string, JsonNode> kv in u.Where(kv => !kv.Key.StartsWith("_"))) r[kv.Key] = kv.Value?.DeepClone();
+					return r;
+				case "MyPage/check": r["loginbonus"] = LoginBonus(u); return r;
+				case "Gift/GiftList": r["gift"] = u["_gift"].DeepClone(); return r;
+				case "Gift/giftHistory": r["gift"] = u["_history"].DeepClone(); return r;
+				case "Gift/ReceiveGift": return Receive(u, q.getJSON2Array("receive_ids") ?? new JSON2Array());
+				case "Player/getTakeoverCode":	// issued once, unique among the users
+					while (S(u["_code"]) == "" || Users.Count(o => S(o["_code"]) == S(u["_code"])) > 1)
+						u["_code"] = new string(Enumerable.Range(0, 10).Select(i => "ABCDEFGHJKLMNPQRSTUVWXYZ23456789"[random.Next(32)]).ToArray());
+					r["code"] = S(u["_code"]);
+					return r;
+				case "Player/setMovePassword":
+					if (q.getString("password") == "") return Result(Refused);
+					u["_password"] = q.getString("password");
+					return r;
+				case "Player/setName": case "Player/setSname": case "Player/Profile":
+					string key = ope == "Player/setName" ? "name" : ope == "Player/setSname" ? "sname" : "profile";
+					if (key != "profile" && q.getString(key) == "") return Result(Refused);
+					Copy(u, q, key);
+					return r;
+				case "Player/setComment":
+					foreach (KeyValuePair<string, JSON2Node> kv in q.nodes.Where(kv => kv.Key != "ope" && kv.Key != "sess")) u["comment"][kv.Key] = kv.Value.sVal;
+					return r;
+				case "Player/setNotify": Copy(u["notify"].AsObject(), q, "event", "prepare"); return r;
+				case "Player/ReadStory":
+					JsonObject story = Entry(u, "story", "type", q.getInt("story_type"));
+					id = q.getInt("story_id");
+					if (!A(story, "read").Any(n => L(n) == id)) A(story, "read").Add(id);
+					foreach (JsonNode n in A(story, "new").Where(n => L(n) == id).ToList()) A(story, "new").Remove(n);
+					return r;
+				case "Player/UpdateAvatar": Copy(u["set_avatar"].AsObject(), q, "top", "bottom", "hair", "face", "eye"); return r;
+				case "Player/favAvatar": Fav(u, "avatar", "item_id", q); return r;
+				case "Food/fav": Fav(u, "food", "food_id", q); return r;
+				case "Room/fav": Fav(u, "interior", "item_id", q); return r;
+				case "Card/UpdateDeckSlot": Copy(u, q, "deck_slot"); return r;
+				case "Card/UpdateDeck": case "Tutorial/UpdateDeck":
+					Copy(u, q, "deck_slot");
+					foreach (JsonObject deck in Array(q, "deck").OfType<JsonObject>())
+					{
+						A(u, "deck").Remove(A(u, "deck").FirstOrDefault(o => L(o["slot"]) == L(deck["slot"])));
+						A(u, "deck").Add(deck.DeepClone());
+					}
+					return r;
+				case "Card/ev":
+					if (Card(u, q.getInt("card_id")) == null) return Result(Refused);
+					Copy(Card(u, q.getInt("card_id")), q, "ev");
+					return r;
+				case "Room/UpdateInteriorSet": return SetInterior(u, q);
+				case "Room/UpdateRoom":
+					Copy(u["room"].AsObject(), q, "stage_id", "floor_id", "wall_id", "door_id", "kitchen_wall_id", "kitchen_floor_id", "background_id");
+					return r;
+				case "Room/BuyInterior": case "Room/BuyRoomInterior":	// interior.csv money each
+					id = q.getInt("buy_interior_id");
+					int buy = Math.Max(1, q.getInt("buy_count"));
+					Dictionary<string, string> m = Row("interior", "interior_id", id);
+					if (m == null || L(u["money"]) < (long)N(m, "money") * buy) return Result(Refused);
+					Add(u, "money", -(long)N(m, "money") * buy);
+					Add(Entry(u, "interior", "item_id", id), "count", buy);
+					Copy(u["room"].AsObject(), q, "stage_id", "floor_id", "wall_id", "door_id", "kitchen_wall_id", "kitchen_floor_id", "background_id");
+					return SetInterior(u, q);
+				case "Food/OrderCancel":	// the slots are emptied; new clients come to fill up to the client count
+					List<long> slots = q.has("slots") ? Array(q, "slots").Select(L).ToList() : new List<long> { q.getInt("slot") };
+					foreach (JsonNode o in A(u, "client").Where(o => slots.Contains(L(o["slot"]))).ToList()) A(u, "client").Remove(o);
+					return Orders(u, r);
+				case "Food/GetFoodMaterial":	// finished materials of each kitchen move to the stock
+					foreach (JsonNode get in Array(q, "get_items"))
+					{
+						JsonObject kitchen = Kitchen(u, (int)L(get["kitchen_id"])) ?? new JsonObject();
+						foreach (JsonNode done in A(kitchen, "kitchen").Where(c => L(c["end"]) <= Server.UnixNow()).Take((int)L(get["count"])).ToList())
+						{
+							A(kitchen, "kitchen").Remove(done);
+							Add(Entry(u, "food_mat", "item_id", (int)L(done["item"])), "count", 1);
+						}
+					}
+					return Orders(u, r);
+				case "Food/CreateFoodMaterial":	// food_material.csv money each, ready create_time seconds after the one before, up to max_stock
+					JsonObject k = Kitchen(u, q.getInt("kitchen_id"));
+					if (k == null) return Result(Refused);
+					List<Dictionary<string, string>> mats = Array(q, "items").Select(n => Row("food_material", "food_material_id", (int)L(n))).ToList();
+					long cost = mats.Sum(x => (long)N(x, "money")), end = Math.Max(Server.UnixNow(), A(k, "kitchen").Select(c => L(c["end"])).DefaultIfEmpty(0).Max());
+					if (mats.Contains(null) || L(u["money"]) < cost || A(k, "kitchen").Count + mats.Count > Math.Max(1, L(k["max_stock"]))) return Result(Refused);
+					Add(u, "money", -cost);
+					foreach (Dictionary<string, string> x in mats) A(k, "kitchen").Add(new JsonObject { ["item"] = N(x, "food_material_id"), ["end"] = end += N(x, "create_time") });
+					return r;
+				case "Dance/collect":
+					foreach (string j in Jewels) Add(u["jewel"].AsObject(), j, (q.getJSON2Object("jewel") ?? new JSON2Object()).getInt(j));
+					return r;
+				case "Tutorial/dance": case "Dance/start":
+					JsonObject dance = Dance(u, q.getInt("dance_id"), q.getInt("deck_no"));
+					if (dance == null) return Result(Refused);
+					u["dance"] = dance;
+					if (ope == "Tutorial/dance") foreach (KeyValuePair<string, JsonNode> kv in dance) r[kv.Key] = kv.Value.DeepClone();
+					return r;
+				case "Dance/cancel": u.Remove("dance"); return r;
+				case "Tutorial/gacha":	// the tutorial card the client drew, if tutorial_gacha_drop.csv holds it
+					if (Row("tutorial_gacha_drop", "card_id", q.getInt("card_id")) == null) return Result(Refused);
+					GetCard(u, q.getInt("card_id"));
+					return r;
+				case "Tutorial/step": return r;
+				case "Tutorial/end": u["_tutorial"] = TutorialEnd; return r;
+				case "Gacha/ready": case "Gacha/lot": return Gacha(u, ope, q);
+				case "Gacha/history": r["history"] = u["_gacha"].DeepClone(); return r;
+			}
+			return Result(Refused);
+		}
+
+		// Room/UpdateInteriorSet (also after a purchase): the placed interiors (r of 100 and up in the
+		// kitchen), the client count the shop now seats, and the orders that follow from it.
+		JsonObject SetInterior(JsonObject u, JSON2Object q)
+		{
+			if (q.has("interior_set")) u["room"]["items"] = Field(q, "interior_set");
+			if (q.has("max_client")) u["_max_client"] = q.getInt("max_client");
+			return Orders(u, Result(OK));
+		}
+
+		// Fills the order slots up to the client count: each new order is a food_order.csv row whose lv_min..lv_max
+		// holds the user's level, its client_id (or, for 0, a client.csv client with no character), arriving
+		// client_normal_come_min..max seconds (utility.csv) from now. No other players visit (client_user is empty).
+		JsonObject Orders(JsonObject u, JsonObject r)
+		{
+			JsonArray orders = A(u, "client");
+			int lv = (int)L(u["lv"]);
+			List<Dictionary<string, string>> rows = master.Rows("food_order").Where(o => N(o, "lv_min") <= lv && lv <= N(o, "lv_max")).ToList();
+			List<Dictionary<string, string>> clients = master.Rows("client").Where(c => N(c, "chara_id") <= 0).ToList();
+			Dictionary<string, string> util = master.Utility();
+			double min = F(util, "client_normal_come_min"), max = Math.Max(min, F(util, "client_normal_come_max"));
+			for (int slot = 0; orders.Count < L(u["_max_client"]) && rows.Count > 0 && slot < 1000; slot++)
+			{
+				if (orders.Any(o => L(o["slot"]) == slot)) continue;
+				Dictionary<string, string> row = rows[random.Next(rows.Count)];
+				int client = N(row, "client_id");
+				if (client <= 0 && clients.Count > 0) client = N(clients[random.Next(clients.Count)], "client_id");
+				orders.Add(new JsonObject { ["slot"] = slot, ["order"] = N(row, "order_id"), ["client"] = client, ["user"] = 0,
+					["open"] = Server.UnixNow() + (long)(min + random.NextDouble() * (max - min)) });
+			}
+			r["client"] = orders.DeepClone();
+			r["client_user"] = new JsonArray();
+			return r;
+		}
+
+		// MyPage/check: the first check of a server day gives the next day of each login bonus of
+		// loginbonus_prize.csv (after its last day it starts again at day 1); the day's prizes go to the gift box.
+		JsonArray LoginBonus(JsonObject u)
+		{
+			JsonArray given = new JsonArray();
+			if (S(u["_bonus_day"]) == Server.Today()) return given;
+			u["_bonus_day"] = Server.Today();
+			foreach (IGrouping<int, Dictionary<string, string>> bonus in master.Rows("loginbonus_prize").GroupBy(p => N(p, "loginbonus_id")).OrderBy(g => g.Key))
+			{
+				int day = (int)(L(u["_bonus"][bonus.Key.ToString()]) % Math.Max(1, bonus.Max(p => N(p, "day")))) + 1;
+				u["_bonus"][bonus.Key.ToString()] = day;
+				Dictionary<string, string> p = bonus.LastOrDefault(x => N(x, "day") == day);
+				foreach (string[] prize in Prizes)	// gift type (ConstValue.GIFT_TYPE_*), id column, count column
+					AddGift(u, int.Parse(prize[0]), N(p, prize[1]), prize[2] == "1" ? 1 : N(p, prize[2]));
+				given.Add(new JsonObject { ["loginbonus_id"] = bonus.Key, ["day"] = day });
+			}
+			return given;
+		}
+
+		static readonly string[][] Prizes = { new[] { "1", "", "money" }, new[] { "2", "", "dia" }, new[] { "3", "card_id", "1" }, new[] { "4", "avatar_id", "1" },
+			new[] { "5", "interior_id", "interior_num" }, new[] { "6", "food_id", "food_num" }, new[] { "7", "food_material_id", "food_material_num" }, new[] { "8", "item_id", "item_num" } };
+		// where the counted gift types are kept: interior, food, food material, item
+		static readonly Dictionary<int, string[]> Stocks = new Dictionary<int, string[]> { [5] = new[] { "interior", "item_id" },
+			[6] = new[] { "food", "food_id" }, [7] = new[] { "food_mat", "item_id" }, [8] = new[] { "item", "item_id" } };
+
+		void AddGift(JsonObject u, int type, int item, int num)
+		{
+			if (num <= 0 || (item <= 0 && type > ConstValue.GIFT_TYPE_DIA)) return;
+			int id = (int)L(u["_gift_next"]);
+			u["_gift_next"] = id + 1;
+			A(u, "_gift").Add(new JsonObject { ["id"] = id, ["type"] = type, ["item_id"] = item, ["num"] = num,
+				["comment"] = "ログインボーナス", ["limitdate"] = Server.Time(Server.Now().AddDays(30)) });
+		}
+
+		// Gift/ReceiveGift: each gift still in the box and in date is given (dia also as add_dia, which
+		// the client adds itself) and kept in the history; others are "already" received or "past" their date.
+		JsonObject Receive(JsonObject u, JSON2Array ids)
+		{
+			JsonArray already = new JsonArray(), past = new JsonArray(), receive = new JsonArray();
+			long dia = 0;
+			for (int i = 0; i < ids.size(); i++)
+			{
+				int id = ids.getInt(i);
+				JsonObject g = A(u, "_gift").OfType<JsonObject>().FirstOrDefault(o => L(o["id"]) == id);
+				if (g == null) { already.Add(id); continue; }
+				A(u, "_gift").Remove(g);
+				if (string.CompareOrdinal(S(g["limitdate"]), Server.Time(Server.Now())) < 0) { past.Add(id); continue; }
+				int type = (int)L(g["type"]), item = (int)L(g["item_id"]), num = (int)L(g["num"]);
+				if (type == ConstValue.GIFT_TYPE_MONEY || type == ConstValue.GIFT_TYPE_DIA) Add(u, type == 1 ? "money" : "dia", num);
+				if (type == ConstValue.GIFT_TYPE_DIA) dia += num;
+				if (type == ConstValue.GIFT_TYPE_CARD) GetCard(u, item);
+				if (type == ConstValue.GIFT_TYPE_AVATAR) Entry(u, "avatar", "item_id", item)["fav"] ??= 0;
+				if (Stocks.TryGetValue(type, out string[] stock)) Add(Entry(u, stock[0], stock[1], item), "count", num);
+				g["recved"] = Server.Time(Server.Now());
+				A(u, "_history").Add(g);
+				receive.Add(id);
+			}
+			return new JsonObject { ["result"] = OK, ["already"] = already, ["past"] = past, ["receive"] = receive, ["add_dia"] = dia };
+		}
+
+		// A dance of dance.csv with the deck of slot deck_no: it ends dance_time seconds from now, the next one may
+		// start after exp.csv dance_order_count orders, and it drops drop_count small jewels, each of a kind
+		// drawn by da_rate/vo_rate/rh_rate.
+		JsonObject Dance(JsonObject u, int danceId, int deckNo)
+		{
+			Dictionary<string, string> d = Row("dance", "dance_id", danceId);
+			if (d == null) return null;
+			JsonObject deck = A(u, "deck").OfType<JsonObject>().FirstOrDefault(o => L(o["slot"]) == deckNo) ?? new JsonObject();
+			JsonObject jewel = new JsonObject();
+			foreach (string j in Jewels) jewel[j] = 0;
+			int[] rate = { N(d, "da_rate"), N(d, "vo_rate"), N(d, "rh_rate") };
+			for (int i = 0; i < N(d, "drop_count") && rate.Sum() > 0; i++) Add(jewel, Jewels[Pick(rate) * 3], 1);
+			JsonObject r = new JsonObject
+			{
+				["dance_id"] = danceId, ["end_date"] = Server.Time(Server.Now().AddSeconds(N(d, "dance_time"))),
+				["dance_interval"] = N(Row("exp", "lv", (int)L(u["lv"])), "dance_order_count"), ["jewel"] = jewel,
+			};
+			foreach (string[] p in DanceSlots)
+				r[p[0]] = new JsonObject { ["card_id"] = L(deck[p[1]]), ["over"] = L(Card(u, (int)L(deck[p[1]]))?["over"]) };
+			return r;
+		}
+
+		// Gacha/ready checks the goods (gacha_goods.csv: on sale between start_date and end_date when set, price_mc
+		// dia) and hands out a transaction id; Gacha/lot with that id takes the dia and draws lot_count cards of
+		// the goods' gacha_id from gacha_drop.csv, each by its rate.
+		JsonObject Gacha(JsonObject u, string ope, JSON2Object q)
+		{
+			int goodsId = q.getInt("gacha_goods_id");
+			Dictionary<string, string> goods = Row("gacha_goods", "id", goodsId);
+			string now = Server.Time(Server.Now());
+			if (goods == null || (Get(goods, "start_date") != "" && string.CompareOrdinal(now, Get(goods, "start_date")) < 0)
+				|| (Get(goods, "end_date") != "" && string.CompareOrdinal(now, Get(goods, "end_date")) > 0)) return Result(OutOfSale);
+			List<Dictionary<string, string>> drops = master.Rows("gacha_drop").Where(x => N(x, "gacha_id") == N(goods, "gacha_id") && N(x, "rate") > 0).ToList();
+			if (L(u["dia"]) < N(goods, "price_mc") || drops.Count == 0) return Result(Refused);
+			JsonObject r = Result(OK);
+			if (ope == "Gacha/ready")
+			{
+				string transaction = goodsId + "-" + Guid.NewGuid().ToString("N");
+				u["_transaction"] = transaction;
+				r["transaction_id"] = transaction;
+				return r;
+			}
+			if (S(u["_transaction"]) == "" || S(u["_transaction"]) != q.getString("transaction_id")) return Result(Refused);
+			u["_transaction"] = "";
+			Add(u, "dia", -N(goods, "price_mc"));
+			JsonArray cards = new JsonArray(), history = new JsonArray();
+			for (int i = 0; i < Math.Max(1, N(goods, "lot_count")); i++)
+			{
+				int card = N(drops[Pick(drops.Select(x => N(x, "rate")).ToArray())], "card_id");
+				cards.Add(new JsonObject { ["card_id"] = card, ["is_new"] = GetCard(u, card) ? 1 : 0, ["bild"] = 0, ["item_id"] = 0, ["money"] = 0 });
+				history.Add(new JsonObject { ["card_id"] = card });
+			}
+			A(u, "_gacha").Insert(0, new JsonObject { ["gacha_goods_id"] = goodsId, ["lot_date"] = now, ["drop"] = history });
+			r["drop_cards"] = cards;
+			return r;
+		}
+
+		// ---- helpers ----
+
+		// An index drawn by the weights.
+		int Pick(int[] weights)
+		{
+			int pick = random.Next(weights.Sum()), n = 0;
+			while (pick >= weights[n]) pick -= weights[n++];
+			return n;
+		}
+
+		JsonObject Kitchen(JsonObject u, int kitchen) { return A(u, "kitchen").OfType<JsonObject>().FirstOrDefault(o => L(o["kitchen_id"]) == kitchen); }
+		JsonObject Card(JsonObject u, int card) { return A(u, "card").OfType<JsonObject>().FirstOrDefault(o => L(o["card_id"]) == card); }
+
+		// A card drawn or given: a new one, or one more copy (over) of one already held (UserData.GetCard).
+		bool GetCard(JsonObject u, int card)
+		{
+			JsonObject have = Card(u, card);
+			if (have != null) Add(have, "over", 1);
+			else A(u, "card").Add(NewCard(card));
+			return have == null;
+		}
+
+		static void Fav(JsonObject u, string list, string key, JSON2Object q)
+		{
+			foreach (string side in new[] { "on", "off" })
+				foreach (JsonNode id in Array(q, side))
+					Entry(u, list, key, (int)L(id))["fav"] = side == "on" ? 1 : 0;
+		}
+
+		static JsonArray A(JsonObject o, string key)
+		{
+			if (!(o[key] is JsonArray a)) o[key] = a = new JsonArray();
+			return a;
+		}
+		static JsonObject Entry(JsonObject u, string list, string key, int id)
+		{
+			JsonObject e = A(u, list).OfType<JsonObject>().FirstOrDefault(o => L(o[key]) == id);
+			if (e == null) A(u, list).Add(e = new JsonObject { [key] = id });
+			return e;
+		}
+		static void Add(JsonObject o, string key, long n) { o[key] = L(o[key]) + n; }
+		static long L(JsonNode n) { return n != null && n.GetValueKind() == JsonValueKind.Number ? (long)double.Parse(n.ToJsonString(), CultureInfo.InvariantCulture) : 0; }
+		static string S(JsonNode n) { return n != null && n.GetValueKind() == JsonValueKind.String ? n.GetValue<string>() : ""; }
+
+		// Request fields (JSON2, as the client writes them) as JSON.
+		static JsonNode Field(JSON2Object q, string key) { return q.has(key) ? Conv(q.nodes[key]) : null; }
+		static JsonArray Array(JSON2Object q, string key) { return Field(q, key) as JsonArray ?? new JsonArray(); }
+		static void Copy(JsonObject o, JSON2Object q, params string[] keys) { foreach (string key in keys.Where(q.has)) o[key] = Conv(q.nodes[key]); }
+		static JsonNode Conv(JSON2Node n)
+		{
+			switch (n.type)
+			{
+				case JSONType.JTObject: return new JsonObject(n.oVal.nodes.Select(kv => KeyValuePair.Create(kv.Key, Conv(kv.Value))));
+				case JSONType.JTArray: return new JsonArray(n.aAry.nodes.Select(Conv).ToArray());
+				case JSONType.JTInteger: return JsonValue.Create(long.TryParse(n.sVal, out long l) ? l : 0);
+				case JSONType.JTFloat: return JsonValue.Create(double.TryParse(n.sVal, NumberStyles.Float, CultureInfo.InvariantCulture, out double d) ? d : 0);
+				case JSONType.JTBoolean: return JsonValue.Create(n.sVal == "true" ? 1 : 0);
+				default: return JsonValue.Create(n.sVal);
+			}
+		}
+
+		// ---- helpers over the master rows ----
+
+		Dictionary<string, string> Row(string csv, string key, int id) { return master.Rows(csv).FirstOrDefault(r => N(r, key) == id); }
+		static string Get(Dictionary<string, string> r, string key) { return r != null && r.TryGetValue(key, out string v) ? v.Trim() : ""; }
+		static int N(Dictionary<string, string> r, string key) { return int.TryParse(Get(r, key), out int v) ? v : 0; }
+		static double F(Dictionary<string, string> r, string key) { return double.TryParse(Get(r, key), NumberStyles.Float, CultureInfo.InvariantCulture, out double v) ? v : 0; }
+	}
+
+	// The master CSVs as the client reads them (CsvLeader: a header line, plain commas, "//" comment
+	// rows), read at each use so that new data takes effect at once.
+	public class Master
+	{
+		readonly string dir;
+		public Master(string dir) { this.dir = dir; }
+
+		List<string[]> Lines(string name)
+		{
+			string path = Path.Combine(dir, name + ".csv");
+			if (!File.Exists(path)) return new List<string[]> { new string[0] };
+			return File.ReadAllText(path).Replace("\r", "").Split('\n')
+				.Where((line, i) => i == 0 || (line != "" && !line.StartsWith("//"))).Select(line => line.Split(',')).ToList();
+		}
+
+		public List<Dictionary<string, string>> Rows(string name)
+		{
+			List<string[]> lines = Lines(name);
+			return lines.Skip(1).Select(f => Enumerable.Range(0, Math.Min(f.Length, lines[0].Length))
+				.GroupBy(i => lines[0][i]).ToDictionary(g => g.Key, g => f[g.Last()])).ToList();
+		}
+
+		// utility.csv: key,value rows under a header line (MUtility).
+		public Dictionary<string, string> Utility()
+		{
+			Dictionary<string, string> values = new Dictionary<string, string>();
+			foreach (string[] f in Lines("utility").Skip(1).Where(f => f.Length >= 2 && f[0] != "")) values[f[0]] = f[1];
+			return values;
+		}
+	}
+}
