@@ -21,7 +21,7 @@ RESOURCES = os.path.join(DATA, "..", "src", "Resources", "UIO")
 CDN = os.path.join(DATA, "game_resources")
 
 RESOURCE_ARCHIVES = ["title", "loading", "dialog", "maintenance", "notice"]
-THEME_ARCHIVES = ["top_ui", "storehouse", "menu"]
+THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script"]
 
 PLACEHOLDERS = {
     # Init, always: the shared bundles (common_anim is read without a null check, MaterialData.LoadCharaCommonAnimCtrl).
@@ -52,6 +52,14 @@ PLACEHOLDERS = {
     # Init, per interior.csv row (model_id = interior_id): the icon and the model bundle.
     "interior_icon/interior_1.png": "png",
     "AssetBundlesAnd/interior/interior_1": "bundle",
+    # Init, while the tutorial runs: the header images of the tutorial gacha (gacha id 0).
+    "gacha_header/gacha_0_bg.png": "png",
+    "gacha_header/gacha_0_chara_1.png": "png",
+    "gacha_header/gacha_0_chara_2.png": "png",
+    "gacha_header/gacha_0_chara_3.png": "png",
+    "gacha_header/gacha_0_ef.png": "png",
+    "gacha_header/gacha_0_logo.png": "png",
+    "gacha_header/gacha_0_SR.png": "png",
 }
 
 

@@ -52,16 +52,18 @@ namespace GameServer
 
 		// One API call. Maintenance answers result 1 with mainte_info. VELTERO_SERVER_SESSION_OUT, when it
 		// turns on or takes a new value, ends every session given so far, so the next call answers 1001001 and
-		// the client logs in again. A session begun on an earlier server day (see VELTERO_SERVER_DAY_CHANGE)
-		// gets is_himatagi 1, which the client reads as the day change.
+		// the client logs in again; set to an operation ("Gift/GiftList"), it ends them when that operation is
+		// called. A session begun on an earlier server day (see VELTERO_SERVER_DAY_CHANGE) gets is_himatagi 1,
+		// which the client reads as the day change.
 		public JsonObject Call(JSON2Object q)
 		{
 			string mainte = Server.Maintenance();
 			if (mainte != null) return new JsonObject { ["result"] = Mainte, ["mainte_info"] = mainte };
-			string sessionOut = Server.Setting("VELTERO_SERVER_SESSION_OUT");
-			if (sessionOut != null && sessionOut != sessionOutSeen) sessions.Clear();
-			sessionOutSeen = sessionOut;
 			string ope = q.getString("ope");
+			string sessionOut = Server.Setting("VELTERO_SERVER_SESSION_OUT");
+			if (sessionOut != null && (sessionOut.Contains('/') ? sessionOut == ope : sessionOut != sessionOutSeen)) sessions.Clear();
+			sessionOutSeen = sessionOut;
+			if (Server.Setting("VELTERO_SERVER_DAY_CHANGE") == ope) Server.DaysPassed = 1;
 			JsonObject reply;
 			if (ope.StartsWith("Login/", StringComparison.Ordinal)) reply = Login(ope, q);
 			else if (!sessions.TryGetValue(q.getString("sess"), out Session s)) return Result(SessionOut);

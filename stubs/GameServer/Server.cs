@@ -50,6 +50,7 @@ namespace GameServer
 
 		public Server Start()
 		{
+			DaysPassed = 0;
 			listener.Start();
 			thread = new Thread(() =>
 			{
@@ -86,11 +87,13 @@ namespace GameServer
 			return v == null ? null : Flag(v) ? "ただいまメンテナンス中です|しばらくお待ちください" : v;
 		}
 
-		// VELTERO_SERVER_DAY_CHANGE: the server clock runs this many days ahead ("1"/"true": one).
+		// VELTERO_SERVER_DAY_CHANGE: the server clock runs this many days ahead ("1"/"true": one); set to an
+		// operation ("Gift/GiftList"), it runs one day ahead from that operation's call on.
+		internal static int DaysPassed;
 		internal static DateTime Now()
 		{
 			string v = Setting("VELTERO_SERVER_DAY_CHANGE");
-			int days = v == null ? 0 : int.TryParse(v, out int d) ? d : 1;
+			int days = v == null ? 0 : v.Contains('/') ? DaysPassed : int.TryParse(v, out int d) ? d : 1;
 			return DateTime.UtcNow.AddDays(days);
 		}
 		internal static long UnixNow() { return new DateTimeOffset(Now()).ToUnixTimeSeconds(); }

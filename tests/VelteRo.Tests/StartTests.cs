@@ -1,0 +1,174 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using GameServer;
+using jp_co_norterix_data;
+using UnityEngine;
+using VelteRo;
+using Xunit;
+
+namespace VelteRo.Tests
+{
+	/// <summary>The game's start, played from Root as the player plays it, against the server stand-in on a free loopback port.</summary>
+	public class StartTests : IDisposable
+	{
+		const string TitleUI = "Title/UICanvas/RectMask/UIO_Title/";
+		const string Tutorial = "Title/UICanvas/RectMask/UIO_Tutorial_Dialog/";
+		const string TitleDialog = "Title/UICanvas/RectMask/UIO_Dialog/";
+		const string Ok = "click SimpleDialog(Clone)/UICanvas/RectMask/UIO_Dialog/btn_ok";
+		static readonly string[] Settings = { "VELTERO_SERVER_MAINTENANCE", "VELTERO_SERVER_NEWER_VERSION", "VELTERO_SERVER_SESSION_OUT", "VELTERO_SERVER_DAY_CHANGE" };
+		readonly string dir = Directory.CreateTempSubdirectory ("velte-start").FullName;
+		readonly Server server;
+
+		public StartTests ()
+		{
+			string data = AppContext.BaseDirectory;
+			while (!File.Exists (Path.Combine (data, "VelteRo.sln"))) data = Path.GetDirectoryName (data);
+			server = new Server (0, Path.Combine (data, "data"), Path.Combine (dir, "server-state.json")) { Log = new StringWriter () }.Start ();
+		}
+		public void Dispose ()
+		{
+			server.Stop ();
+			foreach (string s in Settings) Environment.SetEnvironmentVariable (s, null);
+			Directory.Delete (dir, true);
+		}
+
+		/// <summary>Runs the player at a scene on the run folder, as a user starts it, with the script's lines; gives what it printed.</summary>
+		string Play (string scene, params string[] script) { return Play (true, scene, script); }
+		string Play (bool clean, string scene, params string[] script)
+		{
+			File.WriteAllLines (Path.Combine (dir, "script"), script);
+			ProcessStartInfo start = new ProcessStartInfo ("dotnet") { RedirectStandardOutput = true, UseShellExecute = false };
+			foreach (string a in new[] { Path.Combine (AppContext.BaseDirectory, "Player.dll"), scene, Path.Combine (dir, "script") }) start.ArgumentList.Add (a);
+			start.Environment ["VELTERO_RUN_DIR"] = dir;
+			start.Environment ["VELTERO_SERVER"] = server.Url;
+			using (Process p = Process.Start (start)) {
+				string output = p.StandardOutput.ReadToEnd ();
+				p.WaitForExit ();
+				Assert.True (p.ExitCode == 0, output);
+				if (clean) Assert.DoesNotContain ("Exception", output);
+				return output;
+			}
+		}
+		/// <summary>The script's lines after the title screen has come up: the start, then the given lines.</summary>
+		static string[] Title (params string[] then) { return new[] { "frames 200" }.Concat (then).ToArray (); }
+		const string Start = "click " + TitleUI + "box00000";
+		static readonly string[] ToMain = { Start, "frames 1500", "dump Main/Camera" };
+
+		/// <summary>One API call as the client makes it (XOR-ed JSON), for setting up the server's users.</summary>
+		JSON2Object Api (string json)
+		{
+			byte[] key = Encoding.UTF8.GetBytes ("ENCODE_KEY_PLACEHOLDER");
+			byte[] body = Encoding.UTF8.GetBytes (json);
+			for (int i = 0; i < body.Length; i++) body [i] ^= key [i % key.Length];
+			byte[] reply = new HttpClient ().PostAsync (server.Url + "100/if/ms_if.php", new ByteArrayContent (body)).Result.Content.ReadAsByteArrayAsync ().Result;
+			for (int i = 0; i < reply.Length; i++) reply [i] ^= key [i % key.Length];
+			return JSON2Parser.parseObject (Encoding.UTF8.GetString (reply));
+		}
+		/// <summary>A user made on the server as the client makes one, named; gives the registration's reply (sess, user_code).</summary>
+		JSON2Object Register (string udid, string name)
+		{
+			JSON2Object user = Api ("{\"ope\":\"Login/regist\",\"sess\":\"\",\"udid\":\"" + udid + "\"}");
+			Api ("{\"ope\":\"Tutorial/setName\",\"sess\":\"" + user.getString ("sess") + "\",\"name\":\"" + name + "\",\"sname\":\"ゆり\",\"birthday\":412,\"step\":100}");
+			return user;
+		}
+		void ThisDevice (string udid) { File.WriteAllText (Path.Combine (dir, "android_id"), udid); }
+
+		[Fact]
+		public void NewPlayerEntersNamesAndReachesMain ()
+		{
+			string output = Play ("Root", Title (Start, "frames 60", "click " + Tutorial + "btn_ctl_yes", "frames 30", "click " + Tutorial + "btn_ctl_ok",
+				"until 空欄となっている箇所があります。 60", Ok, "frames 30",
+				"click " + Tutorial + "btn_ctl_edit_01", "type " + Tutorial + "win00001 みさき", "click " + Tutorial + "btn_ctl_edit_02", "type " + Tutorial + "win00002 ゆり",
+				"click " + Tutorial + "btn_ctl_edit_03", "type " + Tutorial + "win00003 4", "click " + Tutorial + "btn_ctl_edit_04", "type " + Tutorial + "win00004 12",
+				"click " + Tutorial + "btn_ctl_ok", "until 今日からゆりがこの店をまかされる。 3000", "dump Main/Camera"));
+			Assert.Contains ("Main/Camera/MainCamera", output);
+			string state = File.ReadAllText (Path.Combine (dir, "server-state.json"));
+			Assert.Matches ("\"name\": *\"みさき\"", state);
+			Assert.Matches ("\"sname\": *\"ゆり\"", state);
+		}
+
+		[Fact]
+		public void ReturningPlayerLogsInByUdidAndReachesMainWithoutNameEntry ()
+		{
+			ThisDevice ("device-a");
+			Register ("device-a", "はるか");
+			int before = server.Log.ToString ().Length;
+			string output = Play ("Root", Title (ToMain));
+			Assert.Contains ("Main/Camera/MainCamera", output);
+			Assert.Contains ("API Player/LoadUser -> result 0", server.Log.ToString ().Substring (before));
+			Assert.DoesNotContain ("Tutorial/setName", server.Log.ToString ().Substring (before));
+		}
+
+		[Fact]
+		public void AccountTransferMovesTheUserAndAWrongCodeIsRefused ()
+		{
+			string sess = Register ("old-device", "あおい").getString ("sess");
+			string code = Api ("{\"ope\":\"Player/getTakeoverCode\",\"sess\":\"" + sess + "\"}").getString ("code");
+			Api ("{\"ope\":\"Player/setMovePassword\",\"sess\":\"" + sess + "\",\"password\":\"pw12\"}");
+			ThisDevice ("new-device");
+			string[] Transfer (string typed, string shown) {
+				return new[] { "click " + TitleUI + "btn_inheriting", "frames 10", "click " + TitleDialog + "btn_ctl_edit_01", "type " + TitleDialog + "win00002 " + typed,
+					"click " + TitleDialog + "btn_ctl_edit_02", "type " + TitleDialog + "win00003 pw12", "click " + TitleDialog + "btn_ctl_yes", "until " + shown + " 300", Ok, "frames 10" };
+			}
+			Play ("Root", Title (Transfer ("WRONG", "引継ぎコードとパスワードが一致しませんでした。").Concat (new[] { "click " + TitleDialog + "bt_leftclose", "frames 10" })
+				.Concat (Transfer (code, "データの引き継ぎが完了しました。")).ToArray ()));
+			Assert.Equal (0, Api ("{\"ope\":\"Login/login\",\"sess\":\"\",\"udid\":\"new-device\"}").getInt ("result", -1));
+			Assert.Equal (1100101, Api ("{\"ope\":\"Login/login\",\"sess\":\"\",\"udid\":\"old-device\"}").getInt ("result", -1));
+		}
+
+		[Fact]
+		public void ClearCacheEmptiesTheCacheAndTheNextStartDownloadsAgain ()
+		{
+			ThisDevice ("device-c");
+			Register ("device-c", "ななみ");
+			Play ("Root", Title (ToMain));
+			int downloads = server.Log.ToString ().Split ("game_resources").Length;
+			Play ("Root", Title ("click " + TitleUI + "btn_cache", "frames 10", "click " + TitleDialog + "btn_ctl_yes", "until キャッシュデータのクリアが完了しました。 300"));
+			Assert.False (Directory.Exists (Path.Combine (dir, "cache")) && Directory.EnumerateFiles (Path.Combine (dir, "cache"), "*", SearchOption.AllDirectories).Any ());
+			Assert.Contains ("Main/Camera/MainCamera", Play ("Root", Title (ToMain)));
+			Assert.Equal (2 * downloads - 1, server.Log.ToString ().Split ("game_resources").Length);
+		}
+
+		[Fact]
+		public void ContactOpensTheContactPageWithTheUserCode ()
+		{
+			ThisDevice ("device-d");
+			string code = Register ("device-d", "りん").getString ("user_code");
+			string output = Play ("Root", Title ("click " + TitleUI + "btn_contact", "frames 30"));
+			Assert.Matches ("WebViewObject.LoadURL: " + server.Url + ".*" + code + "\\r?\\n", output);
+		}
+
+		/// <summary>Maintenance and a newer version stop the title's login; a session-out and a day change end Main. The game logs
+		/// exceptions of its own while it leaves Main (MainField's LateDrive after Release), so those runs are not checked for them.</summary>
+		[Theory]
+		[InlineData ("VELTERO_SERVER_MAINTENANCE", "1", "ただいまメンテナンス中です", "click MaintenanceDialog(Clone)/UICanvas/RectMask/UIO_Dialog/btn_ctl_title")]
+		[InlineData ("VELTERO_SERVER_NEWER_VERSION", "1", "新しいバージョンがあります", "click MaintenanceDialog(Clone)/UICanvas/RectMask/UIO_Dialog/bt_leftclose")]
+		[InlineData ("VELTERO_SERVER_SESSION_OUT", "Gift/GiftList", "サーバーとの通信が切れたため", Ok)]
+		[InlineData ("VELTERO_SERVER_DAY_CHANGE", "Gift/GiftList", "日付が変わりました", Ok)]
+		public void ServerSettingsShowTheirDialogAndReturnToTitle (string setting, string value, string shown, string close)
+		{
+			ThisDevice ("device-e");
+			Register ("device-e", "さくら");
+			Environment.SetEnvironmentVariable (setting, value);
+			bool inMain = value.Contains ('/');
+			string output = Play (!inMain, "Root", Title (inMain ? Start : "frames 1", "until " + shown + " 1800", "frames 30", close, "frames 300", "dump"));
+			Assert.Contains (inMain ? "\nTitle [" : "\nMaintenanceDialog(Clone) [", output);
+			Assert.DoesNotContain ("\nMain [", output);
+		}
+
+		[Fact]
+		public void SelectUserKeepsTheChosenUserAcrossSavesAndGoesToTitle ()
+		{
+			const string number = "SelectUser/Canvas/SelectUser/Window/Number/";
+			string output = Play ("SelectUser", "send SelectUser onUserNumberPlus 41", "send SelectUser onStart", "frames 5", "dump Title/UICanvas");
+			Assert.Contains ("Title/UICanvas", output);
+			output = Play ("SelectUser", "dump " + number + "10", "send SelectUser onUserNumberPlus 100", "send SelectUser onStart", "frames 5");
+			Assert.Contains ("text=\"4\"", output);
+			Assert.Contains ("text=\"1\"", Play ("SelectUser", "dump " + number + "100"));
+		}
+	}
+}
