@@ -27,7 +27,6 @@ namespace UnityEngine
 		public float farClipPlane { get; set; } = 1000;
 		public Color backgroundColor { get; set; }
 		public CameraClearFlags clearFlags { get; set; }
-		public RenderTexture targetTexture { get; set; }
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
 		public int pixelWidth { get { return Screen.width; } }
 		public int pixelHeight { get { return Screen.height; } }
@@ -49,8 +48,6 @@ namespace UnityEngine
 		public Vector3 ViewportToScreenPoint(Vector3 p) { return new Vector3(p.x * Screen.width, p.y * Screen.height, p.z); }
 		public Ray ScreenPointToRay(Vector3 p) { return new Ray(ScreenToWorldPoint(new Vector3(p.x, p.y, 0)), transform.rotation * Vector3.forward); }
 	}
-	public class Light : Behaviour { public Color color { get; set; } = Color.white; public float intensity { get; set; } = 1; }
-	public class AudioListener : Behaviour { public static float volume { get; set; } = 1; }
 
 	public class Renderer : Component
 	{
@@ -72,8 +69,6 @@ namespace UnityEngine
 		public Color color { get; set; } = Color.white;
 		public bool flipX { get; set; }
 	}
-	public class LineRenderer : Renderer { }
-	public class MeshFilter : Component { }
 	public class TextMesh : Component
 	{
 		public string text { get; set; } = "";
@@ -139,12 +134,6 @@ namespace UnityEngine
 		public void Rebind() { }
 		public void Update(float deltaTime) { }
 	}
-	public class Animation : Behaviour
-	{
-		public bool Play() { return true; }
-		public bool Play(string name) { return true; }
-		public bool isPlaying { get { return false; } }
-	}
 
 	public class AudioSource : Behaviour
 	{
@@ -169,14 +158,12 @@ namespace UnityEngine
 		public bool isTrigger { get; set; }
 	}
 	public class BoxCollider : Collider { public Vector3 center { get; set; } public Vector3 size { get; set; } = Vector3.one; }
-	public class SphereCollider : Collider { public Vector3 center { get; set; } public float radius { get; set; } = 0.5f; }
 	public class CapsuleCollider : Collider
 	{
 		public Vector3 center { get; set; }
 		public float radius { get; set; } = 0.5f;
 		public float height { get; set; } = 2;
 	}
-	public class MeshCollider : Collider { }
 	[Flags]
 	public enum RigidbodyConstraints
 	{

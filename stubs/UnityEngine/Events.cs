@@ -14,10 +14,6 @@ namespace UnityEngine.Events
 		protected readonly List<Delegate> listeners = new List<Delegate>();
 		public void RemoveAllListeners() { listeners.Clear(); }
 		public int GetPersistentEventCount() { return 0; }
-		protected void Call(params object[] args)
-		{
-			foreach (Delegate d in listeners.ToArray()) d.DynamicInvoke(args);
-		}
 	}
 	[Serializable]
 	public class UnityEvent : UnityEventBase

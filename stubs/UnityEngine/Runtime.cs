@@ -130,7 +130,6 @@ namespace UnityEngine
 		public static int sleepTimeout { get; set; }
 		public static bool fullScreen { get; set; }
 	}
-	public static class SleepTimeout { public const int NeverSleep = -1; public const int SystemSetting = -2; }
 
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 	public struct Touch
@@ -141,7 +140,6 @@ namespace UnityEngine
 		public TouchPhase phase { get; set; }
 		public int tapCount { get; set; }
 	}
-	public enum KeyCode { None = 0, Escape = 27, Space = 32 }
 
 	/// <summary>Screen input, set by the player one frame at a time.</summary>
 	public static class Input
@@ -157,8 +155,6 @@ namespace UnityEngine
 		public static bool GetMouseButton(int button) { return button == 0 && current.HasValue && current.Value.phase != TouchPhase.Ended; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && current.HasValue && current.Value.phase == TouchPhase.Began; }
 		public static bool GetMouseButtonUp(int button) { return button == 0 && current.HasValue && current.Value.phase == TouchPhase.Ended; }
-		public static bool GetKeyDown(KeyCode key) { return false; }
-		public static bool GetKey(KeyCode key) { return false; }
 		public static float GetAxis(string axis) { return 0; }
 
 		/// <summary>Plans a finger's path: down at the first point, moving through the rest, up at the last.</summary>
@@ -263,10 +259,6 @@ namespace UnityEngine
 	{
 		public UnityException(string message) : base(message) { }
 	}
-	public class AndroidJavaProxy
-	{
-		public AndroidJavaProxy(string javaInterface) { }
-	}
 
 	public class Texture : Object
 	{
@@ -334,11 +326,6 @@ namespace UnityEngine
 			s.Write(Be((int)~crc), 0, 4);
 		}
 	}
-	public class RenderTexture : Texture
-	{
-		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
-		public static RenderTexture active { get; set; }
-	}
 	public class Sprite : Object
 	{
 		public Texture2D texture { get; private set; } = new Texture2D();
@@ -389,15 +376,8 @@ namespace UnityEngine.Rendering
 
 namespace UnityEngine.SceneManagement
 {
-	public struct Scene
-	{
-		public string name { get; internal set; }
-	}
-	public enum LoadSceneMode { Single, Additive }
 	public static class SceneManager
 	{
 		public static void LoadScene(string name) { Engine.LoadScene(name, false); }
-		public static void LoadScene(string name, LoadSceneMode mode) { Engine.LoadScene(name, mode == LoadSceneMode.Additive); }
-		public static Scene GetActiveScene() { return new Scene { name = Application.loadedLevelName }; }
 	}
 }

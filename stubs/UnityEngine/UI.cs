@@ -20,13 +20,6 @@ namespace UnityEngine
 		public float scaleFactor { get; set; } = 1;
 		public static void ForceUpdateCanvases() { }
 	}
-	public class CanvasGroup : Behaviour
-	{
-		public float alpha { get; set; } = 1;
-		public bool interactable { get; set; } = true;
-		public bool blocksRaycasts { get; set; } = true;
-	}
-	public class CanvasRenderer : Component { }
 	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 	public enum HorizontalWrapMode { Wrap, Overflow }
 	public enum VerticalWrapMode { Truncate, Overflow }
@@ -164,7 +157,6 @@ namespace UnityEngine.UI
 		[Serializable] public class ToggleEvent : UnityEvent<bool> { }
 		bool isOn_;
 		public ToggleEvent onValueChanged { get; set; } = new ToggleEvent();
-		public ToggleGroup group { get; set; }
 		public Graphic graphic { get; set; }
 		public bool isOn
 		{
@@ -173,7 +165,6 @@ namespace UnityEngine.UI
 			{
 				if (isOn_ == value) return;
 				isOn_ = value;
-				if (value && group != null) group.NotifyToggleOn(this);
 				onValueChanged.Invoke(value);
 			}
 		}
@@ -181,17 +172,6 @@ namespace UnityEngine.UI
 		{
 			if (IsActive() && IsInteractable()) isOn = !isOn_;
 		}
-	}
-	public class ToggleGroup : UIBehaviour
-	{
-		readonly List<Toggle> toggles = new List<Toggle>();
-		public bool allowSwitchOff { get; set; }
-		internal void NotifyToggleOn(Toggle t)
-		{
-			foreach (Toggle o in toggles.ToArray()) if (o != t) o.isOn = false;
-			if (!toggles.Contains(t)) toggles.Add(t);
-		}
-		public void RegisterToggle(Toggle t) { if (!toggles.Contains(t)) toggles.Add(t); }
 	}
 	public class InputField : Selectable
 	{
@@ -209,7 +189,6 @@ namespace UnityEngine.UI
 		public ContentType contentType { get; set; }
 		public InputType inputType { get; set; }
 		public LineType lineType { get; set; }
-		public TouchScreenKeyboardType keyboardType { get; set; }
 		public Graphic placeholder { get; set; }
 		public Text textComponent { get; set; }
 		public bool isFocused { get; private set; }
@@ -264,15 +243,6 @@ namespace UnityEngine.UI
 		public float value { get { return value_; } set { value_ = Mathf.Clamp01(value); onValueChanged.Invoke(value_); } }
 		public float size { get; set; }
 		public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
-	}
-	public class Slider : Selectable
-	{
-		[Serializable] public class SliderEvent : UnityEvent<float> { }
-		float value_;
-		public float minValue { get; set; }
-		public float maxValue { get; set; } = 1;
-		public float value { get { return value_; } set { float v = Mathf.Clamp(value, minValue, maxValue); if (v == value_) return; value_ = v; onValueChanged.Invoke(v); } }
-		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 	}
 	public class ScrollRect : UIBehaviour, IBeginDragHandler, IDragHandler, IEndDragHandler
 	{
@@ -349,11 +319,6 @@ namespace UnityEngine.UI
 	}
 	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
-	public class GridLayoutGroup : LayoutGroup
-	{
-		public Vector2 cellSize { get; set; } = new Vector2(100, 100);
-		public Vector2 spacing { get; set; }
-	}
 	public class ContentSizeFitter : UIBehaviour
 	{
 		public enum FitMode { Unconstrained, MinSize, PreferredSize }
@@ -369,16 +334,6 @@ namespace UnityEngine.UI
 		public int top { get; set; }
 		public int bottom { get; set; }
 	}
-	public static class LayoutRebuilder
-	{
-		public static void ForceRebuildLayoutImmediate(RectTransform layoutRoot) { }
-		public static void MarkLayoutForRebuild(RectTransform rect) { }
-	}
-}
-
-namespace UnityEngine
-{
-	public enum TouchScreenKeyboardType { Default, ASCIICapable, NumbersAndPunctuation, URL, NumberPad, PhonePad, NamePhonePad, EmailAddress }
 }
 
 namespace UnityEngine.UI
