@@ -21,7 +21,7 @@ RESOURCES = os.path.join(DATA, "..", "src", "Resources", "UIO")
 CDN = os.path.join(DATA, "game_resources")
 
 RESOURCE_ARCHIVES = ["title", "loading", "dialog", "maintenance", "notice"]
-THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script"]
+THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior"]
 
 PLACEHOLDERS = {
     # Init, always: the shared bundles (common_anim is read without a null check, MaterialData.LoadCharaCommonAnimCtrl).
@@ -36,6 +36,8 @@ PLACEHOLDERS = {
     "emote/emote_1.zip": "zip",
     "emote/emote_2.zip": "zip",
     "emote/emote_3.zip": "zip",
+    "chara_small/chara_small_10.png": "png",
+    "emote/emote_10.zip": "zip",
     # Init, per avatar.csv row (the five default parts of the new player): the icon and the model bundle.
     "avatar_icon/avatar_1.png": "png",
     "AssetBundlesAnd/avatar/avatar_1": "bundle",
@@ -52,6 +54,24 @@ PLACEHOLDERS = {
     # Init, per interior.csv row (model_id = interior_id): the icon and the model bundle.
     "interior_icon/interior_1.png": "png",
     "AssetBundlesAnd/interior/interior_1": "bundle",
+    "interior_icon/interior_2.png": "png",
+    "AssetBundlesAnd/interior/interior_2": "bundle",
+    "interior_icon/interior_3.png": "png",
+    "AssetBundlesAnd/interior/interior_3": "bundle",
+    # Init, per chara_model.csv row: the body, hair and face bundles (every row shares ids 1).
+    "AssetBundlesAnd/chara_body/chara_body_1": "bundle",
+    "AssetBundlesAnd/chara_hair/chara_hair_1": "bundle",
+    "AssetBundlesAnd/chara_face/chara_face_1": "bundle",
+    # Init, per food.csv row: the icon; per food_material.csv row: the icons before and after cooking.
+    "food_icon/food_2001.png": "png",
+    "food_before_icon/before_5011.png": "png",
+    "food_after_icon/after_5011.png": "png",
+    "food_before_icon/before_13007.png": "png",
+    "food_after_icon/after_13007.png": "png",
+    # Init, per client.csv row: the wait icon; per kitchen.csv row: the icon.
+    "client_wait_icon/client_wait_icon_1.png": "png",
+    "client_wait_icon/client_wait_icon_70000.png": "png",
+    "kitchen_icon/kitchen_icon_1.png": "png",
     # Init, while the tutorial runs: the header images of the tutorial gacha (gacha id 0).
     "gacha_header/gacha_0_bg.png": "png",
     "gacha_header/gacha_0_chara_1.png": "png",

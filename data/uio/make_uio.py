@@ -17,7 +17,9 @@ Each SPOT is an object; only "name" is required:
                             anim_attr, height_rate], ...] (scales and alpha per mille)
   also "attr", "anim_attr", "group_attr", "align", "loop", "tag_id", "last_id", "speed",
   "line" (text line advance), "sample" and "chip" [x, y, w, h] (dummy)
-A spec of the form {"layouts": {"title_top.uio": LAYOUT, ...}} makes one zip holding them all.
+A spec of the form {"layouts": {"title_top.uio": LAYOUT, ...}} makes one zip holding them all; its
+optional "textures": ["order_0.tga", ...] adds each name as a 1x1 white uncompressed 32-bit TGA (the
+theme's texture sheets, which UIO image chips and scroll bars index by chip id).
 
 Run (Python 3, standard library only):
   python3 make_uio.py spec.json out.uio            one layout (a zip when the spec has "layouts")
@@ -142,6 +144,11 @@ def make_uio(layout):
     return head + i32(size) + table + body
 
 
+def tga_1x1():
+    # Uncompressed true-colour (type 2), 1x1, 32 bits per pixel, one white BGRA pixel.
+    return bytes([0, 0, 2, 0, 0, 0, 0, 0, 0, 0, 0, 0, 1, 0, 1, 0, 32, 8]) + b"\xff\xff\xff\xff"
+
+
 def write_zip(path, entries):
     # Plain deflated entries with sizes in the local headers, as Utils.Zip.Load reads them.
     with zipfile.ZipFile(path, "w") as z:
@@ -162,7 +169,8 @@ def main(args):
         with open(args[0], encoding="utf-8") as f:
             spec = json.load(f)
         if "layouts" in spec:
-            write_zip(args[1], [(n, make_uio(l)) for n, l in spec["layouts"].items()])
+            write_zip(args[1], [(n, make_uio(l)) for n, l in spec["layouts"].items()]
+                      + [(n, tga_1x1()) for n in spec.get("textures", [])])
         else:
             with open(args[1], "wb") as f:
                 f.write(make_uio(spec))

@@ -10,7 +10,7 @@ namespace UnityEngine
 	public class Object
 	{
 		internal bool destroyed;
-		string name_;
+		string name_ = "";
 		public virtual string name { get { return name_; } set { name_ = value; } }
 
 		static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
