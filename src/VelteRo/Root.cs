@@ -64,9 +64,11 @@ namespace VelteRo
 			// 効果音関連
 			GameObject soundObj = Util.InstantiateGameObject( soundPrefab );
 			soundObj.transform.SetParent( transform, false );
-			// The prefab carries the sound and material managers that Sound.Get and MaterialData.Get return.
+			// The prefab carries the sound and material managers that Sound.Get and MaterialData.Get return;
+			// the root carries Util, whose Awake readies its number filter and frame count.
 			soundObj.GetComponent<Sound>();
 			soundObj.GetComponent<MaterialData>();
+			GetComponent<Util>();
 
 			// Without this, loading the next scene in Start would destroy the root, the sound
 			// object and the swipe effect.
