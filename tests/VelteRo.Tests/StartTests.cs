@@ -97,7 +97,8 @@ namespace VelteRo.Tests
 			ThisDevice ("device-a");
 			Register ("device-a", "はるか");
 			int before = server.Log.ToString ().Length;
-			string output = Play ("Root", Title (ToMain));
+			string output = Play ("Root", Title (ToMain.Concat (new[] { "click Main/UICanvas/RectMask/UIO_UI/bt_menu", "frames 30",
+				"click Main/UICanvas/RectMask/UIO_menu/btn_mypage", "until はるか 600", "until ゆり 1" }).ToArray ()));
 			Assert.Contains ("Main/Camera/MainCamera", output);
 			Assert.Contains ("API Player/LoadUser -> result 0", server.Log.ToString ().Substring (before));
 			Assert.DoesNotContain ("Tutorial/setName", server.Log.ToString ().Substring (before));
