@@ -13,9 +13,9 @@ namespace GameServer
 	{
 		// Result codes the client knows (SvrConnect).
 		public const int OK = 0, Mainte = 1, SessionOut = 1001001, NoUser = 1100101, MoveMistake = 1100301,
-			CannotCreate = 1100201, AlreadyCreate = 1100202, OutOfSale = 1080002;
-		// The stand-in's own code for a request it refuses: an unknown id, too little money or dia, or an
-		// operation it does not make (the client shows its connect-error dialog with the code).
+			CannotCreate = 1100201, AlreadyCreate = 1100202;
+		// The stand-in's own code for a request it refuses: an unknown id, or an operation it does not make
+		// (the client shows its connect-error dialog with the code).
 		public const int Refused = 9;
 		const int NameEntry = 1, TutorialEnd = 10000;	// TutorialStep
 		static readonly string[] Jewels = { "da_s", "da_m", "da_l", "vo_s", "vo_m", "vo_l", "rh_s", "rh_m", "rh_l" };
@@ -188,7 +188,6 @@ namespace GameServer
 		JsonObject Op(string ope, JSON2Object q, JsonObject u)
 		{
 			JsonObject r = Result(OK);
-			int id;
 			if (ope.StartsWith("Tutorial/") && q.has("step")) u["_tutorial"] = q.getInt("step");	// the step the tutorial reports, kept
 			switch (ope)
 			{
@@ -202,8 +201,6 @@ namespace GameServer
 					return r;
 				case "MyPage/check": r["loginbonus"] = LoginBonus(u); return r;
 				case "Gift/GiftList": r["gift"] = u["_gift"].DeepClone(); return r;
-				case "Gift/giftHistory": r["gift"] = u["_history"].DeepClone(); return r;
-				case "Gift/ReceiveGift": return Receive(u, q.getJSON2Array("receive_ids") ?? new JSON2Array());
 				case "Player/getTakeoverCode":	// issued once, unique among the users
 					while (S(u["_code"]) == "" || Users.Count(o => S(o["_code"]) == S(u["_code"])) > 1)
 						u["_code"] = new string(Enumerable.Range(0, 10).Select(i => "ABCDEFGHJKLMNPQRSTUVWXYZ23456789"[random.Next(32)]).ToArray());
@@ -213,27 +210,7 @@ namespace GameServer
 					if (q.getString("password") == "") return Result(Refused);
 					u["_password"] = q.getString("password");
 					return r;
-				case "Player/setName": case "Player/setSname": case "Player/Profile":
-					string key = ope == "Player/setName" ? "name" : ope == "Player/setSname" ? "sname" : "profile";
-					if (key != "profile" && q.getString(key) == "") return Result(Refused);
-					Copy(u, q, key);
-					return r;
-				case "Player/setComment":
-					foreach (KeyValuePair<string, JSON2Node> kv in q.nodes.Where(kv => kv.Key != "ope" && kv.Key != "sess")) u["comment"][kv.Key] = kv.Value.sVal;
-					return r;
-				case "Player/setNotify": Copy(u["notify"].AsObject(), q, "event", "prepare"); return r;
-				case "Player/ReadStory":
-					JsonObject story = Entry(u, "story", "type", q.getInt("story_type"));
-					id = q.getInt("story_id");
-					if (!A(story, "read").Any(n => L(n) == id)) A(story, "read").Add(id);
-					foreach (JsonNode n in A(story, "new").Where(n => L(n) == id).ToList()) A(story, "new").Remove(n);
-					return r;
-				case "Player/UpdateAvatar": Copy(u["set_avatar"].AsObject(), q, "top", "bottom", "hair", "face", "eye"); return r;
-				case "Player/favAvatar": Fav(u, "avatar", "item_id", q); return r;
-				case "Food/fav": Fav(u, "food", "food_id", q); return r;
-				case "Room/fav": Fav(u, "interior", "item_id", q); return r;
-				case "Card/UpdateDeckSlot": Copy(u, q, "deck_slot"); return r;
-				case "Card/UpdateDeck": case "Tutorial/UpdateDeck":
+				case "Tutorial/UpdateDeck":
 					Copy(u, q, "deck_slot");
 					foreach (JsonObject deck in Array(q, "deck").OfType<JsonObject>())
 					{
@@ -241,70 +218,24 @@ namespace GameServer
 						A(u, "deck").Add(deck.DeepClone());
 					}
 					return r;
-				case "Card/ev":
-					if (Card(u, q.getInt("card_id")) == null) return Result(Refused);
-					Copy(Card(u, q.getInt("card_id")), q, "ev");
-					return r;
 				case "Room/UpdateInteriorSet": return SetInterior(u, q);
-				case "Room/UpdateRoom":
-					Copy(u["room"].AsObject(), q, "stage_id", "floor_id", "wall_id", "door_id", "kitchen_wall_id", "kitchen_floor_id", "background_id");
-					return r;
-				case "Room/BuyInterior": case "Room/BuyRoomInterior":	// interior.csv money each
-					id = q.getInt("buy_interior_id");
-					int buy = Math.Max(1, q.getInt("buy_count"));
-					Dictionary<string, string> m = Row("interior", "interior_id", id);
-					if (m == null || L(u["money"]) < (long)N(m, "money") * buy) return Result(Refused);
-					Add(u, "money", -(long)N(m, "money") * buy);
-					Add(Entry(u, "interior", "item_id", id), "count", buy);
-					Copy(u["room"].AsObject(), q, "stage_id", "floor_id", "wall_id", "door_id", "kitchen_wall_id", "kitchen_floor_id", "background_id");
-					return SetInterior(u, q);
-				case "Food/OrderCancel":	// the slots are emptied; new clients come to fill up to the client count
-					List<long> slots = q.has("slots") ? Array(q, "slots").Select(L).ToList() : new List<long> { q.getInt("slot") };
-					foreach (JsonNode o in A(u, "client").Where(o => slots.Contains(L(o["slot"]))).ToList()) A(u, "client").Remove(o);
-					return Orders(u, r);
-				case "Food/GetFoodMaterial":	// finished materials of each kitchen move to the stock
-					foreach (JsonNode get in Array(q, "get_items"))
-					{
-						JsonObject kitchen = Kitchen(u, (int)L(get["kitchen_id"])) ?? new JsonObject();
-						foreach (JsonNode done in A(kitchen, "kitchen").Where(c => L(c["end"]) <= Server.UnixNow()).Take((int)L(get["count"])).ToList())
-						{
-							A(kitchen, "kitchen").Remove(done);
-							Add(Entry(u, "food_mat", "item_id", (int)L(done["item"])), "count", 1);
-						}
-					}
-					return Orders(u, r);
-				case "Food/CreateFoodMaterial":	// food_material.csv money each, ready create_time seconds after the one before, up to max_stock
-					JsonObject k = Kitchen(u, q.getInt("kitchen_id"));
-					if (k == null) return Result(Refused);
-					List<Dictionary<string, string>> mats = Array(q, "items").Select(n => Row("food_material", "food_material_id", (int)L(n))).ToList();
-					long cost = mats.Sum(x => (long)N(x, "money")), end = Math.Max(Server.UnixNow(), A(k, "kitchen").Select(c => L(c["end"])).DefaultIfEmpty(0).Max());
-					if (mats.Contains(null) || L(u["money"]) < cost || A(k, "kitchen").Count + mats.Count > Math.Max(1, L(k["max_stock"]))) return Result(Refused);
-					Add(u, "money", -cost);
-					foreach (Dictionary<string, string> x in mats) A(k, "kitchen").Add(new JsonObject { ["item"] = N(x, "food_material_id"), ["end"] = end += N(x, "create_time") });
-					return r;
-				case "Dance/collect":
-					foreach (string j in Jewels) Add(u["jewel"].AsObject(), j, (q.getJSON2Object("jewel") ?? new JSON2Object()).getInt(j));
-					return r;
-				case "Tutorial/dance": case "Dance/start":
+				case "Tutorial/dance":
 					JsonObject dance = Dance(u, q.getInt("dance_id"), q.getInt("deck_no"));
 					if (dance == null) return Result(Refused);
 					u["dance"] = dance;
-					if (ope == "Tutorial/dance") foreach (KeyValuePair<string, JsonNode> kv in dance) r[kv.Key] = kv.Value.DeepClone();
+					foreach (KeyValuePair<string, JsonNode> kv in dance) r[kv.Key] = kv.Value.DeepClone();
 					return r;
-				case "Dance/cancel": u.Remove("dance"); return r;
 				case "Tutorial/gacha":	// the tutorial card the client drew, if tutorial_gacha_drop.csv holds it
 					if (Row("tutorial_gacha_drop", "card_id", q.getInt("card_id")) == null) return Result(Refused);
 					GetCard(u, q.getInt("card_id"));
 					return r;
 				case "Tutorial/step": return r;
 				case "Tutorial/end": u["_tutorial"] = TutorialEnd; return r;
-				case "Gacha/ready": case "Gacha/lot": return Gacha(u, ope, q);
-				case "Gacha/history": r["history"] = u["_gacha"].DeepClone(); return r;
 			}
 			return Result(Refused);
 		}
 
-		// Room/UpdateInteriorSet (also after a purchase): the placed interiors (r of 100 and up in the
+		// Room/UpdateInteriorSet: the placed interiors (r of 100 and up in the
 		// kitchen), the client count the shop now seats, and the orders that follow from it.
 		JsonObject SetInterior(JsonObject u, JSON2Object q)
 		{
@@ -359,9 +290,6 @@ namespace GameServer
 
 		static readonly string[][] Prizes = { new[] { "1", "", "money" }, new[] { "2", "", "dia" }, new[] { "3", "card_id", "1" }, new[] { "4", "avatar_id", "1" },
 			new[] { "5", "interior_id", "interior_num" }, new[] { "6", "food_id", "food_num" }, new[] { "7", "food_material_id", "food_material_num" }, new[] { "8", "item_id", "item_num" } };
-		// where the counted gift types are kept: interior, food, food material, item
-		static readonly Dictionary<int, string[]> Stocks = new Dictionary<int, string[]> { [5] = new[] { "interior", "item_id" },
-			[6] = new[] { "food", "food_id" }, [7] = new[] { "food_mat", "item_id" }, [8] = new[] { "item", "item_id" } };
 
 		void AddGift(JsonObject u, int type, int item, int num)
 		{
@@ -370,32 +298,6 @@ namespace GameServer
 			u["_gift_next"] = id + 1;
 			A(u, "_gift").Add(new JsonObject { ["id"] = id, ["type"] = type, ["item_id"] = item, ["num"] = num,
 				["comment"] = "ログインボーナス", ["limitdate"] = Server.Time(Server.Now().AddDays(30)) });
-		}
-
-		// Gift/ReceiveGift: each gift still in the box and in date is given (dia also as add_dia, which
-		// the client adds itself) and kept in the history; others are "already" received or "past" their date.
-		JsonObject Receive(JsonObject u, JSON2Array ids)
-		{
-			JsonArray already = new JsonArray(), past = new JsonArray(), receive = new JsonArray();
-			long dia = 0;
-			for (int i = 0; i < ids.size(); i++)
-			{
-				int id = ids.getInt(i);
-				JsonObject g = A(u, "_gift").OfType<JsonObject>().FirstOrDefault(o => L(o["id"]) == id);
-				if (g == null) { already.Add(id); continue; }
-				A(u, "_gift").Remove(g);
-				if (string.CompareOrdinal(S(g["limitdate"]), Server.Time(Server.Now())) < 0) { past.Add(id); continue; }
-				int type = (int)L(g["type"]), item = (int)L(g["item_id"]), num = (int)L(g["num"]);
-				if (type == ConstValue.GIFT_TYPE_MONEY || type == ConstValue.GIFT_TYPE_DIA) Add(u, type == 1 ? "money" : "dia", num);
-				if (type == ConstValue.GIFT_TYPE_DIA) dia += num;
-				if (type == ConstValue.GIFT_TYPE_CARD) GetCard(u, item);
-				if (type == ConstValue.GIFT_TYPE_AVATAR) Entry(u, "avatar", "item_id", item)["fav"] ??= 0;
-				if (Stocks.TryGetValue(type, out string[] stock)) Add(Entry(u, stock[0], stock[1], item), "count", num);
-				g["recved"] = Server.Time(Server.Now());
-				A(u, "_history").Add(g);
-				receive.Add(id);
-			}
-			return new JsonObject { ["result"] = OK, ["already"] = already, ["past"] = past, ["receive"] = receive, ["add_dia"] = dia };
 		}
 
 		// A dance of dance.csv with the deck of slot deck_no: it ends dance_time seconds from now, the next one may
@@ -420,41 +322,6 @@ namespace GameServer
 			return r;
 		}
 
-		// Gacha/ready checks the goods (gacha_goods.csv: on sale between start_date and end_date when set, price_mc
-		// dia) and hands out a transaction id; Gacha/lot with that id takes the dia and draws lot_count cards of
-		// the goods' gacha_id from gacha_drop.csv, each by its rate.
-		JsonObject Gacha(JsonObject u, string ope, JSON2Object q)
-		{
-			int goodsId = q.getInt("gacha_goods_id");
-			Dictionary<string, string> goods = Row("gacha_goods", "id", goodsId);
-			string now = Server.Time(Server.Now());
-			if (goods == null || (Get(goods, "start_date") != "" && string.CompareOrdinal(now, Get(goods, "start_date")) < 0)
-				|| (Get(goods, "end_date") != "" && string.CompareOrdinal(now, Get(goods, "end_date")) > 0)) return Result(OutOfSale);
-			List<Dictionary<string, string>> drops = master.Rows("gacha_drop").Where(x => N(x, "gacha_id") == N(goods, "gacha_id") && N(x, "rate") > 0).ToList();
-			if (L(u["dia"]) < N(goods, "price_mc") || drops.Count == 0) return Result(Refused);
-			JsonObject r = Result(OK);
-			if (ope == "Gacha/ready")
-			{
-				string transaction = goodsId + "-" + Guid.NewGuid().ToString("N");
-				u["_transaction"] = transaction;
-				r["transaction_id"] = transaction;
-				return r;
-			}
-			if (S(u["_transaction"]) == "" || S(u["_transaction"]) != q.getString("transaction_id")) return Result(Refused);
-			u["_transaction"] = "";
-			Add(u, "dia", -N(goods, "price_mc"));
-			JsonArray cards = new JsonArray(), history = new JsonArray();
-			for (int i = 0; i < Math.Max(1, N(goods, "lot_count")); i++)
-			{
-				int card = N(drops[Pick(drops.Select(x => N(x, "rate")).ToArray())], "card_id");
-				cards.Add(new JsonObject { ["card_id"] = card, ["is_new"] = GetCard(u, card) ? 1 : 0, ["bild"] = 0, ["item_id"] = 0, ["money"] = 0 });
-				history.Add(new JsonObject { ["card_id"] = card });
-			}
-			A(u, "_gacha").Insert(0, new JsonObject { ["gacha_goods_id"] = goodsId, ["lot_date"] = now, ["drop"] = history });
-			r["drop_cards"] = cards;
-			return r;
-		}
-
 		// ---- helpers ----
 
 		// An index drawn by the weights.
@@ -465,7 +332,6 @@ namespace GameServer
 			return n;
 		}
 
-		JsonObject Kitchen(JsonObject u, int kitchen) { return A(u, "kitchen").OfType<JsonObject>().FirstOrDefault(o => L(o["kitchen_id"]) == kitchen); }
 		JsonObject Card(JsonObject u, int card) { return A(u, "card").OfType<JsonObject>().FirstOrDefault(o => L(o["card_id"]) == card); }
 
 		// A card drawn or given: a new one, or one more copy (over) of one already held (UserData.GetCard).
@@ -477,23 +343,10 @@ namespace GameServer
 			return have == null;
 		}
 
-		static void Fav(JsonObject u, string list, string key, JSON2Object q)
-		{
-			foreach (string side in new[] { "on", "off" })
-				foreach (JsonNode id in Array(q, side))
-					Entry(u, list, key, (int)L(id))["fav"] = side == "on" ? 1 : 0;
-		}
-
 		static JsonArray A(JsonObject o, string key)
 		{
 			if (!(o[key] is JsonArray a)) o[key] = a = new JsonArray();
 			return a;
-		}
-		static JsonObject Entry(JsonObject u, string list, string key, int id)
-		{
-			JsonObject e = A(u, list).OfType<JsonObject>().FirstOrDefault(o => L(o[key]) == id);
-			if (e == null) A(u, list).Add(e = new JsonObject { [key] = id });
-			return e;
 		}
 		static void Add(JsonObject o, string key, long n) { o[key] = L(o[key]) + n; }
 		static long L(JsonNode n) { return n != null && n.GetValueKind() == JsonValueKind.Number ? (long)double.Parse(n.ToJsonString(), CultureInfo.InvariantCulture) : 0; }

@@ -22,15 +22,7 @@ namespace UnityEngine
 		public int cullingMask { get; set; } = -1;
 		public bool orthographic { get; set; }
 		public float orthographicSize { get; set; } = 5;
-		public float fieldOfView { get; set; } = 60;
-		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000;
-		public Color backgroundColor { get; set; }
-		public CameraClearFlags clearFlags { get; set; }
 		public float aspect { get { return (float)Screen.width / Screen.height; } }
-		public int pixelWidth { get { return Screen.width; } }
-		public int pixelHeight { get { return Screen.height; } }
-		public void Render() { }
 		/// <summary>An orthographic projection around the camera, sized by orthographicSize.</summary>
 		public Vector3 ScreenToWorldPoint(Vector3 p)
 		{
@@ -45,7 +37,6 @@ namespace UnityEngine
 			return new Vector3(l.x / unit + Screen.width / 2f, l.y / unit + Screen.height / 2f, l.z);
 		}
 		public Vector3 ScreenToViewportPoint(Vector3 p) { return new Vector3(p.x / Screen.width, p.y / Screen.height, p.z); }
-		public Vector3 ViewportToScreenPoint(Vector3 p) { return new Vector3(p.x * Screen.width, p.y * Screen.height, p.z); }
 		public Ray ScreenPointToRay(Vector3 p) { return new Ray(ScreenToWorldPoint(new Vector3(p.x, p.y, 0)), transform.rotation * Vector3.forward); }
 	}
 
@@ -54,12 +45,8 @@ namespace UnityEngine
 		Material[] materials_ = { new Material() };
 		public bool enabled { get; set; } = true;
 		public Material material { get { return materials_.Length > 0 ? materials_[0] : null; } set { materials_ = new[] { value }; } }
-		public Material sharedMaterial { get { return material; } set { material = value; } }
 		public Material[] materials { get { return materials_; } set { materials_ = value; } }
-		public Material[] sharedMaterials { get { return materials_; } set { materials_ = value; } }
 		public int sortingOrder { get; set; }
-		public string sortingLayerName { get; set; }
-		public bool isVisible { get { return enabled; } }
 	}
 	public class MeshRenderer : Renderer { }
 	public class SkinnedMeshRenderer : Renderer { }
@@ -67,7 +54,6 @@ namespace UnityEngine
 	{
 		public Sprite sprite { get; set; }
 		public Color color { get; set; } = Color.white;
-		public bool flipX { get; set; }
 	}
 	public class TextMesh : Component
 	{
@@ -91,7 +77,6 @@ namespace UnityEngine
 		public float normalizedTime { get { return normalized; } }
 		public int fullPathHash { get { return Animator.StringToHash(state ?? ""); } }
 		public int nameHash { get { return Animator.StringToHash(state ?? ""); } }
-		public int shortNameHash { get { return nameHash; } }
 		public float length { get { return clipLength; } }
 		public bool loop { get { return false; } }
 	}
@@ -126,12 +111,6 @@ namespace UnityEngine
 		}
 		public void SetInteger(string name, int value) { parameters[name] = value; }
 		public int GetInteger(string name) { object v; return parameters.TryGetValue(name, out v) ? (int)v : 0; }
-		public void SetFloat(string name, float value) { parameters[name] = value; }
-		public void SetBool(string name, bool value) { parameters[name] = value; }
-		public bool GetBool(string name) { object v; return parameters.TryGetValue(name, out v) && (bool)v; }
-		public void SetTrigger(string name) { parameters[name] = true; }
-		public void ResetTrigger(string name) { parameters.Remove(name); }
-		public void Rebind() { }
 		public void Update(float deltaTime) { }
 	}
 
@@ -139,17 +118,12 @@ namespace UnityEngine
 	{
 		public AudioClip clip { get; set; }
 		public float volume { get; set; } = 1;
-		public float pitch { get; set; } = 1;
 		public bool loop { get; set; }
 		public bool mute { get; set; }
-		public bool playOnAwake { get; set; }
 		public float time { get; set; }
 		public bool isPlaying { get; private set; }
 		public void Play() { isPlaying = clip != null; }
 		public void Stop() { isPlaying = false; }
-		public void Pause() { isPlaying = false; }
-		public void PlayOneShot(AudioClip clip) { }
-		public void PlayOneShot(AudioClip clip, float volumeScale) { }
 	}
 
 	public class Collider : Component
@@ -225,15 +199,11 @@ namespace UnityEngine
 		public EmissionModule emission { get { return new EmissionModule { ps = this }; } }
 		public CollisionModule collision { get { return new CollisionModule(); } }
 		public bool isPlaying { get; private set; }
-		public bool isStopped { get { return !isPlaying; } }
 		public void Play() { isPlaying = true; }
 		public void Play(bool withChildren) { isPlaying = true; }
 		public void Stop() { isPlaying = false; }
 		public void Stop(bool withChildren) { isPlaying = false; }
 		public void Clear() { }
-		public void Simulate(float t) { }
-		public bool IsAlive() { return false; }
-		public bool IsAlive(bool withChildren) { return false; }
 	}
 
 	/// <summary>Real HTTP (GET, or POST with a body); the frame loop waits for it before the next frame.</summary>
@@ -293,7 +263,6 @@ namespace UnityEngine
 	{
 		public static AssetBundle LoadFromFile(string path) { return File.Exists(path) ? new AssetBundle { name = Path.GetFileName(path) } : null; }
 		public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return new AssetBundleCreateRequest { assetBundle = LoadFromFile(path) }; }
-		public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary) { return new AssetBundleCreateRequest { assetBundle = binary == null ? null : new AssetBundle() }; }
 		public Object LoadAsset(string name) { return LoadAsset(name, typeof(GameObject)); }
 		public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
 		public Object LoadAsset(string name, Type type)

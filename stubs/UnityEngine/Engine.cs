@@ -356,15 +356,11 @@ namespace UnityEngine
 		int frame;
 		internal bool stopped, done;
 		bool begun;
-		internal string method;
 
 		internal Coroutine(MonoBehaviour owner, IEnumerator routine)
 		{
 			this.owner = owner;
 			stack.Push(routine);
-			method = routine.GetType().Name;
-			int lt = method.IndexOf('<'), gt = method.IndexOf('>');
-			if (lt >= 0 && gt > lt) method = method.Substring(lt + 1, gt - lt - 1);
 		}
 		internal bool Holds(IEnumerator e) { return stack.Contains(e); }
 		internal bool Finished { get { return done || stopped || owner.destroyed; } }

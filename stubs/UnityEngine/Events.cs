@@ -73,7 +73,6 @@ namespace UnityEngine.EventSystems
 		public BaseEventData(EventSystem eventSystem) { }
 		public bool used { get; private set; }
 		public void Use() { used = true; }
-		public GameObject selectedObject { get; set; }
 	}
 	public enum PointerEventButton { Left, Right, Middle }
 	public class PointerEventData : BaseEventData
@@ -81,15 +80,9 @@ namespace UnityEngine.EventSystems
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
-		public Vector2 pressPosition { get; set; }
 		public bool dragging { get; set; }
-		public int pointerId { get; set; }
-		public int clickCount { get; set; } = 1;
 		public GameObject pointerPress { get; set; }
 		public GameObject pointerEnter { get; set; }
-		public GameObject pointerDrag { get; set; }
-		public RaycastResult pointerCurrentRaycast { get; set; }
-		public RaycastResult pointerPressRaycast { get; set; }
 		public PointerEventButton button { get; set; }
 		public enum InputButton { Left, Right, Middle }
 	}
@@ -99,7 +92,6 @@ namespace UnityEngine.EventSystems
 		public float distance;
 		public Vector3 worldPosition;
 		public Vector2 screenPosition;
-		public bool isValid { get { return gameObject != null; } }
 	}
 
 	/// <summary>Nothing is drawn, so a UI raycast hits nothing; the player sends pointer events to objects by path.</summary>
@@ -112,11 +104,7 @@ namespace UnityEngine.EventSystems
 			set { current_ = value; }
 		}
 		public int pixelDragThreshold { get; set; } = 10;
-		public GameObject currentSelectedGameObject { get; private set; }
-		public void SetSelectedGameObject(GameObject go) { currentSelectedGameObject = go; }
 		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) { }
-		public bool IsPointerOverGameObject() { return false; }
-		public bool IsPointerOverGameObject(int pointerId) { return false; }
 	}
 
 	public enum EventTriggerType

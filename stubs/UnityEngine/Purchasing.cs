@@ -51,7 +51,6 @@ namespace UnityEngine.Purchasing
 		public ProductDefinition definition { get; private set; }
 		public ProductMetadata metadata { get; } = new ProductMetadata();
 		public bool availableToPurchase { get { return true; } }
-		public bool hasReceipt { get { return receipt != null; } }
 		public string receipt { get; internal set; }
 		public string transactionID { get; internal set; }
 	}

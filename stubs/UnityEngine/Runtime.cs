@@ -15,10 +15,7 @@ namespace UnityEngine
 	{
 		public static float time { get; internal set; }
 		public static float deltaTime { get; private set; }
-		public static float unscaledDeltaTime { get { return deltaTime; } }
 		public static float realtimeSinceStartup { get { return time; } }
-		public static float unscaledTime { get { return time; } }
-		public static float timeSinceLevelLoad { get { return time; } }
 		public static float fixedDeltaTime { get; set; } = Engine.FrameTime;
 		public static float timeScale { get; set; } = 1;
 		public static int frameCount { get { return Engine.FrameCount; } }
@@ -47,8 +44,6 @@ namespace UnityEngine
 	}
 
 	public enum RuntimePlatform { OSXEditor = 0, WindowsEditor = 7, IPhonePlayer = 8, Android = 11 }
-	public enum SystemLanguage { Japanese = 22, English = 10 }
-	public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
 
 	public static class Application
 	{
@@ -66,16 +61,8 @@ namespace UnityEngine
 		static string Folder(string name) { string p = runPath + "/" + name; Directory.CreateDirectory(p); return p; }
 		public static string persistentDataPath { get { return Folder("persistent"); } }
 		public static string temporaryCachePath { get { return Folder("cache"); } }
-		public static string dataPath { get { return AppContext.BaseDirectory.TrimEnd('/', '\\'); } }
-		public static string streamingAssetsPath { get { return dataPath + "/StreamingAssets"; } }
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
-		public static bool isEditor { get { return false; } }
-		public static bool isMobilePlatform { get { return true; } }
 		public static string version { get { return "1.0.0"; } }
-		public static int targetFrameRate { get; set; } = 30;
-		public static bool runInBackground { get; set; }
-		public static SystemLanguage systemLanguage { get { return SystemLanguage.Japanese; } }
-		public static NetworkReachability internetReachability { get { return NetworkReachability.ReachableViaLocalAreaNetwork; } }
 		public static void OpenURL(string url) { Debug.Log("Application.OpenURL: " + url); }
 		public static void Quit() { Engine.QuitRequested = true; }
 		public static void LoadLevel(string name) { Engine.LoadScene(name, false); }
@@ -85,7 +72,6 @@ namespace UnityEngine
 			foreach (GameObject root in Engine.Roots()) if (root.name == name) Object.Destroy(root);
 			return true;
 		}
-		public static string loadedLevelName { get { return Engine.Roots().Select(r => r.name).LastOrDefault(); } }
 	}
 
 	public static class Resources
@@ -126,9 +112,6 @@ namespace UnityEngine
 	{
 		public static int width { get; set; } = 750;
 		public static int height { get; set; } = 1334;
-		public static float dpi { get { return 326; } }
-		public static int sleepTimeout { get; set; }
-		public static bool fullScreen { get; set; }
 	}
 
 	public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
@@ -136,9 +119,7 @@ namespace UnityEngine
 	{
 		public int fingerId { get; set; }
 		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
 		public TouchPhase phase { get; set; }
-		public int tapCount { get; set; }
 	}
 
 	/// <summary>Screen input, set by the player one frame at a time.</summary>
@@ -146,15 +127,12 @@ namespace UnityEngine
 	{
 		static readonly Queue<Touch?> planned = new Queue<Touch?>();
 		static Touch? current;
-		static bool wasDown;
 		public static Vector3 mousePosition { get; private set; }
-		public static bool multiTouchEnabled { get; set; }
 		public static int touchCount { get { return current.HasValue ? 1 : 0; } }
 		public static Touch[] touches { get { return current.HasValue ? new[] { current.Value } : new Touch[0]; } }
 		public static Touch GetTouch(int index) { return current.Value; }
 		public static bool GetMouseButton(int button) { return button == 0 && current.HasValue && current.Value.phase != TouchPhase.Ended; }
 		public static bool GetMouseButtonDown(int button) { return button == 0 && current.HasValue && current.Value.phase == TouchPhase.Began; }
-		public static bool GetMouseButtonUp(int button) { return button == 0 && current.HasValue && current.Value.phase == TouchPhase.Ended; }
 		public static float GetAxis(string axis) { return 0; }
 
 		/// <summary>Plans a finger's path: down at the first point, moving through the rest, up at the last.</summary>
@@ -163,10 +141,10 @@ namespace UnityEngine
 			for (int i = 0; i < points.Length; i++)
 			{
 				TouchPhase phase = i == 0 ? TouchPhase.Began : TouchPhase.Moved;
-				planned.Enqueue(new Touch { fingerId = 0, position = points[i], phase = phase, tapCount = 1, deltaPosition = i == 0 ? Vector2.zero : points[i] - points[i - 1] });
+				planned.Enqueue(new Touch { fingerId = 0, position = points[i], phase = phase });
 			}
 			Vector2 last = points[points.Length - 1];
-			planned.Enqueue(new Touch { fingerId = 0, position = last, phase = TouchPhase.Ended, tapCount = 1 });
+			planned.Enqueue(new Touch { fingerId = 0, position = last, phase = TouchPhase.Ended });
 			planned.Enqueue(null);
 		}
 		public static bool Busy { get { return planned.Count > 0; } }
@@ -174,7 +152,6 @@ namespace UnityEngine
 		{
 			current = planned.Count > 0 ? planned.Dequeue() : null;
 			if (current.HasValue) mousePosition = current.Value.position;
-			wasDown = current.HasValue;
 		}
 		internal static void Clear() { planned.Clear(); current = null; }
 	}
@@ -203,8 +180,6 @@ namespace UnityEngine
 	{
 		public static string deviceModel { get { return "Android Device"; } }
 		public static string deviceUniqueIdentifier { get { return AndroidJavaObject.AndroidId(); } }
-		public static string operatingSystem { get { return "Android OS (API-" + AndroidJavaObject.SdkLevel() + ")"; } }
-		public static int systemMemorySize { get { return 4096; } }
 	}
 
 	/// <summary>The Android device: the calls the code makes are answered plainly; any other call answers its default.</summary>
@@ -284,7 +259,6 @@ namespace UnityEngine
 		public void Compress(bool highQuality) { }
 		public void ReadPixels(Rect source, int destX, int destY) { }
 		public void SetPixels32(Color32[] colors) { Array.Copy(colors, pixels, Math.Min(colors.Length, pixels.Length)); }
-		public Color32[] GetPixels32() { return (Color32[])pixels.Clone(); }
 		public bool LoadImage(byte[] data)
 		{
 			if (data == null || data.Length < 24 || data[1] != 'P' || data[2] != 'N' || data[3] != 'G') return false;
@@ -349,8 +323,6 @@ namespace UnityEngine
 		public int renderQueue { get; set; } = 2000;
 		public void SetColor(string name, Color value) { values[name] = value; if (name == "_Color") color = value; }
 		public Color GetColor(string name) { object v; return values.TryGetValue(name, out v) ? (Color)v : color; }
-		public void SetFloat(string name, float value) { values[name] = value; }
-		public float GetFloat(string name) { object v; return values.TryGetValue(name, out v) ? (float)v : 0; }
 		public void SetTexture(string name, Texture value) { values[name] = value; if (name == "_MainTex") mainTexture = value; }
 	}
 	public class Font : Object

@@ -12,13 +12,7 @@ namespace UnityEngine
 	public class Canvas : Behaviour
 	{
 		public int sortingOrder { get; set; }
-		public string sortingLayerName { get; set; } = "Default";
-		public RenderMode renderMode { get; set; }
 		public Camera worldCamera { get; set; }
-		public float planeDistance { get; set; } = 100;
-		public bool overrideSorting { get; set; }
-		public float scaleFactor { get; set; } = 1;
-		public static void ForceUpdateCanvases() { }
 	}
 	public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 	public enum HorizontalWrapMode { Wrap, Overflow }
@@ -67,12 +61,8 @@ namespace UnityEngine.UI
 		public bool raycastTarget { get; set; } = true;
 		public RectTransform rectTransform { get { return (RectTransform)transform; } }
 		public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
-		public virtual void SetAllDirty() { }
-		public virtual void SetVerticesDirty() { }
-		public virtual void SetNativeSize() { }
-		public void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { Color c = color; c.a = alpha; color = c; }
 	}
-	public class MaskableGraphic : Graphic { public bool maskable { get; set; } = true; }
+	public class MaskableGraphic : Graphic { }
 
 	public class Text : MaskableGraphic
 	{
@@ -91,7 +81,6 @@ namespace UnityEngine.UI
 		public float preferredWidth { get { float w = 0; foreach (string l in text_.Split('\n')) w = Math.Max(w, l.Length * fontSize); return w; } }
 		public float preferredHeight { get { return text_.Split('\n').Length * fontSize * lineSpacing; } }
 		public TextGenerator cachedTextGenerator { get { return new TextGenerator { lineCount = text_.Split('\n').Length, characterCountVisible = text_.Length }; } }
-		public TextGenerator cachedTextGeneratorForLayout { get { return cachedTextGenerator; } }
 		public TextGenerationSettings GetGenerationSettings(Vector2 extents) { return new TextGenerationSettings { font = font, fontSize = fontSize, generationExtents = extents }; }
 	}
 
@@ -100,19 +89,15 @@ namespace UnityEngine.UI
 		public enum Type { Simple, Sliced, Tiled, Filled }
 		public enum FillMethod { Horizontal, Vertical, Radial90, Radial180, Radial360 }
 		public Sprite sprite { get; set; }
-		public Sprite overrideSprite { get; set; }
 		public Type type { get; set; }
-		public FillMethod fillMethod { get; set; }
 		public float fillAmount { get; set; } = 1;
-		public int fillOrigin { get; set; }
-		public bool preserveAspect { get; set; }
 	}
 	public class RawImage : MaskableGraphic
 	{
 		public Texture texture { get; set; }
 		public Rect uvRect { get; set; } = new Rect(0, 0, 1, 1);
 	}
-	public class Mask : UIBehaviour { public bool showMaskGraphic { get; set; } = true; }
+	public class Mask : UIBehaviour { }
 	public class RectMask2D : UIBehaviour { }
 	public class Shadow : UIBehaviour
 	{
@@ -187,12 +172,9 @@ namespace UnityEngine.UI
 		public OnValidateInput onValidateInput { get; set; }
 		public int characterLimit { get; set; }
 		public ContentType contentType { get; set; }
-		public InputType inputType { get; set; }
-		public LineType lineType { get; set; }
 		public Graphic placeholder { get; set; }
 		public Text textComponent { get; set; }
 		public bool isFocused { get; private set; }
-		public bool readOnly { get; set; }
 		/// <summary>Setting the text keeps it within characterLimit and raises onValueChanged when it changes.</summary>
 		public string text
 		{
@@ -233,8 +215,6 @@ namespace UnityEngine.UI
 			return c;
 		}
 		public void ActivateInputField() { isFocused = true; }
-		public void DeactivateInputField() { isFocused = false; }
-		public void ForceLabelUpdate() { }
 	}
 	public class Scrollbar : Selectable
 	{
@@ -292,9 +272,6 @@ namespace UnityEngine.UI
 		public enum ScaleMode { ConstantPixelSize, ScaleWithScreenSize, ConstantPhysicalSize }
 		public enum ScreenMatchMode { MatchWidthOrHeight, Expand, Shrink }
 		public Vector2 referenceResolution { get; set; } = new Vector2(750, 1334);
-		public ScaleMode uiScaleMode { get; set; }
-		public ScreenMatchMode screenMatchMode { get; set; }
-		public float matchWidthOrHeight { get; set; }
 	}
 	public class LayoutElement : UIBehaviour
 	{
@@ -302,7 +279,6 @@ namespace UnityEngine.UI
 		public float minHeight { get; set; } = -1;
 		public float preferredWidth { get; set; } = -1;
 		public float preferredHeight { get; set; } = -1;
-		public bool ignoreLayout { get; set; }
 	}
 	public class LayoutGroup : UIBehaviour
 	{
@@ -314,8 +290,6 @@ namespace UnityEngine.UI
 		public float spacing { get; set; }
 		public bool childForceExpandWidth { get; set; } = true;
 		public bool childForceExpandHeight { get; set; } = true;
-		public bool childControlWidth { get; set; }
-		public bool childControlHeight { get; set; }
 	}
 	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
 	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup { }
