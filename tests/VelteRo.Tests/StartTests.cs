@@ -19,6 +19,7 @@ namespace VelteRo.Tests
 		const string Tutorial = "Title/UICanvas/RectMask/UIO_Tutorial_Dialog/";
 		const string TitleDialog = "Title/UICanvas/RectMask/UIO_Dialog/";
 		const string Ok = "click SimpleDialog(Clone)/UICanvas/RectMask/UIO_Dialog/btn_ok";
+		const string Story = "click Story(Clone)/UICanvas/RectMask/UIO_Window";
 		static readonly string[] Settings = { "VELTERO_SERVER_MAINTENANCE", "VELTERO_SERVER_NEWER_VERSION", "VELTERO_SERVER_SESSION_OUT", "VELTERO_SERVER_DAY_CHANGE" };
 		readonly string dir = Directory.CreateTempSubdirectory ("velte-start").FullName;
 		readonly Server server;
@@ -78,14 +79,15 @@ namespace VelteRo.Tests
 		void ThisDevice (string udid) { File.WriteAllText (Path.Combine (dir, "android_id"), udid); }
 
 		[Fact]
-		public void NewPlayerEntersNamesAndReachesMain ()
+		public void NewPlayerEntersNamesAndReachesTheMainScreenInTheTutorial ()
 		{
 			string output = Play ("Root", Title (Start, "frames 60", "click " + Tutorial + "btn_ctl_yes", "frames 30", "click " + Tutorial + "btn_ctl_ok",
 				"until 空欄となっている箇所があります。 60", Ok, "frames 30",
 				"click " + Tutorial + "btn_ctl_edit_01", "type " + Tutorial + "win00001 みさき", "click " + Tutorial + "btn_ctl_edit_02", "type " + Tutorial + "win00002 ゆり",
 				"click " + Tutorial + "btn_ctl_edit_03", "type " + Tutorial + "win00003 4", "click " + Tutorial + "btn_ctl_edit_04", "type " + Tutorial + "win00004 12",
-				"click " + Tutorial + "btn_ctl_ok", "until 今日からゆりがこの店をまかされる。 3000", "dump Main/Camera"));
-			Assert.Contains ("Main/Camera/MainCamera", output);
+				"click " + Tutorial + "btn_ctl_ok", "until 今日からゆりがこの店をまかされる。 3000", Story, "until がんばろう 60", Story,
+				"until はじめてのお客さん 1200", "dump Main/UICanvas/RectMask/UIO_UI"));
+			Assert.Contains ("UIO_UI/restaurant_top.uio", output);
 			string state = File.ReadAllText (Path.Combine (dir, "server-state.json"));
 			Assert.Matches ("\"name\": *\"みさき\"", state);
 			Assert.Matches ("\"sname\": *\"ゆり\"", state);
