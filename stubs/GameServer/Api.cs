@@ -110,8 +110,8 @@ namespace GameServer
 
 		void Detach(string udid) { foreach (JsonObject other in Users.OfType<JsonObject>().Where(o => S(o["_udid"]) == udid)) other["_udid"] = ""; }
 
-		// A login's answer. A user whose name is set is past the tutorial (TutorialStep.END), so a
-		// returning player goes straight to Main; one without a name goes to name entry.
+		// A login's answer. A user without a name goes to name entry; a named one gets the tutorial step
+		// kept from the tutorial's reports (TutorialStep.END once it has ended), from which the client goes on.
 		JsonObject NewSession(JsonObject u, params string[] keys)
 		{
 			string sess = Guid.NewGuid().ToString("N");
@@ -119,7 +119,7 @@ namespace GameServer
 			JsonObject r = Result(OK);
 			r["sess"] = sess;
 			foreach (string k in keys)
-				r[k] = k == "uid" ? S(u["_uid"]) : k == "tutorial" ? (S(u["name"]) == "" ? NameEntry : TutorialEnd) : u[k].DeepClone();
+				r[k] = k == "uid" ? S(u["_uid"]) : k == "tutorial" ? (S(u["name"]) == "" ? NameEntry : L(u["_tutorial"])) : u[k].DeepClone();
 			return r;
 		}
 

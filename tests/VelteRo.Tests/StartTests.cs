@@ -69,11 +69,12 @@ namespace VelteRo.Tests
 			for (int i = 0; i < reply.Length; i++) reply [i] ^= key [i % key.Length];
 			return JSON2Parser.parseObject (Encoding.UTF8.GetString (reply));
 		}
-		/// <summary>A user made on the server as the client makes one, named; gives the registration's reply (sess, user_code).</summary>
+		/// <summary>A user made on the server as the client makes one, named and through the tutorial; gives the registration's reply (sess, user_code).</summary>
 		JSON2Object Register (string udid, string name)
 		{
 			JSON2Object user = Api ("{\"ope\":\"Login/regist\",\"sess\":\"\",\"udid\":\"" + udid + "\"}");
 			Api ("{\"ope\":\"Tutorial/setName\",\"sess\":\"" + user.getString ("sess") + "\",\"name\":\"" + name + "\",\"sname\":\"ゆり\",\"birthday\":412,\"step\":100}");
+			Api ("{\"ope\":\"Tutorial/end\",\"sess\":\"" + user.getString ("sess") + "\"}");
 			return user;
 		}
 		void ThisDevice (string udid) { File.WriteAllText (Path.Combine (dir, "android_id"), udid); }
@@ -91,6 +92,9 @@ namespace VelteRo.Tests
 			string state = File.ReadAllText (Path.Combine (dir, "server-state.json"));
 			Assert.Matches ("\"name\": *\"みさき\"", state);
 			Assert.Matches ("\"sname\": *\"ゆり\"", state);
+			// The next start logs in at the step the tutorial saved and goes on from there: the first customer comes
+			// with no name entry and no prologue (both wait for input that this run does not give).
+			Play ("Root", Title (Start, "until はじめてのお客さん 1500"));
 		}
 
 		[Fact]
