@@ -19,9 +19,8 @@ namespace GameServer
 		public const int Refused = 9;
 		const int NameEntry = 1, TutorialEnd = 10000;	// TutorialStep
 		static readonly string[] Jewels = { "da_s", "da_m", "da_l", "vo_s", "vo_m", "vo_l", "rh_s", "rh_m", "rh_l" };
-		// The deck's slots and the fields of a dance result that carry them (UserData.SetDanceResult).
-		static readonly string[][] DanceSlots = { new[] { "center", "center" }, new[] { "leftside", "left" }, new[] { "rightside", "right" },
-			new[] { "support1", "support1" }, new[] { "support2", "support2" }, new[] { "support3", "support3" } };
+		// The card slots of a deck.
+		static readonly string[] DeckSlots = { "center", "left", "right", "support1", "support2", "support3" };
 
 		class Session { public JsonObject user; public string day; }
 
@@ -148,7 +147,7 @@ namespace GameServer
 				["jewel"] = new JsonObject { ["support"] = new JsonArray(), ["client_cnt"] = 0 }, ["_bonus"] = new JsonObject(),
 				["_udid"] = udid, ["_uid"] = Guid.NewGuid().ToString("N"), ["_code"] = "", ["_password"] = "", ["_gift_next"] = 1, ["_bonus_day"] = "", ["_max_client"] = 0,
 			};
-			foreach (string list in "interior kitchen card deck avatar chara food food_mat item client chara_client client_user story collection event card_grow _gift _history _gacha".Split(' '))
+			foreach (string list in "interior kitchen card deck avatar chara food food_mat item client chara_client client_user story collection event card_grow _gift".Split(' '))
 				u[list] = new JsonArray();
 			foreach (string j in Jewels) u["jewel"][j] = 0;
 			// owned interiors: the placed ones and the room's stage, wall, floor and door; a kitchen for each placed kitchen interior
@@ -160,7 +159,7 @@ namespace GameServer
 			for (int slot = 0; slot < Math.Max(1, N(master.Utility(), "card_deck_max")); slot++)
 			{
 				JsonObject deck = new JsonObject { ["slot"] = slot, ["name"] = "" };
-				foreach (string[] p in DanceSlots) deck[p[1]] = V("deck_" + p[1]);
+				foreach (string position in DeckSlots) deck[position] = V("deck_" + position);
 				A(u, "deck").Add(deck);
 			}
 			// avatars: the is_default ones of avatar.csv; worn: init's player_avatar of each type, else the type's first default
@@ -210,25 +209,7 @@ namespace GameServer
 					if (q.getString("password") == "") return Result(Refused);
 					u["_password"] = q.getString("password");
 					return r;
-				case "Tutorial/UpdateDeck":
-					Copy(u, q, "deck_slot");
-					foreach (JsonObject deck in Array(q, "deck").OfType<JsonObject>())
-					{
-						A(u, "deck").Remove(A(u, "deck").FirstOrDefault(o => L(o["slot"]) == L(deck["slot"])));
-						A(u, "deck").Add(deck.DeepClone());
-					}
-					return r;
 				case "Room/UpdateInteriorSet": return SetInterior(u, q);
-				case "Tutorial/dance":
-					JsonObject dance = Dance(u, q.getInt("dance_id"), q.getInt("deck_no"));
-					if (dance == null) return Result(Refused);
-					u["dance"] = dance;
-					foreach (KeyValuePair<string, JsonNode> kv in dance) r[kv.Key] = kv.Value.DeepClone();
-					return r;
-				case "Tutorial/gacha":	// the tutorial card the client drew, if tutorial_gacha_drop.csv holds it
-					if (Row("tutorial_gacha_drop", "card_id", q.getInt("card_id")) == null) return Result(Refused);
-					GetCard(u, q.getInt("card_id"));
-					return r;
 				case "Tutorial/step": return r;
 				case "Tutorial/end": u["_tutorial"] = TutorialEnd; return r;
 			}
@@ -300,55 +281,13 @@ namespace GameServer
 				["comment"] = "ログインボーナス", ["limitdate"] = Server.Time(Server.Now().AddDays(30)) });
 		}
 
-		// A dance of dance.csv with the deck of slot deck_no: it ends dance_time seconds from now, the next one may
-		// start after exp.csv dance_order_count orders, and it drops drop_count small jewels, each of a kind
-		// drawn by da_rate/vo_rate/rh_rate.
-		JsonObject Dance(JsonObject u, int danceId, int deckNo)
-		{
-			Dictionary<string, string> d = Row("dance", "dance_id", danceId);
-			if (d == null) return null;
-			JsonObject deck = A(u, "deck").OfType<JsonObject>().FirstOrDefault(o => L(o["slot"]) == deckNo) ?? new JsonObject();
-			JsonObject jewel = new JsonObject();
-			foreach (string j in Jewels) jewel[j] = 0;
-			int[] rate = { N(d, "da_rate"), N(d, "vo_rate"), N(d, "rh_rate") };
-			for (int i = 0; i < N(d, "drop_count") && rate.Sum() > 0; i++) Add(jewel, Jewels[Pick(rate) * 3], 1);
-			JsonObject r = new JsonObject
-			{
-				["dance_id"] = danceId, ["end_date"] = Server.Time(Server.Now().AddSeconds(N(d, "dance_time"))),
-				["dance_interval"] = N(Row("exp", "lv", (int)L(u["lv"])), "dance_order_count"), ["jewel"] = jewel,
-			};
-			foreach (string[] p in DanceSlots)
-				r[p[0]] = new JsonObject { ["card_id"] = L(deck[p[1]]), ["over"] = L(Card(u, (int)L(deck[p[1]]))?["over"]) };
-			return r;
-		}
-
 		// ---- helpers ----
-
-		// An index drawn by the weights.
-		int Pick(int[] weights)
-		{
-			int pick = random.Next(weights.Sum()), n = 0;
-			while (pick >= weights[n]) pick -= weights[n++];
-			return n;
-		}
-
-		JsonObject Card(JsonObject u, int card) { return A(u, "card").OfType<JsonObject>().FirstOrDefault(o => L(o["card_id"]) == card); }
-
-		// A card drawn or given: a new one, or one more copy (over) of one already held (UserData.GetCard).
-		bool GetCard(JsonObject u, int card)
-		{
-			JsonObject have = Card(u, card);
-			if (have != null) Add(have, "over", 1);
-			else A(u, "card").Add(NewCard(card));
-			return have == null;
-		}
 
 		static JsonArray A(JsonObject o, string key)
 		{
 			if (!(o[key] is JsonArray a)) o[key] = a = new JsonArray();
 			return a;
 		}
-		static void Add(JsonObject o, string key, long n) { o[key] = L(o[key]) + n; }
 		static long L(JsonNode n) { return n != null && n.GetValueKind() == JsonValueKind.Number ? (long)double.Parse(n.ToJsonString(), CultureInfo.InvariantCulture) : 0; }
 		static string S(JsonNode n) { return n != null && n.GetValueKind() == JsonValueKind.String ? n.GetValue<string>() : ""; }
 
