@@ -19,8 +19,9 @@ namespace GameServer
 		public const int Refused = 9;
 		const int NameEntry = 1, TutorialEnd = 10000;	// TutorialStep
 		static readonly string[] Jewels = { "da_s", "da_m", "da_l", "vo_s", "vo_m", "vo_l", "rh_s", "rh_m", "rh_l" };
-		// The card slots of a deck.
-		static readonly string[] DeckSlots = { "center", "left", "right", "support1", "support2", "support3" };
+		// The deck's slots and the fields of a dance result that carry them (UserData.SetDanceResult).
+		static readonly string[][] DanceSlots = { new[] { "center", "center" }, new[] { "leftside", "left" }, new[] { "rightside", "right" },
+			new[] { "support1", "support1" }, new[] { "support2", "support2" }, new[] { "support3", "support3" } };
 
 		class Session { public JsonObject user; public string day; }
 
@@ -69,6 +70,7 @@ namespace GameServer
 			else
 			{
 				reply = Op(ope, q, s.user);
+				if (ope.StartsWith("Tutorial/") && q.has("step") && L(reply["result"]) == OK) s.user["_tutorial"] = q.getInt("step");	// the step the tutorial reports, kept once its operation succeeded
 				if (s.day != Server.Today()) reply["is_himatagi"] = 1;
 			}
 			Save();
@@ -124,7 +126,8 @@ namespace GameServer
 
 		// A new user from the master data: init.csv (key/value rows, as MInit reads them for the local
 		// tutorial), the default avatars of avatar.csv, the target characters of chara.csv, the kitchens of the
-		// placed interiors (interior.csv kitchen_id, kitchen.csv stock) and card_deck_max decks (utility.csv).
+		// placed interiors (interior.csv kitchen_id; max_stock: kitchen.csv's free stock slots, MKitchen's
+		// defaultStock) and card_deck_max decks (utility.csv).
 		JsonObject NewUser(string udid)
 		{
 			int id = (int)L(state["next_id"]);
@@ -154,12 +157,15 @@ namespace GameServer
 			List<int> owned = Init("interior_set").Select(r => N(r, "value1")).Concat(new[] { V("stage"), V("area_wall"), V("area_floor"), V("door") }.Where(i => i > 0)).ToList();
 			foreach (IGrouping<int, int> g in owned.GroupBy(i => i)) A(u, "interior").Add(new JsonObject { ["item_id"] = g.Key, ["count"] = g.Count() });
 			foreach (int kitchen in owned.Select(i => N(Row("interior", "interior_id", i), "kitchen_id")).Where(k => k > 0).Distinct())
-				A(u, "kitchen").Add(new JsonObject { ["kitchen_id"] = kitchen, ["max_stock"] = N(Row("kitchen", "kitchen_id", kitchen), "stock"), ["kitchen"] = new JsonArray() });
+			{
+				Dictionary<string, string> k = Row("kitchen", "kitchen_id", kitchen);	// stock1..stock9: a slot of cost 0 or less is free
+				A(u, "kitchen").Add(new JsonObject { ["kitchen_id"] = kitchen, ["max_stock"] = k == null ? 0 : Enumerable.Range(1, 9).Count(i => N(k, "stock" + i) <= 0), ["kitchen"] = new JsonArray() });
+			}
 			foreach (int card in Init("card").Select(r => N(r, "value1")).Distinct()) A(u, "card").Add(NewCard(card));
 			for (int slot = 0; slot < Math.Max(1, N(master.Utility(), "card_deck_max")); slot++)
 			{
 				JsonObject deck = new JsonObject { ["slot"] = slot, ["name"] = "" };
-				foreach (string position in DeckSlots) deck[position] = V("deck_" + position);
+				foreach (string[] p in DanceSlots) deck[p[1]] = V("deck_" + p[1]);
 				A(u, "deck").Add(deck);
 			}
 			// avatars: the is_default ones of avatar.csv; worn: init's player_avatar of each type, else the type's first default
@@ -182,12 +188,12 @@ namespace GameServer
 			return u;
 		}
 
-		static JsonObject NewCard(int card) { return new JsonObject { ["card_id"] = card, ["over"] = 0, ["skill"] = 1, ["fav"] = 0, ["ev"] = 0 }; }
+		// A card as held (HaveCard): over is the count held, 1 for a new one.
+		static JsonObject NewCard(int card) { return new JsonObject { ["card_id"] = card, ["over"] = 1, ["skill"] = 1, ["fav"] = 0, ["ev"] = 0 }; }
 
 		JsonObject Op(string ope, JSON2Object q, JsonObject u)
 		{
 			JsonObject r = Result(OK);
-			if (ope.StartsWith("Tutorial/") && q.has("step")) u["_tutorial"] = q.getInt("step");	// the step the tutorial reports, kept
 			switch (ope)
 			{
 				case "Tutorial/setName":
@@ -209,7 +215,25 @@ namespace GameServer
 					if (q.getString("password") == "") return Result(Refused);
 					u["_password"] = q.getString("password");
 					return r;
+				case "Tutorial/UpdateDeck":	// the decks sent, each kept in its slot
+					Copy(u, q, "deck_slot");
+					foreach (JsonObject deck in Array(q, "deck").OfType<JsonObject>())
+					{
+						A(u, "deck").Remove(A(u, "deck").FirstOrDefault(o => L(o["slot"]) == L(deck["slot"])));
+						A(u, "deck").Add(deck.DeepClone());
+					}
+					return r;
 				case "Room/UpdateInteriorSet": return SetInterior(u, q);
+				case "Tutorial/dance":	// kept on the user as "dance", which Player/LoadUser answers
+					JsonObject dance = Dance(u, q.getInt("dance_id"), q.getInt("deck_no"));
+					if (dance == null) return Result(Refused);
+					u["dance"] = dance;
+					foreach (KeyValuePair<string, JsonNode> kv in dance) r[kv.Key] = kv.Value.DeepClone();
+					return r;
+				case "Tutorial/gacha":	// the tutorial card the client drew, if tutorial_gacha_drop.csv holds it
+					if (Row("tutorial_gacha_drop", "card_id", q.getInt("card_id")) == null) return Result(Refused);
+					GetCard(u, q.getInt("card_id"));
+					return r;
 				case "Tutorial/step": return r;
 				case "Tutorial/end": u["_tutorial"] = TutorialEnd; return r;
 			}
@@ -281,13 +305,54 @@ namespace GameServer
 				["comment"] = "ログインボーナス", ["limitdate"] = Server.Time(Server.Now().AddDays(30)) });
 		}
 
+		// A dance of dance.csv with the deck of slot deck_no, as UserData.SetDanceResult reads it: it ends dance_time
+		// seconds from now, the next one may start after exp.csv dance_order_count orders, and it drops drop_count
+		// small jewels, each of a kind drawn by da_rate/vo_rate/rh_rate.
+		JsonObject Dance(JsonObject u, int danceId, int deckNo)
+		{
+			Dictionary<string, string> d = Row("dance", "dance_id", danceId);
+			if (d == null) return null;
+			JsonObject deck = A(u, "deck").OfType<JsonObject>().FirstOrDefault(o => L(o["slot"]) == deckNo) ?? new JsonObject();
+			JsonObject jewel = new JsonObject();
+			foreach (string j in Jewels) jewel[j] = 0;
+			int[] rate = { N(d, "da_rate"), N(d, "vo_rate"), N(d, "rh_rate") };
+			for (int i = 0; i < N(d, "drop_count") && rate.Sum() > 0; i++) Add(jewel, Jewels[Pick(rate) * 3], 1);
+			JsonObject r = new JsonObject
+			{
+				["dance_id"] = danceId, ["end_date"] = Server.Time(Server.Now().AddSeconds(N(d, "dance_time"))),
+				["dance_interval"] = N(Row("exp", "lv", (int)L(u["lv"])), "dance_order_count"), ["jewel"] = jewel,
+			};
+			foreach (string[] p in DanceSlots)
+				r[p[0]] = new JsonObject { ["card_id"] = L(deck[p[1]]), ["over"] = L(Card(u, (int)L(deck[p[1]]))?["over"]) };
+			return r;
+		}
+
 		// ---- helpers ----
+
+		// An index drawn by the weights.
+		int Pick(int[] weights)
+		{
+			int pick = random.Next(weights.Sum()), n = 0;
+			while (pick >= weights[n]) pick -= weights[n++];
+			return n;
+		}
+
+		JsonObject Card(JsonObject u, int card) { return A(u, "card").OfType<JsonObject>().FirstOrDefault(o => L(o["card_id"]) == card); }
+
+		// A card drawn or given: a new one, or one more held (over) of one already held (UserData.GetCard).
+		void GetCard(JsonObject u, int card)
+		{
+			JsonObject have = Card(u, card);
+			if (have != null) Add(have, "over", 1);
+			else A(u, "card").Add(NewCard(card));
+		}
 
 		static JsonArray A(JsonObject o, string key)
 		{
 			if (!(o[key] is JsonArray a)) o[key] = a = new JsonArray();
 			return a;
 		}
+		static void Add(JsonObject o, string key, long n) { o[key] = L(o[key]) + n; }
 		static long L(JsonNode n) { return n != null && n.GetValueKind() == JsonValueKind.Number ? (long)double.Parse(n.ToJsonString(), CultureInfo.InvariantCulture) : 0; }
 		static string S(JsonNode n) { return n != null && n.GetValueKind() == JsonValueKind.String ? n.GetValue<string>() : ""; }
 

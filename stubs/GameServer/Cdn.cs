@@ -12,7 +12,10 @@ namespace GameServer
 	// are opened straight from the cache path (AssetBundle.LoadFromFileAsync(FileName.*AssetCache)).
 	// So: a path under AssetBundlesAnd/ is served as it is, every other file XorCBC-encrypted (Util.Encrypt);
 	// an empty file, which XorCBC cannot encrypt, as it is. The list gives size and FNV-1 of the bytes as
-	// served. Encryption draws a random block, so a file is encrypted once, when first listed or changed.
+	// served. Encryption draws a random block (XorCBC takes none from its caller), so the encrypted bytes are
+	// kept in a folder and served again, from one start to the next, while they still decrypt to the file;
+	// else the file is encrypted afresh and kept. So the list stays the same and the client downloads again
+	// only what changed.
 	public class Cdn
 	{
 		const string CdnKey = "CDN_ENCRYPT_KEY_PLACEHOLDER_0000";	// Util.CDN_ENCRYPT_KEY
@@ -20,12 +23,13 @@ namespace GameServer
 
 		class Served { public DateTime time; public long length; public byte[] bytes; }
 
-		readonly string root;
+		readonly string root, keep;
 		readonly Dictionary<string, Served> files = new Dictionary<string, Served>();
 		string listText;
 		byte[] listZip;
 
-		public Cdn(string root) { this.root = root; }
+		// root: the files served; keep: the folder where the encrypted bytes are kept across starts.
+		public Cdn(string root, string keep) { this.root = root; this.keep = keep; }
 
 		public static bool Encrypted(string path) { return !path.StartsWith("AssetBundlesAnd/", StringComparison.Ordinal); }
 
@@ -94,10 +98,26 @@ namespace GameServer
 			if (!files.TryGetValue(path, out Served s) || s.time != info.LastWriteTimeUtc || s.length != info.Length)
 			{
 				byte[] data = System.IO.File.ReadAllBytes(full);
-				if (data.Length > 0 && Encrypted(path)) data = VelteRo.Util.Encrypt(data, CdnKey, VelteRo.Util.CipherType.XorCBC);
+				if (data.Length > 0 && Encrypted(path)) data = Encrypt(path, data);
 				files[path] = s = new Served { time = info.LastWriteTimeUtc, length = info.Length, bytes = data };
 			}
 			return s.bytes;
+		}
+
+		// The file encrypted as kept from before, when that decrypts to it; else encrypted afresh and kept.
+		byte[] Encrypt(string path, byte[] data)
+		{
+			string kept = Path.Combine(keep, path);
+			if (System.IO.File.Exists(kept))
+			{
+				byte[] old = System.IO.File.ReadAllBytes(kept);
+				// Decrypt works in place, so on a copy
+				if (VelteRo.Util.Decrypt((byte[])old.Clone(), CdnKey, VelteRo.Util.CipherType.XorCBC)?.SequenceEqual(data) == true) return old;
+			}
+			byte[] encrypted = VelteRo.Util.Encrypt(data, CdnKey, VelteRo.Util.CipherType.XorCBC);
+			Directory.CreateDirectory(Path.GetDirectoryName(kept));
+			System.IO.File.WriteAllBytes(kept, encrypted);
+			return encrypted;
 		}
 
 		// A zip of one stored entry (no compression, fixed time), so the same list gives the same bytes.

@@ -31,7 +31,8 @@ namespace GameServer
 
 		// port: 0 takes a free port.
 		// dataDir: the folder holding game_resources/ (master CSVs under game_resources/csv), or game_resources/ itself.
-		// stateFile: the users' state, read at start and written after each change.
+		// stateFile: the users' state, read at start and written after each change; beside it server-cdn/ keeps
+		// the CDN's encrypted files from one start to the next.
 		public Server(int port, string dataDir, string stateFile)
 		{
 			if (port == 0)
@@ -43,7 +44,7 @@ namespace GameServer
 			}
 			Port = port;
 			string resources = Directory.Exists(Path.Combine(dataDir, "csv")) ? dataDir : Path.Combine(dataDir, "game_resources");
-			cdn = new Cdn(resources);
+			cdn = new Cdn(resources, Path.Combine(Path.GetDirectoryName(Path.GetFullPath(stateFile)), "server-cdn"));
 			api = new Api(Path.Combine(resources, "csv"), stateFile);
 			listener.Prefixes.Add(Url);
 		}
