@@ -21,7 +21,7 @@ RESOURCES = os.path.join(DATA, "..", "src", "Resources", "UIO")
 CDN = os.path.join(DATA, "game_resources")
 
 RESOURCE_ARCHIVES = ["title", "loading", "dialog", "maintenance", "notice"]
-THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile"]
+THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile", "gacha"]
 
 PLACEHOLDERS = {
     # Init, always: the shared bundles (common_anim is read without a null check, MaterialData.LoadCharaCommonAnimCtrl).
@@ -80,6 +80,25 @@ PLACEHOLDERS = {
     "gacha_header/gacha_0_ef.png": "png",
     "gacha_header/gacha_0_logo.png": "png",
     "gacha_header/gacha_0_SR.png": "png",
+    # Init, per card.csv row: the small, large, cut-in and icon pictures (the grow CSVs are plain); dance_id 0
+    # is the shared dance_anim_default bundle.
+    "card_small/card_small_1.png": "png",
+    "card_large/card_large_1.png": "png",
+    "card_cutin/cutin_1.png": "png",
+    "card_icon/card_icon_1.png": "png",
+    "card_small/card_small_2.png": "png",
+    "card_large/card_large_2.png": "png",
+    "card_cutin/cutin_2.png": "png",
+    "card_icon/card_icon_2.png": "png",
+    "card_small/card_small_3.png": "png",
+    "card_large/card_large_3.png": "png",
+    "card_cutin/cutin_3.png": "png",
+    "card_icon/card_icon_3.png": "png",
+    "card_small/card_small_4.png": "png",
+    "card_large/card_large_4.png": "png",
+    "card_cutin/cutin_4.png": "png",
+    "card_icon/card_icon_4.png": "png",
+    "AssetBundlesAnd/chara_anim/dance_anim_default": "bundle",
 }
 
 
