@@ -21,7 +21,7 @@ RESOURCES = os.path.join(DATA, "..", "src", "Resources", "UIO")
 CDN = os.path.join(DATA, "game_resources")
 
 RESOURCE_ARCHIVES = ["title", "loading", "dialog", "maintenance", "notice"]
-THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile"]
+THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile", "dance_start", "party"]
 
 PLACEHOLDERS = {
     # Init, always: the shared bundles (common_anim is read without a null check, MaterialData.LoadCharaCommonAnimCtrl).
@@ -80,6 +80,8 @@ PLACEHOLDERS = {
     "gacha_header/gacha_0_ef.png": "png",
     "gacha_header/gacha_0_logo.png": "png",
     "gacha_header/gacha_0_SR.png": "png",
+    # Init, per dance_music.csv row: the dance's BGM bundle (dance_bgm).
+    "AssetBundlesAnd/bgm/bgm_201": "bundle",
 }
 
 
