@@ -21,7 +21,7 @@ RESOURCES = os.path.join(DATA, "..", "src", "Resources", "UIO")
 CDN = os.path.join(DATA, "game_resources")
 
 RESOURCE_ARCHIVES = ["title", "loading", "dialog", "maintenance", "notice"]
-THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile", "gacha"]
+THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile", "gacha", "dance_start", "party"]
 
 PLACEHOLDERS = {
     # Init, always: the shared bundles (common_anim is read without a null check, MaterialData.LoadCharaCommonAnimCtrl).
@@ -99,6 +99,8 @@ PLACEHOLDERS = {
     "card_cutin/cutin_4.png": "png",
     "card_icon/card_icon_4.png": "png",
     "AssetBundlesAnd/chara_anim/dance_anim_default": "bundle",
+    # Init, per dance_music.csv row: the dance's BGM bundle (dance_bgm).
+    "AssetBundlesAnd/bgm/bgm_201": "bundle",
 }
 
 
