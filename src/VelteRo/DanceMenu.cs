@@ -251,6 +251,27 @@ namespace VelteRo
 			}
 			var files = uio_dance_start_archive_.archive;
 			var textures = uio_dance_start_archive_.textures;
+			// 楽曲チョイス【１段目】
+			var dance_choice_1_name = "dance_choice_1.uio";
+			uio_dance_choice_1_ =
+				UIOHelper.LoadBinary(dance_choice_1_name, files[dance_choice_1_name], uiCanvasScaler_, uioSelectDanceLayer_, uioPrefab_);
+			uio_dance_choice_1_.Setup(textures);
+			danceListMaskObj_ = uio_dance_choice_1_.CreateSpotObject("move_top");
+			danceListMaskObj_.name = "Mask";
+			danceListMaskObj_.AddComponent<Image>().sprite = defaultSprite_; // あたり判定しか利用しない為
+			danceListMaskObj_.AddComponent<RectMask2D>();
+			danceListMaskRect_ = danceListMaskObj_.GetComponent<RectTransform>();
+			var danceListSize = danceListMaskRect_.sizeDelta;
+			// 楽曲チョイス【２段目】(左端から右端まで５つ、UpdateDanceScrollPositionで並べる）
+			var dance_choice_2_name = "dance_choice_2.uio";
+			for (int i = 0; i < 5; ++i)
+			{
+				var uio = UIOHelper.LoadBinary(dance_choice_2_name, files[dance_choice_2_name], uiCanvasScaler_, danceListMaskRect_, uioPrefab_);
+				uio.Setup(textures);
+				uio.Anchor(0, 1, 0, 1).Pivot(0, 1);
+				uio_dance_choice_2_.Add(uio);
+			}
+			danceListMaskRect_.sizeDelta = danceListSize;
 			// ＤＡＮＣＥチョイス【１段目】
 			var party_choice_1_name = "paty_choice_1.uio";
 			uio_party_choice_1_ =
@@ -298,6 +319,7 @@ namespace VelteRo
 				uio_skill_activate_.SetActive(false);
 			}
 			//
+			uioSelectDanceLayer_.gameObject.SetActive(false);
 			uioSelectDeckLayer_.gameObject.SetActive(false);
 			uioCardSkillLayer_.gameObject.SetActive(false);
 			return true;
