@@ -3,10 +3,13 @@
 
   data/uio/<name>.json   -> src/Resources/UIO/<name>.bytes       the archives the client loads with Resources.Load
   data/uio/<theme>.json  -> data/game_resources/uio/<theme>.zip  the theme archives csv/uio.csv lists (uio_file = theme)
-  PLACEHOLDERS           -> data/game_resources/<path>           files Init downloads that hold nothing the start reads:
-      "bundle"  an empty file (the engine stand-in's AssetBundle only needs the file to exist)
-      "png"     a 1x1 white PNG (the client decodes images it reads, so an image is never empty)
-      "zip"     an empty zip archive (read through the encrypted cache, which cannot hold an empty file)
+  PLACEHOLDERS           -> data/game_resources/<path>           files Init downloads, holding only what the start reads:
+      "bundle"      an asset bundle that lists nothing: an empty file (the engine stand-in's AssetBundle answers a
+                    blank of the type asked for, a GameObject when the load names no type)
+      "controller"  an asset bundle that lists one asset, named as the file, a RuntimeAnimatorController (a bundle is
+                    a text file of "asset name<TAB>Unity type" lines: what a load that names no type answers)
+      "png"         a 1x1 white PNG (the client decodes images it reads, so an image is never empty)
+      "zip"         an empty zip archive (read through the encrypted cache, which cannot hold an empty file)
 
 The CSVs under data/game_resources are plain text, kept as they are. Run: python3 data/make_data.py
 """
@@ -24,9 +27,10 @@ RESOURCE_ARCHIVES = ["title", "loading", "dialog", "maintenance", "notice"]
 THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile"]
 
 PLACEHOLDERS = {
-    # Init, always: the shared bundles (common_anim is read without a null check, MaterialData.LoadCharaCommonAnimCtrl).
-    "AssetBundlesAnd/chara_anim/common_anim": "bundle",
-    "AssetBundlesAnd/chara_anim/face_anim": "bundle",
+    # Init, always: the shared bundles (common_anim is read without a null check, MaterialData.LoadCharaCommonAnimCtrl;
+    # both animation controllers are loaded with no type and cast, MaterialData.cs:1199, 1248).
+    "AssetBundlesAnd/chara_anim/common_anim": "controller",
+    "AssetBundlesAnd/chara_anim/face_anim": "controller",
     "AssetBundlesAnd/system/closet_field": "bundle",
     "AssetBundlesAnd/system/cooking_dish": "bundle",
     # Init, per chara.csv row: the small picture, the profile emote (prof_emote = chara_id); the free talk CSVs are plain.
@@ -91,10 +95,11 @@ def png_1x1():
 
 
 CONTENT = {
-    "bundle": lambda: b"",
-    "png": png_1x1,
+    "bundle": lambda path: b"",
+    "controller": lambda path: (os.path.basename(path) + "\tRuntimeAnimatorController\n").encode(),
+    "png": lambda path: png_1x1(),
     # End of central directory record with no entries.
-    "zip": lambda: b"PK\x05\x06" + b"\x00" * 18,
+    "zip": lambda path: b"PK\x05\x06" + b"\x00" * 18,
 }
 
 
@@ -112,7 +117,7 @@ def main():
         target = os.path.join(CDN, path)
         os.makedirs(os.path.dirname(target), exist_ok=True)
         with open(target, "wb") as f:
-            f.write(CONTENT[kind]())
+            f.write(CONTENT[kind](path))
 
 
 if __name__ == "__main__":

@@ -1,6 +1,7 @@
 // Stand-in of the Unity engine: cameras, renderers, animators, audio, physics and particles keep their values
-// and draw, play or hit nothing (an Animator's state reaches normalizedTime 1 after its clip time, or at once);
-// WWW does real HTTP; asset bundles hold blank assets.
+// and draw, play or move nothing (an Animator's state reaches normalizedTime 1 after its clip time, or at once);
+// cameras project orthographically and rays hit the colliders' shapes; WWW does real HTTP; asset bundles hold
+// blank assets.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -15,7 +16,7 @@ namespace UnityEngine
 	{
 		public static Camera main
 		{
-			get { return (Camera)Object.FindObjectsOfType(typeof(Camera)).FirstOrDefault(c => ((Camera)c).CompareTag("MainCamera")) ?? (Camera)Object.FindObjectsOfType(typeof(Camera)).FirstOrDefault(); }
+			get { return (Camera)Object.FindObjectsOfType(typeof(Camera)).FirstOrDefault(c => ((Camera)c).enabled && ((Camera)c).CompareTag("MainCamera")); }
 		}
 		public float depth { get; set; }
 		public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
@@ -130,13 +131,50 @@ namespace UnityEngine
 	{
 		public bool enabled { get; set; } = true;
 		public bool isTrigger { get; set; }
+		/// <summary>The distance along the ray to where it enters the collider, or -1 (a ray starting inside hits nothing, as in Unity).</summary>
+		internal virtual float Hit(Ray ray) { return -1; }
 	}
-	public class BoxCollider : Collider { public Vector3 center { get; set; } public Vector3 size { get; set; } = Vector3.one; }
+	public class BoxCollider : Collider
+	{
+		public Vector3 center { get; set; }
+		public Vector3 size { get; set; } = Vector3.one;
+		internal override float Hit(Ray ray)
+		{
+			// The ray in the box's own (scaled) frame, where distances along it stay those of the world.
+			Vector3 s = transform.lossyScale, o = transform.InverseTransformPoint(ray.origin) - center, d = Quaternion.Inverse(transform.rotation) * ray.direction;
+			d = new Vector3(d.x / s.x, d.y / s.y, d.z / s.z);
+			float near = 0, far = float.PositiveInfinity;
+			for (int i = 0; i < 3; i++)
+			{
+				float a = (-size[i] / 2 - o[i]) / d[i], b = (size[i] / 2 - o[i]) / d[i];
+				near = Mathf.Max(near, Mathf.Min(a, b));
+				far = Mathf.Min(far, Mathf.Max(a, b));
+			}
+			return near > 0 && near <= far ? near : -1;
+		}
+	}
 	public class CapsuleCollider : Collider
 	{
 		public Vector3 center { get; set; }
 		public float radius { get; set; } = 0.5f;
 		public float height { get; set; } = 2;
+		internal override float Hit(Ray ray)
+		{
+			// Along the object's y between two end spheres, radius scaled by the larger of x and z, height by y.
+			Vector3 s = transform.lossyScale;
+			float r = radius * Mathf.Max(Mathf.Abs(s.x), Mathf.Abs(s.z));
+			Vector3 ba = transform.up * Mathf.Max(height * Mathf.Abs(s.y) - 2 * r, 0), oa = ray.origin - transform.TransformPoint(center) + ba / 2, rd = ray.direction;
+			float baba = Vector3.Dot(ba, ba), bard = Vector3.Dot(ba, rd), baoa = Vector3.Dot(ba, oa);
+			float a = baba - bard * bard, b = baba * Vector3.Dot(rd, oa) - baoa * bard, h = b * b - a * (baba * oa.sqrMagnitude - baoa * baoa - r * r * baba);
+			if (h < 0) return -1;
+			float t = (-b - Mathf.Sqrt(h)) / a, y = baoa + t * bard;
+			if (y > 0 && y < baba) return t > 0 ? t : -1;
+			Vector3 oc = y <= 0 ? oa : oa - ba;
+			b = Vector3.Dot(rd, oc);
+			h = b * b - oc.sqrMagnitude + r * r;
+			t = -b - Mathf.Sqrt(h);
+			return h >= 0 && t > 0 ? t : -1;
+		}
 	}
 	[Flags]
 	public enum RigidbodyConstraints
@@ -162,25 +200,38 @@ namespace UnityEngine
 		public Vector3 point { get; set; }
 		public float distance { get; set; }
 	}
+	/// <summary>Rays against the colliders' shapes; nothing moves.</summary>
 	public static class Physics
 	{
-		public static bool Raycast(Ray ray, out RaycastHit hit) { hit = new RaycastHit(); return false; }
-		public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance) { hit = new RaycastHit(); return false; }
-		public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask) { hit = new RaycastHit(); return false; }
-		public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hit, float maxDistance) { hit = new RaycastHit(); return false; }
-		public static RaycastHit[] RaycastAll(Ray ray) { return new RaycastHit[0]; }
-		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask) { return new RaycastHit[0]; }
+		public static bool Raycast(Ray ray, out RaycastHit hit, float maxDistance, int layerMask)
+		{
+			RaycastHit[] hits = RaycastAll(ray, maxDistance, layerMask);
+			hit = hits.FirstOrDefault();
+			return hits.Length > 0;
+		}
+		/// <summary>The active, enabled colliders on the ray within maxDistance whose layer is in the mask, nearest first.</summary>
+		public static RaycastHit[] RaycastAll(Ray ray, float maxDistance, int layerMask)
+		{
+			List<RaycastHit> hits = new List<RaycastHit>();
+			foreach (Collider c in Object.FindObjectsOfType(typeof(Collider)))
+			{
+				float d = c.enabled && (1 << c.gameObject.layer & layerMask) != 0 ? c.Hit(ray) : -1;
+				if (d >= 0 && d <= maxDistance) hits.Add(new RaycastHit { collider = c, point = ray.origin + ray.direction * d, distance = d });
+			}
+			return hits.OrderBy(h => h.distance).ToArray();
+		}
 	}
 	public struct LayerMask
 	{
-		static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+		/// <summary>The built-in layers 0..7; every other name gets the next number from 8 on, at its first ask.</summary>
+		static readonly List<string> names = new List<string> { "Default", "TransparentFX", "Ignore Raycast", null, "Water", "UI", null, null };
 		public int value;
 		public static int NameToLayer(string name)
 		{
-			int i = Array.IndexOf(names, name);
-			return i >= 0 ? i : 8 + (Math.Abs(name.GetHashCode()) % 24);
+			if (!names.Contains(name)) names.Add(name);
+			return names.IndexOf(name);
 		}
-		public static string LayerToName(int layer) { return layer < names.Length ? names[layer] : ""; }
+		public static string LayerToName(int layer) { return layer < names.Count ? names[layer] ?? "" : ""; }
 		public static int GetMask(params string[] layerNames) { int m = 0; foreach (string n in layerNames) m |= 1 << NameToLayer(n); return m; }
 		public static implicit operator int(LayerMask m) { return m.value; }
 	}
@@ -258,12 +309,22 @@ namespace UnityEngine
 		public byte[] data { get { return System.Text.Encoding.UTF8.GetBytes(string.Join("&", fields)); } }
 	}
 
-	/// <summary>An asset bundle read from a file that exists; its assets are blank objects of the type asked for.</summary>
+	/// <summary>An asset bundle read from a file that exists; its assets are blank objects of the type asked for, or, for a
+	/// load that names none, of the Unity type the file lists for the asset (lines of name, tab, type; else a GameObject).</summary>
 	public class AssetBundle : Object
 	{
-		public static AssetBundle LoadFromFile(string path) { return File.Exists(path) ? new AssetBundle { name = Path.GetFileName(path) } : null; }
+		Dictionary<string, string> types;
+		public static AssetBundle LoadFromFile(string path)
+		{
+			if (!File.Exists(path)) return null;
+			return new AssetBundle { name = Path.GetFileName(path), types = File.ReadAllLines(path).Select(l => l.Split('\t')).Where(p => p.Length == 2).ToDictionary(p => p[0], p => p[1]) };
+		}
 		public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return new AssetBundleCreateRequest { assetBundle = LoadFromFile(path) }; }
-		public Object LoadAsset(string name) { return LoadAsset(name, typeof(GameObject)); }
+		public Object LoadAsset(string name)
+		{
+			string type;
+			return LoadAsset(name, types.TryGetValue(name, out type) ? typeof(Object).Assembly.GetType("UnityEngine." + type, true) : typeof(GameObject));
+		}
 		public T LoadAsset<T>(string name) where T : Object { return (T)LoadAsset(name, typeof(T)); }
 		public Object LoadAsset(string name, Type type)
 		{

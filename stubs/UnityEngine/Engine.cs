@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 
 namespace UnityEngine
@@ -121,6 +122,35 @@ namespace UnityEngine
 			Send(m, enabled ? "OnEnable" : "OnDisable");
 		}
 
+		/// <summary>What placeholder scene and prefab content carries that the code relies on, by its path from the root
+		/// ('*' stands for any text; a prefab loaded from Resources goes by its path there).</summary>
+		static readonly Dictionary<string, Action<GameObject>> Content = new Dictionary<string, Action<GameObject>>
+		{
+			// The Main scene's camera rig: CameraMove moves the camera in this parent's frame, which frames the field at yaw 45.
+			{ "Main/Camera/MainCamera", go => go.transform.localEulerAngles = new Vector3(0, 45, 0) },
+			{ "*/Main Camera", go => go.tag = "MainCamera" },
+			// An interior model's collider, which AreaObject tags Kitchen, Stage or Object (AreaObject.cs:1163-1186, 1283-1305, 1360-1380).
+			{ "*/Collider", go => go.AddComponent<BoxCollider>() },
+			// Dance jewels, found by a ray on their layer (Main.cs:444, 537).
+			{ "Prefab/Dance/Drop/jewel_*", go => { go.layer = LayerMask.NameToLayer("Jewel"); go.AddComponent<BoxCollider>(); } },
+		};
+		/// <summary>Inspector arrays (by class and field) and renderers' materials (by path, as in Content) that the code
+		/// indexes without a length check: how many blanks a placeholder holds.</summary>
+		static readonly Dictionary<string, int> Indexed = new Dictionary<string, int>
+		{
+			{ "MaterialData.textBalloon", 2 },		// GetTextBalloon(0) Avatar.cs:357, GetTextBalloon(1) MessageAvatar.cs:79
+			{ "*/SelectTile/select_cube", 2 },		// its MeshRenderer's materials[0] and [1], MoveInterior.cs:751-753, 773-775
+		};
+		static bool Matches(string path, string key) { return Regex.IsMatch(path, "^" + Regex.Escape(key).Replace("\\*", ".*") + "$"); }
+		/// <summary>Gives a placeholder just made what Content and Indexed list for its path (by default its path from the root).</summary>
+		internal static void Placed(GameObject go, string path = null)
+		{
+			if (path == null) { path = go.name; for (Transform t = go.transform.parent; t != null; t = t.parent) path = t.name + "/" + path; }
+			foreach (KeyValuePair<string, Action<GameObject>> c in Content) if (Matches(path, c.Key)) c.Value(go);
+			foreach (KeyValuePair<string, int> c in Indexed)
+				if (Matches(path, c.Key)) go.AddComponent<MeshRenderer>().materials = Enumerable.Range(0, c.Value).Select(i => new Material()).ToArray();
+		}
+
 		/// <summary>Fills the null inspector fields of a script on scene or prefab content with blank placeholders.</summary>
 		static void FillPlaceholders(MonoBehaviour b)
 		{
@@ -131,7 +161,12 @@ namespace UnityEngine
 					Type ft = f.FieldType;
 					if (ft.IsArray && typeof(Object).IsAssignableFrom(ft.GetElementType()))
 					{
-						if (f.GetValue(b) == null) f.SetValue(b, Array.CreateInstance(ft.GetElementType(), 0));
+						if (f.GetValue(b) != null) continue;
+						int n;
+						Indexed.TryGetValue(t.Name + "." + f.Name, out n);
+						Array a = Array.CreateInstance(ft.GetElementType(), n);
+						for (int i = 0; i < n; i++) a.SetValue(Blank(ft.GetElementType(), f.Name, b.transform), i);
+						f.SetValue(b, a);
 					}
 					else if (typeof(Object).IsAssignableFrom(ft) && (Object)f.GetValue(b) == null)
 						f.SetValue(b, Blank(ft, f.Name, b.transform));

@@ -90,6 +90,7 @@ namespace UnityEngine
 			{
 				GameObject prefab = new GameObject(Path.GetFileName(name), true);
 				prefab.asset = prefab.keep = true;
+				Engine.Placed(prefab, name);
 				return prefab;
 			}
 			if (type == typeof(TextAsset)) return null;

@@ -69,6 +69,7 @@ namespace UnityEngine
 					if (!t.gameObject_.placeholder) return null;
 					next = new GameObject(part, true).transform;
 					next.SetParent(t, false);
+					Engine.Placed(next.gameObject_);
 				}
 				t = next;
 			}
