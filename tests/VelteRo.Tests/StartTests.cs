@@ -79,22 +79,83 @@ namespace VelteRo.Tests
 		}
 		void ThisDevice (string udid) { File.WriteAllText (Path.Combine (dir, "android_id"), udid); }
 
+		/// <summary>Story pages shown one after another, each read to its end with a tap.</summary>
+		static string[] Read (params string[] pages) { return pages.SelectMany (p => new[] { "until " + p + " 1500", Story }).ToArray (); }
+		/// <summary>A click after the screen has had the frames to come up.</summary>
+		static string[] Click (string path, int frames = 60) { return new[] { "frames " + frames, "click " + path }; }
+		const string UI = "Main/UICanvas/RectMask/UIO_UI/", Cook = "CookMenu(Clone)/UICanvas/RectMask/UIO_makefood/", Kitchen = "KitchenMenu(Clone)/UICanvas/RectMask/";
+		const string Orders = "OrderMenu(Clone)/OrderListCanvas/RectMask/TopMenu/Scroll/Content/1/", Offer = "OrderMenu(Clone)/UICanvas/RectMask/OfferMenu/Scroll/Content/1/bt_choicefood";
+		const string Deck = "CardDeckMenu(Clone)/UICanvas/RectMask/", Dance = "DanceMenu(Clone)/UICanvas/RectMask/";
+		const string TapKitchen = "tap Main/Main3D/Area[1]/Interior/キッチン/Collider", TapStage = "tap Main/Main3D/Area[0]/Interior/ステージ/Collider";
+		/// <summary>A material made in the kitchen (its menu opened from the cook menu's recipe) and taken on the 3D kitchen once made.</summary>
+		static string[] Material (int n) { return Click (UI + "bt_cooking").Concat (Click (Cook + "bt_recipe_" + n)).Concat (Click (Kitchen + "UIO_top/bt_thumb_food" + n, 120)).Concat (new[] { "frames 600", TapKitchen }).ToArray (); }
+
 		[Fact]
-		public void NewPlayerEntersNamesAndReachesTheMainScreenInTheTutorial ()
+		public void NewPlayerGoesThroughTheWholeTutorialAndAnInterruptedOneResumesAtItsStep ()
 		{
-			string output = Play ("Root", Title (Start, "frames 60", "click " + Tutorial + "btn_ctl_yes", "frames 30", "click " + Tutorial + "btn_ctl_ok",
+			string[] names = { Start, "frames 60", "click " + Tutorial + "btn_ctl_yes", "frames 30", "click " + Tutorial + "btn_ctl_ok",
 				"until 空欄となっている箇所があります。 60", Ok, "frames 30",
 				"click " + Tutorial + "btn_ctl_edit_01", "type " + Tutorial + "win00001 みさき", "click " + Tutorial + "btn_ctl_edit_02", "type " + Tutorial + "win00002 ゆり",
-				"click " + Tutorial + "btn_ctl_edit_03", "type " + Tutorial + "win00003 4", "click " + Tutorial + "btn_ctl_edit_04", "type " + Tutorial + "win00004 12",
-				"click " + Tutorial + "btn_ctl_ok", "until 今日からゆりがこの店をまかされる。 3000", Story, "until がんばろう 60", Story,
-				"until はじめてのお客さん 1200", "dump Main/UICanvas/RectMask/UIO_UI"));
-			Assert.Contains ("UIO_UI/restaurant_top.uio", output);
+				"click " + Tutorial + "btn_ctl_edit_03", "type " + Tutorial + "win00003 4", "click " + Tutorial + "btn_ctl_edit_04", "type " + Tutorial + "win00004 12", "click " + Tutorial + "btn_ctl_ok" };
+			// The first order: the dish, its two materials (the first made from the order, the second from the cook
+			// menu and finished at once with the shortening button), the dish cooked and served; then Hiyori's order.
+			string[] orders = Read ("今日からゆりがこの店をまかされる。", "がんばろう", "はじめてのお客さん", "まずは注文").Concat (Click (UI + "bt_order"))
+				.Concat (Read ("注文はサンドイッチ")).Concat (Click (Orders + "img00002")).Concat (Read ("調理器具から")).Concat (Click (Cook + "bt_recipe_1"))
+				.Concat (Read ("厨房で材料を作ろう")).Concat (Click (Kitchen + "UIO_top/bt_thumb_food1")).Concat (Read ("材料ができあがった")).Concat (new[] { "frames 60", TapKitchen })
+				.Concat (Read ("もうひとつ材料がいるね")).Concat (Click (UI + "bt_cooking")).Concat (Click (Cook + "bt_recipe_2")).Concat (Click (Kitchen + "UIO_top/bt_thumb_food2", 120))
+				.Concat (Read ("材料がそろった")).Concat (Click (Kitchen + "UIO_top/bt_makefood1")).Concat (Click (Kitchen + "UIO_dialog/btn_shortening"))
+				.Concat (Read ("料理を作ろう")).Concat (Click (UI + "bt_cooking")).Concat (Click (Cook + "btn_ryouri_03")).Concat (Read ("料理ができた", "できた料理をお客さんに"))
+				.Concat (Click (UI + "bt_order")).Concat (Read ("注文ボタンを押してね")).Concat (Click (Orders + "btn_offer")).Concat (Read ("売るボタンで")).Concat (Click (Offer))
+				.Concat (Read ("よろこんでくれた", "少しずつお客さん", "もっとがんばろう", "ひよりがお店に来てくれた", "ひよりの注文を")).Concat (Click (UI + "bt_order"))
+				.Concat (Read ("注文ボタンを押してね")).Concat (Click (Orders + "img00002")).Concat (Click (Cook + "bt_recipe_1")).Concat (Click (Kitchen + "UIO_top/bt_thumb_food1", 120))
+				.Concat (new[] { "frames 600", TapKitchen }).Concat (Material (2)).Concat (Click (UI + "bt_cooking")).Concat (Click (Cook + "btn_ryouri_03"))
+				.Concat (Click (UI + "bt_order", 300)).Concat (Click (Orders + "btn_offer")).Concat (Click (Offer)).Concat (Read ("ひよりがよろこんでくれた", "ありがとう"))
+				.Concat (new[] { "until 広場に行ってみよう 1500" }).ToArray ();
+			Play ("Root", Title (names.Concat (orders).ToArray ()));
 			string state = File.ReadAllText (Path.Combine (dir, "server-state.json"));
 			Assert.Matches ("\"name\": *\"みさき\"", state);
-			Assert.Matches ("\"sname\": *\"ゆり\"", state);
-			// The next start logs in at the step the tutorial saved and goes on from there: the first customer comes
-			// with no name entry and no prologue (both wait for input that this run does not give).
-			Play ("Root", Title (Start, "until はじめてのお客さん 1500"));
+			Assert.Matches ("\"_tutorial\": *900", state);
+
+			// The run ended at the gacha stage: the next start goes on from there, downloading nothing again, through the
+			// tutorial gacha, the stage, the deck (the drawn card as its centre) and the first dance, to the end.
+			int before = server.Log.ToString ().Length;
+			Play ("Root", Title (new[] { Start }.Concat (Read ("広場に行ってみよう")).Concat (Click (UI + "btn_gacha")).Concat (Read ("ガチャで仲間をさがそう"))
+				.Concat (Click ("Gacha(Clone)/UICanvas/RectMask/UIO_Top/Mask/btn_gacha_01", 30)).Concat (Click ("Gacha(Clone)/UICanvas/RectMask/Gacha/TouchScreen", 450))
+				.Concat (Click ("Gacha(Clone)/DialogCanvas/RectMask/UIO_Result/btn_ctl_ok")).Concat (Read ("新しい仲間がふえた", "ステージを見てみよう")).Concat (new[] { "frames 60", TapStage })
+				.Concat (Read ("編成画面に進もう")).Concat (Click (Dance + "UIO_SelectDeck/btn_form", 30)).Concat (Read ("もくじを開こう")).Concat (Click (Deck + "Main/Mask/pattern_card2", 30))
+				.Concat (Read ("ボスを見てみよう")).Concat (Click (Deck + "Card/Scroll/Content/2/pattern_card", 30)).Concat (Read ("編成ボタンを押そう")).Concat (Click (Deck + "Main/btn_decision", 30))
+				.Concat (Read ("踊りを選んでステージを始めよう")).Concat (Click (Dance + "UIO_SelectDeck/btn_start", 30)).Concat (Read ("ステージ大成功")).Concat (new[] { "frames 300" }).ToArray ()));
+			string log = server.Log.ToString ().Substring (before);
+			Assert.DoesNotContain ("game_resources", log);
+			Assert.DoesNotContain ("Tutorial/setName", log);
+			foreach (string ope in new[] { "Tutorial/gacha", "Tutorial/UpdateDeck", "Tutorial/dance", "Tutorial/end" }) Assert.Contains ("API " + ope + " -> result 0", log);
+			state = File.ReadAllText (Path.Combine (dir, "server-state.json"));
+			Assert.Matches ("\"_tutorial\": *10000", state);
+			Assert.Matches ("\"card_id\": *4,", state);
+			Assert.Matches ("\"center\": *4,", state);
+
+			// Through the tutorial, the next start goes straight to the plain main screen.
+			string output = Play ("Root", Title (ToMain.Concat (new[] { "dump" }).ToArray ()));
+			Assert.Contains ("UIO_UI/restaurant_top.uio", output);
+			Assert.DoesNotContain ("Tutorial(Clone)", output);
+		}
+
+		[Fact]
+		public void TapsOnTheFieldOpenTheStageAndKitchenMenusAndADragPansTheCameraWithinItsBounds ()
+		{
+			ThisDevice ("device-f");
+			Register ("device-f", "かえで");
+			string output = Play ("Root", Title (ToMain.Concat (new[] { TapStage, "frames 60", "dump " + Dance + "UIO_Dialog" }).Concat (Click (Dance + "UIO_Dialog/bt_close"))
+				.Concat (new[] { "drag 375 600 375 700", "dump Main/Camera", "drag 375 200 375 1200", "dump Main/Camera", "drag 375 200 375 1200", "dump Main/Camera" })
+				.Concat (Click (UI + "bt_chouri")).Concat (new[] { "frames 200", TapKitchen, "frames 60", "dump " + Kitchen + "UIO_top" }).ToArray ()));
+			// A player with no dance run yet has the gauge to fill: the stage shows the gauge dialog.
+			Assert.Contains (Dance + "UIO_Dialog/dance_gauge_dialog.uio", output);
+			string[] camera = System.Text.RegularExpressions.Regex.Matches (output, "Main Camera \\[.*\\] position=(.*)").Select (m => m.Groups [1].Value.Trim ()).ToArray ();
+			Assert.Equal (4, camera.Length);
+			Assert.NotEqual (camera [0], camera [1]);
+			Assert.NotEqual (camera [1], camera [2]);
+			Assert.Equal (camera [2], camera [3]);
+			Assert.Contains ("\n" + Kitchen + "UIO_top [", output);
 		}
 
 		[Fact]
