@@ -102,7 +102,7 @@ PLACEHOLDERS = {
     "card_large/card_large_4.png": "png",
     "card_cutin/cutin_4.png": "png",
     "card_icon/card_icon_4.png": "png",
-    "AssetBundlesAnd/chara_anim/dance_anim_default": "bundle",
+    "AssetBundlesAnd/chara_anim/dance_anim_default": "controller",
     # Init, per dance_music.csv row: the dance's BGM bundle (dance_bgm).
     "AssetBundlesAnd/bgm/bgm_201": "bundle",
 }
