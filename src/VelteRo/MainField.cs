@@ -2049,7 +2049,8 @@ namespace VelteRo
 
 		public void OnAllCookStop()
 		{
-			if (!kitchenObject.gameObject.activeInHierarchy) {
+			// Main can be left before the field is loaded (a session-out at its first operations).
+			if (null == kitchenObject || !kitchenObject.gameObject.activeInHierarchy) {
 				return;
 			}
 

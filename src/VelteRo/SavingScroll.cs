@@ -41,6 +41,7 @@ namespace VelteRo
         private List<RectTransform> items_ = new List<RectTransform>();
         private Padding padding_;
         private int firstIndex_ = 0;
+        private bool realign_ = false;
 
         /// <summary>
         /// 使い回す項目を受け取り、コンテンツの子にして並べる
@@ -64,9 +65,15 @@ namespace VelteRo
 
         /// <summary>
         /// 設定をやり直し、今のスクロール位置から全項目を並べ直して更新する
+        /// 非表示の間は並べ直さず、次に表示されたときの Update で行う
         /// </summary>
         public void Realignment()
         {
+            realign_ = !isActiveAndEnabled;
+            if (realign_)
+            {
+                return;
+            }
             foreach (IInfiniteScrollSetup setup in GetComponents<IInfiniteScrollSetup>())
             {
                 setup.OnPostSetupItems();
@@ -80,6 +87,10 @@ namespace VelteRo
 
         private void Update()
         {
+            if (realign_)
+            {
+                Realignment();
+            }
             if (0 == items_.Count || itemScale <= 0.0f)
             {
                 return;

@@ -210,12 +210,14 @@ namespace VelteRo.Tests
 			Assert.Matches ("WebViewObject.LoadURL: " + server.Url + ".*" + code + "\\r?\\n", output);
 		}
 
-		/// <summary>Maintenance and a newer version stop the title's login; a session-out and a day change end Main. The game logs
-		/// exceptions of its own while it leaves Main (MainField's LateDrive after Release), so those runs are not checked for them.</summary>
+		/// <summary>Maintenance and a newer version stop the title's login; a session-out and a day change end Main, also before its
+		/// field is loaded (MyPage/check). The game logs exceptions of its own while it leaves Main (MainField's LateDrive after
+		/// Release), so those runs are not checked for them.</summary>
 		[Theory]
 		[InlineData ("VELTERO_SERVER_MAINTENANCE", "1", "ただいまメンテナンス中です", "click MaintenanceDialog(Clone)/UICanvas/RectMask/UIO_Dialog/btn_ctl_title")]
 		[InlineData ("VELTERO_SERVER_NEWER_VERSION", "1", "新しいバージョンがあります", "click MaintenanceDialog(Clone)/UICanvas/RectMask/UIO_Dialog/bt_leftclose")]
 		[InlineData ("VELTERO_SERVER_SESSION_OUT", "Gift/GiftList", "サーバーとの通信が切れたため", Ok)]
+		[InlineData ("VELTERO_SERVER_SESSION_OUT", "MyPage/check", "サーバーとの通信が切れたため", Ok)]
 		[InlineData ("VELTERO_SERVER_DAY_CHANGE", "Gift/GiftList", "日付が変わりました", Ok)]
 		public void ServerSettingsShowTheirDialogAndReturnToTitle (string setting, string value, string shown, string close)
 		{
