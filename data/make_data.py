@@ -68,6 +68,7 @@ PLACEHOLDERS = {
     "AssetBundlesAnd/chara_face/chara_face_1": "bundle",
     # Init, per food.csv row: the icon; per food_material.csv row: the icons before and after cooking.
     "food_icon/food_2001.png": "png",
+    "food_icon/food_2002.png": "png",
     "food_before_icon/before_5011.png": "png",
     "food_after_icon/after_5011.png": "png",
     "food_before_icon/before_13007.png": "png",
@@ -76,6 +77,9 @@ PLACEHOLDERS = {
     "client_wait_icon/client_wait_icon_1.png": "png",
     "client_wait_icon/client_wait_icon_70000.png": "png",
     "kitchen_icon/kitchen_icon_1.png": "png",
+    # Init, per storage_group.csv row: the tab icon.
+    "storage_group_icon/group_1.png": "png",
+    "storage_group_icon/group_2.png": "png",
     # Init, while the tutorial runs: the header images of the tutorial gacha (gacha id 0).
     "gacha_header/gacha_0_bg.png": "png",
     "gacha_header/gacha_0_chara_1.png": "png",
