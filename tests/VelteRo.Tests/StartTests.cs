@@ -88,6 +88,8 @@ namespace VelteRo.Tests
 		const string Deck = "CardDeckMenu(Clone)/UICanvas/RectMask/", Dance = "DanceMenu(Clone)/UICanvas/RectMask/";
 		const string TapKitchen = "tap Main/Main3D/Area[1]/Interior/キッチン/Collider", TapStage = "tap Main/Main3D/Area[0]/Interior/ステージ/Collider";
 		/// <summary>A material made in the kitchen (its menu opened from the cook menu's recipe) and taken on the 3D kitchen once made.</summary>
+		/// <summary>The dish made is shown (GetItemEffect) until a tap.</summary>
+		static readonly string[] Made = new[] { "until サンドイッチを1個作りました 600" }.Concat (Click ("GetItemEffect(Clone)/UICanvas/RectMask/UIO_Effect/box00001")).ToArray ();
 		static string[] Material (int n) { return Click (UI + "bt_cooking").Concat (Click (Cook + "bt_recipe_" + n)).Concat (Click (Kitchen + "UIO_top/bt_thumb_food" + n, 120)).Concat (new[] { "frames 600", TapKitchen }).ToArray (); }
 
 		[Fact]
@@ -104,12 +106,12 @@ namespace VelteRo.Tests
 				.Concat (Read ("厨房で材料を作ろう")).Concat (Click (Kitchen + "UIO_top/bt_thumb_food1")).Concat (Read ("材料ができあがった")).Concat (new[] { "frames 60", TapKitchen })
 				.Concat (Read ("もうひとつ材料がいるね")).Concat (Click (UI + "bt_cooking")).Concat (Click (Cook + "bt_recipe_2")).Concat (Click (Kitchen + "UIO_top/bt_thumb_food2", 120))
 				.Concat (Read ("材料がそろった")).Concat (Click (Kitchen + "UIO_top/bt_makefood1")).Concat (Click (Kitchen + "UIO_dialog/btn_shortening"))
-				.Concat (Read ("料理を作ろう")).Concat (Click (UI + "bt_cooking")).Concat (Click (Cook + "btn_ryouri_03")).Concat (Read ("料理ができた", "できた料理をお客さんに"))
+				.Concat (Read ("料理を作ろう")).Concat (Click (UI + "bt_cooking")).Concat (Click (Cook + "btn_ryouri_03")).Concat (Read ("料理ができた")).Concat (Made).Concat (Read ("できた料理をお客さんに"))
 				.Concat (Click (UI + "bt_order")).Concat (Read ("注文ボタンを押してね")).Concat (Click (Orders + "btn_offer")).Concat (Read ("売るボタンで")).Concat (Click (Offer))
 				.Concat (Read ("よろこんでくれた", "少しずつお客さん", "もっとがんばろう", "ひよりがお店に来てくれた", "ひよりの注文を")).Concat (Click (UI + "bt_order"))
 				.Concat (Read ("注文ボタンを押してね")).Concat (Click (Orders + "img00002")).Concat (Click (Cook + "bt_recipe_1")).Concat (Click (Kitchen + "UIO_top/bt_thumb_food1", 120))
-				.Concat (new[] { "frames 600", TapKitchen }).Concat (Material (2)).Concat (Click (UI + "bt_cooking")).Concat (Click (Cook + "btn_ryouri_03"))
-				.Concat (Click (UI + "bt_order", 300)).Concat (Click (Orders + "btn_offer")).Concat (Click (Offer)).Concat (Read ("ひよりがよろこんでくれた", "ありがとう"))
+				.Concat (new[] { "frames 600", TapKitchen }).Concat (Material (2)).Concat (Click (UI + "bt_cooking")).Concat (Click (Cook + "btn_ryouri_03")).Concat (Made)
+				.Concat (Click (UI + "bt_order", 300)).Concat (Click (Orders + "btn_offer")).Concat (Click (Offer)).Concat (Click ("LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/box00001", 360)).Concat (Read ("ひよりがよろこんでくれた", "ありがとう"))
 				.Concat (new[] { "until 広場に行ってみよう 1500" }).ToArray ();
 			Play ("Root", Title (names.Concat (orders).ToArray ()));
 			string state = File.ReadAllText (Path.Combine (dir, "server-state.json"));
