@@ -236,6 +236,28 @@ namespace GameServer
 					return r;
 				case "Tutorial/step": return r;
 				case "Tutorial/end": u["_tutorial"] = TutorialEnd; return r;
+				case "Food/CreateFoodMaterial": return CreateFoodMaterial(u, q);
+				case "Food/CancelFoodMaterial":	// the queued item dropped, the later ones moved up
+					JsonObject kitchen = Kitchen(u, q.getInt("kitchen_id"));
+					if (kitchen == null || q.getInt("cancel_slot") < 0 || A(kitchen, "kitchen").Count <= q.getInt("cancel_slot")) return Result(Refused);
+					Drop(A(kitchen, "kitchen"), q.getInt("cancel_slot"));
+					return r;
+				case "Food/PurchaseFoodMaterial": return PurchaseFoodMaterial(u, q);
+				case "Food/AddKitchenStock": return AddKitchenStock(u, q);
+				case "Food/GetFoodMaterial": return GetFoodMaterial(u, q);
+				case "Food/CreateFood": return CreateFood(u, q);
+				case "Food/fav":	// the dishes' fav flags
+					if (Array(q, "on").Concat(Array(q, "off")).Any(f => Row("food", "food_id", (int)L(f)) == null)) return Result(Refused);
+					foreach (JsonNode f in Array(q, "on")) Have(u, "food", "food_id", (int)L(f))["fav"] = 1;
+					foreach (JsonNode f in Array(q, "off")) Have(u, "food", "food_id", (int)L(f))["fav"] = 0;
+					return r;
+				case "Food/OrderComplete": return OrderComplete(u, q);
+				case "Food/OrderCancel":	// {slot} or {slots[]}: those orders dropped (refused for a slot with none), the slots filled again
+					List<JsonObject> cancel = (q.has("slots") ? Array(q, "slots").Select(s => (int)L(s)) : new[] { q.getInt("slot") }).Select(s => Order(u, s)).ToList();
+					if (cancel.Contains(null)) return Result(Refused);
+					foreach (JsonObject o in cancel) A(u, "client").Remove(o);
+					return Orders(u, r);
+				case "Food/Yobikomi": return Yobikomi(u, q);
 			}
 			return Result(Refused);
 		}
@@ -250,13 +272,15 @@ namespace GameServer
 		}
 
 		// Fills the order slots up to the client count: each new order is a food_order.csv row whose lv_min..lv_max
-		// holds the user's level, its client_id (or, for 0, a client.csv client with no character), arriving
-		// client_normal_come_min..max seconds (utility.csv) from now. No other players visit (client_user is empty).
+		// holds the user's level and whose client is not cooling down (chara_client), its client_id (or, for 0, a
+		// client.csv client with no character), arriving client_normal_come_min..max seconds (utility.csv) from now.
+		// No other players visit (client_user is empty).
 		JsonObject Orders(JsonObject u, JsonObject r)
 		{
 			JsonArray orders = A(u, "client");
 			int lv = (int)L(u["lv"]);
-			List<Dictionary<string, string>> rows = master.Rows("food_order").Where(o => N(o, "lv_min") <= lv && lv <= N(o, "lv_max")).ToList();
+			List<Dictionary<string, string>> rows = master.Rows("food_order").Where(o => N(o, "lv_min") <= lv && lv <= N(o, "lv_max")
+				&& !A(u, "chara_client").Any(c => L(c["chara_id"]) == N(o, "client_id") && L(c["cooldown"]) > 0)).ToList();
 			List<Dictionary<string, string>> clients = master.Rows("client").Where(c => N(c, "chara_id") <= 0).ToList();
 			Dictionary<string, string> util = master.Utility();
 			double min = F(util, "client_normal_come_min"), max = Math.Max(min, F(util, "client_normal_come_max"));
@@ -287,7 +311,7 @@ namespace GameServer
 				u["_bonus"][bonus.Key.ToString()] = day;
 				Dictionary<string, string> p = bonus.LastOrDefault(x => N(x, "day") == day);
 				foreach (string[] prize in Prizes)	// gift type (ConstValue.GIFT_TYPE_*), id column, count column
-					AddGift(u, int.Parse(prize[0]), N(p, prize[1]), prize[2] == "1" ? 1 : N(p, prize[2]));
+					AddGift(u, int.Parse(prize[0]), N(p, prize[1]), prize[2] == "1" ? 1 : N(p, prize[2]), "ログインボーナス");
 				given.Add(new JsonObject { ["loginbonus_id"] = bonus.Key, ["day"] = day });
 			}
 			return given;
@@ -296,13 +320,13 @@ namespace GameServer
 		static readonly string[][] Prizes = { new[] { "1", "", "money" }, new[] { "2", "", "dia" }, new[] { "3", "card_id", "1" }, new[] { "4", "avatar_id", "1" },
 			new[] { "5", "interior_id", "interior_num" }, new[] { "6", "food_id", "food_num" }, new[] { "7", "food_material_id", "food_material_num" }, new[] { "8", "item_id", "item_num" } };
 
-		void AddGift(JsonObject u, int type, int item, int num)
+		void AddGift(JsonObject u, int type, int item, int num, string comment)
 		{
 			if (num <= 0 || (item <= 0 && type > ConstValue.GIFT_TYPE_DIA)) return;
 			int id = (int)L(u["_gift_next"]);
 			u["_gift_next"] = id + 1;
 			A(u, "_gift").Add(new JsonObject { ["id"] = id, ["type"] = type, ["item_id"] = item, ["num"] = num,
-				["comment"] = "ログインボーナス", ["limitdate"] = Server.Time(Server.Now().AddDays(30)) });
+				["comment"] = comment, ["limitdate"] = Server.Time(Server.Now().AddDays(30)) });
 		}
 
 		// A dance of dance.csv with the deck of slot deck_no, as UserData.SetDanceResult reads it: it ends dance_time
@@ -326,6 +350,244 @@ namespace GameServer
 				r[p[0]] = new JsonObject { ["card_id"] = L(deck[p[1]]), ["over"] = L(Card(u, (int)L(deck[p[1]]))?["over"]) };
 			return r;
 		}
+
+		// ---- the café: kitchens, materials, dishes and orders, as the client reckons them ----
+
+		// Food/CreateFoodMaterial: the materials queued in the kitchen, each ending its create_time (food_material.csv)
+		// after the end of the last one, or after now when that one is done (KitchenMenu.CreateFood); refused as the
+		// client refuses them: a queue at max_stock, or held and queued of a material reaching food_material_max.
+		JsonObject CreateFoodMaterial(JsonObject u, JSON2Object q)
+		{
+			JsonObject kitchen = Kitchen(u, q.getInt("kitchen_id"));
+			if (kitchen == null) return Result(Refused);
+			List<JsonObject> queue = A(kitchen, "kitchen").OfType<JsonObject>().ToList();
+			foreach (int item in Array(q, "items").Select(i => (int)L(i)))
+			{
+				Dictionary<string, string> m = Row("food_material", "food_material_id", item);
+				if (m == null || L(kitchen["max_stock"]) <= queue.Count
+					|| N(master.Utility(), "food_material_max") <= L(Have(u, "food_mat", "item_id", item)["count"]) + queue.Count(c => L(c["item"]) == item)) return Result(Refused);
+				long end = Math.Max(queue.Count == 0 ? 0 : L(queue[queue.Count - 1]["end"]), Server.UnixNow()) + N(m, "create_time");
+				queue.Add(new JsonObject { ["item"] = item, ["end"] = end });
+			}
+			foreach (JsonObject c in queue.Skip(A(kitchen, "kitchen").Count)) A(kitchen, "kitchen").Add(c);
+			return Result(OK);
+		}
+
+		// The time an item of a kitchen's queue has left (KitchenMenu.UpdateDialogTime): from the end of the one
+		// before while that one is not done, else from now.
+		static long Left(JsonArray queue, int slot)
+		{
+			long now = Server.UnixNow(), from = slot > 0 && L(queue[slot - 1]["end"]) >= now ? L(queue[slot - 1]["end"]) : now;
+			return Math.Max(0, L(queue[slot]["end"]) - from);
+		}
+
+		// An item taken out of the queue: the ones after it end that much sooner (KitchenMenu.CancelConnect).
+		static void Drop(JsonArray queue, int slot)
+		{
+			long left = Left(queue, slot);
+			queue.RemoveAt(slot);
+			for (int i = slot; i < queue.Count; i++) Add(queue[i].AsObject(), "end", -left);
+		}
+
+		// Food/PurchaseFoodMaterial: a queued item made at once for the dia of its time left (jitan.csv, 1 at least,
+		// as the client's dialog shows it); the material and its exp go to the user as KitchenMenu adds them (no money).
+		JsonObject PurchaseFoodMaterial(JsonObject u, JSON2Object q)
+		{
+			JsonObject kitchen = Kitchen(u, q.getInt("kitchen_id"));
+			int slot = q.getInt("slot");
+			if (kitchen == null || slot < 0 || A(kitchen, "kitchen").Count <= slot) return Result(Refused);
+			JsonArray queue = A(kitchen, "kitchen");
+			int item = (int)L(queue[slot]["item"]);
+			int cost = Math.Max(1, Jitan(Left(queue, slot)));
+			if (L(u["dia"]) < cost) return Result(Refused);
+			Add(u, "dia", -cost);
+			Drop(queue, slot);
+			Give(Have(u, "food_mat", "item_id", item), 1);
+			AddExp(u, N(Row("food_material", "food_material_id", item), "exp"), "exp");
+			JsonObject r = Orders(u, Result(OK));
+			r["cost"] = cost;
+			return r;
+		}
+
+		// Food/AddKitchenStock: one more queue slot for its dia (kitchen.csv stockN, the N-th slot, as
+		// UserData.OpenKitchenStockCost gives it), up to max_kitchen_stock (utility.csv).
+		JsonObject AddKitchenStock(JsonObject u, JSON2Object q)
+		{
+			JsonObject kitchen = Kitchen(u, q.getInt("kitchen_id"));
+			long stock = L(kitchen?["max_stock"]);
+			int cost = stock < 9 ? N(Row("kitchen", "kitchen_id", q.getInt("kitchen_id")), "stock" + (stock + 1)) : 0;
+			if (kitchen == null || N(master.Utility(), "max_kitchen_stock") <= stock || L(u["dia"]) < cost) return Result(Refused);
+			Add(u, "dia", -cost);
+			Add(kitchen, "max_stock", 1);
+			return Result(OK);
+		}
+
+		// Food/GetFoodMaterial {get_items[{kitchen_id, count}]}: of each kitchen, the first count items of its queue,
+		// all done, go to food_mat with their exp and money (food_material.csv), as MainField.ReleaseFinishedItem adds them.
+		JsonObject GetFoodMaterial(JsonObject u, JSON2Object q)
+		{
+			JsonArray items = Array(q, "get_items");
+			if (items.Any(g => Kitchen(u, (int)L(g["kitchen_id"])) is not JsonObject k
+				|| A(k, "kitchen").Take((int)L(g["count"])).Count(c => L(c["end"]) <= Server.UnixNow()) < L(g["count"]))) return Result(Refused);
+			foreach (JsonNode g in items)
+			{
+				JsonArray queue = A(Kitchen(u, (int)L(g["kitchen_id"])), "kitchen");
+				for (int n = 0; n < L(g["count"]); n++)
+				{
+					Dictionary<string, string> m = Row("food_material", "food_material_id", (int)L(queue[0]["item"]));
+					Give(Have(u, "food_mat", "item_id", (int)L(queue[0]["item"])), 1);
+					AddExp(u, N(m, "exp"), "exp");
+					AddMoney(u, N(m, "money"));
+					queue.RemoveAt(0);
+				}
+			}
+			return Orders(u, Result(OK));
+		}
+
+		// Food/CreateFood: food_num times the dish's materials (food.csv material1-5 × num1-5) make create_num dishes
+		// each; refused when materials are short or food_num passes what the cook menu allows (food_max less those
+		// held). The reward is what the client adds: create_exp at the dish's level and create_money, each × food_num;
+		// each level the dish reaches with a dia_get_lvN gives that dia to the gift box (a mission {lv, dia}).
+		JsonObject CreateFood(JsonObject u, JSON2Object q)
+		{
+			Dictionary<string, string> food = Row("food", "food_id", q.getInt("food_id"));
+			int num = q.getInt("food_num");
+			if (food == null || num <= 0) return Result(Refused);
+			JsonObject have = Have(u, "food", "food_id", q.getInt("food_id"));
+			List<int> used = Enumerable.Range(1, 5).Where(i => N(food, "material" + i) > 0 && N(food, "num" + i) > 0).ToList();
+			if (N(master.Utility(), "food_max") - L(have["count"]) < num
+				|| used.Any(i => L(Have(u, "food_mat", "item_id", N(food, "material" + i))["count"]) < N(food, "num" + i) * num)) return Result(Refused);
+			foreach (int i in used) Add(Have(u, "food_mat", "item_id", N(food, "material" + i)), "count", -N(food, "num" + i) * num);
+			int before = FoodLv(food, have);
+			JsonObject reward = new JsonObject { ["exp"] = LvColumn(food, "create_exp", before) * num, ["money"] = N(food, "create_money") * num, ["mission"] = new JsonArray() };
+			Give(have, N(food, "create_num") * num);
+			Add(have, "create_cnt", num);
+			for (int lv = before + 1; lv <= FoodLv(food, have); lv++)
+			{
+				if (N(food, "dia_get_lv" + lv) <= 0) continue;
+				reward["mission"].AsArray().Add(new JsonObject { ["lv"] = lv, ["dia"] = N(food, "dia_get_lv" + lv) });
+				AddGift(u, ConstValue.GIFT_TYPE_DIA, 0, N(food, "dia_get_lv" + lv), "料理レベルアップ");
+			}
+			AddExp(u, L(reward["exp"]), "exp");
+			AddMoney(u, L(reward["money"]));
+			JsonObject r = Orders(u, Result(OK));
+			r["reward"] = reward;
+			return r;
+		}
+
+		// Food/OrderComplete: an order served from the foods held (food_order.csv food1-4 × num1-4) and paid as
+		// ClientOrder.Order.ResetOffer reckons it: sp_money, else each food's money at its level × num; sp_exp, else
+		// each food's exp × num. The client's character (client.csv chara_id) gains the order's affection at the
+		// highest food level (chara_exp.csv levels); a client counted for orders (order_count) cools down for exp.csv's
+		// chara{id}_span (+ up to _rand) orders, and each order served brings every cooldown nearer. The food answered
+		// is each served food's new count; the slot is filled again.
+		JsonObject OrderComplete(JsonObject u, JSON2Object q)
+		{
+			JsonObject order = Order(u, q.getInt("slot"));
+			Dictionary<string, string> row = Row("food_order", "order_id", (int)L(order?["order"]));
+			List<int> items = Enumerable.Range(1, 4).TakeWhile(i => N(row, "food" + i) > 0).ToList();
+			if (order == null || row == null || items.Any(i => L(Have(u, "food", "food_id", N(row, "food" + i))["count"]) < N(row, "num" + i))) return Result(Refused);
+			long money = 0, exp = 0;
+			int top = 1;
+			JsonArray foods = new JsonArray();
+			foreach (int i in items)
+			{
+				Dictionary<string, string> food = Row("food", "food_id", N(row, "food" + i));
+				JsonObject have = Have(u, "food", "food_id", N(row, "food" + i));
+				int lv = FoodLv(food, have);
+				money += LvColumn(food, "money", lv) * N(row, "num" + i);
+				exp += N(food, "exp") * N(row, "num" + i);
+				top = Math.Max(top, lv);
+				Add(have, "count", -N(row, "num" + i));
+				foods.Add(new JsonObject { ["food"] = N(row, "food" + i), ["count"] = L(have["count"]) });
+			}
+			if (N(row, "sp_money") != 0) money = N(row, "sp_money");
+			if (N(row, "sp_exp") != 0) exp = N(row, "sp_exp");
+			AddExp(u, exp, "exp");
+			AddMoney(u, money);
+			Dictionary<string, string> client = Row("client", "client_id", (int)L(order["client"]));
+			JsonObject chara = L(order["user"]) > 0 ? null : A(u, "chara").OfType<JsonObject>().FirstOrDefault(c => N(client, "chara_id") > 0 && L(c["chara_id"]) == N(client, "chara_id"));
+			int affection = LvColumn(row, "affection", top);
+			if (chara != null) AddExp(chara, affection, "chara_exp");
+			JsonObject reward = new JsonObject { ["add_exp"] = exp, ["add_money"] = money, ["chara_id"] = L(chara?["chara_id"]),
+				["chara_lv"] = L(chara?["lv"]), ["chara_exp"] = L(chara?["exp"]), ["chara_add_exp"] = chara == null ? 0 : affection };
+			foreach (JsonObject c in A(u, "chara_client").OfType<JsonObject>()) c["cooldown"] = Math.Max(0, L(c["cooldown"]) - 1);
+			if (N(client, "order_count") != 0)
+			{
+				A(u, "chara_client").Remove(A(u, "chara_client").FirstOrDefault(c => L(c["chara_id"]) == L(order["client"])));
+				Dictionary<string, string> span = Row("exp", "lv", (int)L(u["lv"]));
+				string key = "chara" + L(order["client"]) + "_span";
+				A(u, "chara_client").Add(new JsonObject { ["chara_id"] = L(order["client"]), ["cooldown"] = N(span, key) + random.Next(Math.Max(0, N(span, key + "_rand")) + 1) });
+			}
+			A(u, "client").Remove(order);
+			JsonObject r = Orders(u, Result(OK));
+			r["reward"] = reward;
+			r["food"] = foods;
+			r["chara_client"] = u["chara_client"].DeepClone();
+			return r;
+		}
+
+		// Food/Yobikomi: an order still to come brought in now for the dia jitan.csv asks for its wait
+		// (OrderMenu.QuickStep), refused with no wait or short dia; the orders are answered with index for slot.
+		JsonObject Yobikomi(JsonObject u, JSON2Object q)
+		{
+			JsonObject order = Order(u, q.getInt("slot"));
+			long wait = L(order?["open"]) - Server.UnixNow();
+			int cost = Jitan(wait);
+			if (order == null || wait <= 0 || cost <= 0 || L(u["dia"]) < cost) return Result(Refused);
+			Add(u, "dia", -cost);
+			order["open"] = Server.UnixNow();
+			JsonObject r = Result(OK);
+			r["client"] = new JsonArray(A(u, "client").OfType<JsonObject>().Select(o => (JsonNode)new JsonObject { ["index"] = L(o["slot"]),
+				["order"] = L(o["order"]), ["client"] = L(o["client"]), ["user"] = L(o["user"]), ["open"] = L(o["open"]) }).ToArray());
+			r["cost"] = cost;
+			return r;
+		}
+
+		JsonObject Kitchen(JsonObject u, int id) { return A(u, "kitchen").OfType<JsonObject>().FirstOrDefault(k => L(k["kitchen_id"]) == id); }
+		JsonObject Order(JsonObject u, int slot) { return A(u, "client").OfType<JsonObject>().FirstOrDefault(o => L(o["slot"]) == slot); }
+
+		// What the user holds of a food (food: food_id, count, create_cnt, fav) or material (food_mat: item_id,
+		// count); a count of 0 is held as nothing.
+		static JsonObject Have(JsonObject u, string list, string key, int id)
+		{
+			JsonObject have = A(u, list).OfType<JsonObject>().FirstOrDefault(h => L(h[key]) == id);
+			if (have == null) A(u, list).Add(have = new JsonObject { [key] = id, ["count"] = 0 });
+			return have;
+		}
+		// More held, 999 at most (UserData.GetFood, GetFoodMaterial).
+		static void Give(JsonObject have, long n) { have["count"] = Math.Min(999, L(have["count"]) + n); }
+		static void AddMoney(JsonObject u, long n) { u["money"] = Math.Min(9999999, L(u["money"]) + n); }
+
+		// Exp added as UserData.AddPlayerExp / AddCharaExp add it, with the levels' next of exp.csv or chara_exp.csv:
+		// at a level with no next nothing is added; each next reached is a level up; at the top the rest is dropped.
+		void AddExp(JsonObject o, long add, string csv)
+		{
+			long next = N(Row(csv, "lv", (int)L(o["lv"])), "next");
+			if (next <= 0) return;
+			Add(o, "exp", add);
+			while (next <= L(o["exp"]))
+			{
+				Add(o, "lv", 1);
+				Add(o, "exp", -next);
+				next = N(Row(csv, "lv", (int)L(o["lv"])), "next");
+				if (next <= 0) { o["exp"] = 0; break; }
+			}
+		}
+
+		// A dish's level from its create_cnt (food_grow.csv lvN of its grow_type, up to food_lv_max; MFoodGrow.GetLv).
+		int FoodLv(Dictionary<string, string> food, JsonObject have)
+		{
+			Dictionary<string, string> grow = master.Rows("food_grow").LastOrDefault(g => N(g, "grow_type") == N(food, "grow_type"));
+			for (int lv = N(master.Utility(), "food_lv_max"); grow != null && 1 < lv; lv--)
+				if (N(grow, "lv" + lv) <= L(have["create_cnt"])) return lv;
+			return 1;
+		}
+		// A column by food level (MFood, MFoodOrder): the plain column at level 1, column_lvN at level N.
+		static int LvColumn(Dictionary<string, string> row, string column, int lv) { return N(row, lv == 1 ? column : column + "_lv" + lv); }
+
+		// jitan.csv: the cost of the highest min_sec the time reaches, 0 below them all (MJitan.GetCost).
+		int Jitan(long sec) { return master.Rows("jitan").Where(j => N(j, "min_sec") <= sec).OrderBy(j => N(j, "min_sec")).Select(j => N(j, "cost")).LastOrDefault(); }
 
 		// ---- helpers ----
 
