@@ -422,13 +422,13 @@ namespace GameServer
 			return Result(OK);
 		}
 
-		// Food/GetFoodMaterial {get_items[{kitchen_id, count}]}: of each kitchen, the first count items of its queue,
-		// all done, go to food_mat with their exp and money (food_material.csv), as MainField.ReleaseFinishedItem adds them.
+		// Food/GetFoodMaterial {get_items[{kitchen_id, count}]}: of each kitchen, the first count items of its queue go to
+		// food_mat with their exp and money (food_material.csv), as MainField.ReleaseFinishedItem adds them. Which are done
+		// is the client's reckoning: its clock runs on the player's simulated time, ahead of this server's.
 		JsonObject GetFoodMaterial(JsonObject u, JSON2Object q)
 		{
 			JsonArray items = Array(q, "get_items");
-			if (items.Any(g => Kitchen(u, (int)L(g["kitchen_id"])) is not JsonObject k
-				|| A(k, "kitchen").Take((int)L(g["count"])).Count(c => L(c["end"]) <= Server.UnixNow()) < L(g["count"]))) return Result(Refused);
+			if (items.Any(g => Kitchen(u, (int)L(g["kitchen_id"])) is not JsonObject k || A(k, "kitchen").Count < L(g["count"]))) return Result(Refused);
 			foreach (JsonNode g in items)
 			{
 				JsonArray queue = A(Kitchen(u, (int)L(g["kitchen_id"])), "kitchen");
