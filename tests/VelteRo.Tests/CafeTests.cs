@@ -1,0 +1,191 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using GameServer;
+using jp_co_norterix_data;
+using Xunit;
+
+namespace VelteRo.Tests
+{
+	/// <summary>The café's client rules, read off the game's own state after a run from Root in this process, against the
+	/// server stand-in on a free loopback port.</summary>
+	public class CafeTests : IDisposable
+	{
+		readonly string dir = Directory.CreateTempSubdirectory ("velte-cafe").FullName;
+		readonly Server server;
+		readonly UnityPlayer.Player player = new UnityPlayer.Player ();
+
+		public CafeTests ()
+		{
+			string data = AppContext.BaseDirectory;
+			while (!File.Exists (Path.Combine (data, "VelteRo.sln"))) data = Path.GetDirectoryName (data);
+			server = new Server (0, Path.Combine (data, "data"), Path.Combine (dir, "server-state.json")) { Log = new StringWriter () }.Start ();
+			UnityEngine.Debug.Quiet = true;
+			Environment.SetEnvironmentVariable ("VELTERO_RUN_DIR", dir);
+			Environment.SetEnvironmentVariable ("VELTERO_SERVER", server.Url);
+		}
+		public void Dispose ()
+		{
+			server.Stop ();
+			Environment.SetEnvironmentVariable ("VELTERO_SERVER", null);
+			Directory.Delete (dir, true);
+		}
+
+		JSON2Object Api (string json)
+		{
+			byte[] key = Encoding.UTF8.GetBytes ("ENCODE_KEY_PLACEHOLDER");
+			byte[] body = Encoding.UTF8.GetBytes (json);
+			for (int i = 0; i < body.Length; i++) body [i] ^= key [i % key.Length];
+			byte[] reply = new HttpClient ().PostAsync (server.Url + "100/if/ms_if.php", new ByteArrayContent (body)).Result.Content.ReadAsByteArrayAsync ().Result;
+			for (int i = 0; i < reply.Length; i++) reply [i] ^= key [i % key.Length];
+			return JSON2Parser.parseObject (Encoding.UTF8.GetString (reply));
+		}
+		void Run (params string[] lines)
+		{
+			foreach (string l in lines) {
+				string output = player.Run (l);
+				Assert.False (player.Failed, output);
+			}
+		}
+
+		const string UI = "Main/UICanvas/RectMask/UIO_UI/", Kitchen = "KitchenMenu(Clone)/UICanvas/RectMask/", Cook = "CookMenu(Clone)/UICanvas/RectMask/";
+		const string Orders = "OrderMenu(Clone)/OrderListCanvas/RectMask/TopMenu/", Made = "GetItemEffect(Clone)/UICanvas/RectMask/UIO_Effect/box00001";
+		const string Finished = "Main/EmotionCanvas/RectMask/FinishedCook/cooked_item(Clone)/Image";
+		bool Served (string ope) { return server.Log.ToString ().Contains ("API " + ope + " -> result 0"); }
+		int Held (int material) { return UserData.Get ().HaveFoodMaterialNum (material); }
+
+		/// <summary>A user through the tutorial, on this device, at the main screen.</summary>
+		void ToMain (string udid, int frames = 1000)
+		{
+			string sess = Api ("{\"ope\":\"Login/regist\",\"sess\":\"\",\"udid\":\"" + udid + "\"}").getString ("sess");
+			Api ("{\"ope\":\"Tutorial/setName\",\"sess\":\"" + sess + "\",\"name\":\"みお\",\"sname\":\"ゆり\",\"birthday\":412,\"step\":100}");
+			Api ("{\"ope\":\"Tutorial/end\",\"sess\":\"" + sess + "\"}");
+			File.WriteAllText (Path.Combine (dir, "android_id"), udid);
+			Start (frames);
+		}
+		/// <summary>The game started; frames run on from when the main screen shows its dance gauge (orders served of 3).</summary>
+		void Start (int frames = 1000)
+		{
+			player.Load ("Root");
+			Run ("frames 200", "click Title/UICanvas/RectMask/UIO_Title/box00000", "until / 3 3000", "frames " + frames);
+		}
+		/// <summary>パン and たまご made in the kitchen and taken on the field, on the kitchen side.</summary>
+		void Materials ()
+		{
+			Run ("click " + UI + "bt_chouri", "frames 200", "tap Main/Main3D/Area[1]/Interior/キッチン/Collider", "frames 60", "click " + Kitchen + "UIO_top/bt_thumb_food1",
+				"frames 10", "click " + Kitchen + "UIO_top/bt_thumb_food2", "frames 10", "click " + Kitchen + "Back", "frames 600", "click " + Finished, "frames 30",
+				"click " + Finished, "frames 330");
+		}
+		/// <summary>A sandwich cooked from them and served to the first order, on the shop side.</summary>
+		void Sandwich ()
+		{
+			Run ("click " + UI + "bt_chouri", "frames 200", "click " + UI + "bt_cooking", "frames 60", "click " + Cook + "UIO_top/Scroll/Content/1/bt_choicefood", "frames 60",
+				"click " + Cook + "UIO_makefood/btn_ryouri_03", "until サンドイッチを1個作りました 600", "frames 60", "click " + Made, "frames 60",
+				"click CookMenu(Clone)/FilterCanvas/Filter", "frames 30", "click CookMenu(Clone)/FilterCanvas/Filter", "frames 120",
+				"click " + UI + "bt_order", "frames 120", "click " + Orders + "Scroll/Content/1/btn_offer", "frames 60",
+				"click OrderMenu(Clone)/UICanvas/RectMask/OfferMenu/Scroll/Content/1/bt_choicefood", "frames 600");
+		}
+
+		[Fact]
+		public void CustomersAreCalledEarlySitAndLeaveWhenTheirOrderIsCancelled ()
+		{
+			// Just after the start the orders are still to come: one is called now for a diamond.
+			ToMain ("device-c", 60);
+			Run ("click " + UI + "bt_order", "frames 60", "click " + Orders + "Scroll/Content/1/btn_comesoon", "frames 30",
+				"click OrderMenu(Clone)/UICanvas/RectMask/UIO_Dialog/btn_immediately", "frames 60", "click " + Orders + "bt_back", "frames 1800");
+			Assert.True (Served ("Food/Yobikomi"));
+			Assert.Equal (99, UserData.Get ().coin);
+			// A customer has walked in and sits: the kitchen side lists the seated one.
+			Run ("click " + UI + "bt_chouri", "frames 200");
+			Assert.NotNull (player.Find (UI + "Scroll/Content/1/spot_icon"));
+			Run ("click " + UI + "bt_chouri", "frames 200", "click " + UI + "bt_order", "frames 60");
+			Run ("click " + Orders + "Scroll/Content/1/btn_cancel", "frames 60");
+			Assert.True (Served ("Food/OrderCancel"));
+		}
+
+		[Fact]
+		public void MaterialsAreMadeTakenOnTheFieldAndStoredAndASlotIsBought ()
+		{
+			ToMain ("device-m");
+			Materials ();
+			Assert.True (Served ("Food/CreateFoodMaterial") && Served ("Food/GetFoodMaterial"));
+			Assert.Equal (new[] { 1, 1 }, new[] { Held (5011), Held (13007) });
+			// The storage lists them; an item opens its detail.
+			Run ("click Main/UICanvas/RectMask/UIO_Storage/bt_open", "frames 60", "click StorageMenu(Clone)/UICanvas/RectMask/UIO/Scroll[1]/Content/1/1/dummy_thum", "frames 10",
+				"until パン 10", "click StorageMenu(Clone)/UICanvas/RectMask/BackButton", "frames 60");
+			// A fourth slot for the 100 diamonds it costs; then a material made at once is refused for want of diamonds.
+			Run ("tap Main/Main3D/Area[1]/Interior/キッチン/Collider", "frames 60", "click " + Kitchen + "UIO_top/makefood3/bt_buydia", "frames 30",
+				"click " + Kitchen + "UIO_dialog/bt_yes", "frames 60", "click " + Kitchen + "UIO_top/bt_thumb_food1", "frames 10",
+				"click " + Kitchen + "UIO_top/bt_makefood1", "frames 10", "click " + Kitchen + "UIO_dialog/btn_shortening", "until が不足しています 30");
+			Assert.True (Served ("Food/AddKitchenStock"));
+			Assert.Equal (new[] { 4, 0 }, new[] { UserData.Get ().KitchenStock (1), UserData.Get ().coin });
+		}
+
+		[Fact]
+		public void DishesAreCookedAndServedAndTheLevelUpShowsWhatItOpens ()
+		{
+			ToMain ("device-d");
+			// With no materials the sandwich cannot be made.
+			Run ("click " + UI + "bt_cooking", "frames 60", "click " + Cook + "UIO_top/Scroll/Content/1/bt_choicefood", "frames 60");
+			Assert.Null (player.Find (Cook + "UIO_makefood/btn_ryouri_03"));
+			Run ("click " + Cook + "UIO_top/Scroll/Content/1/favorite_onoff", "frames 10", "click CookMenu(Clone)/FilterCanvas/Filter", "frames 30",
+				"click CookMenu(Clone)/FilterCanvas/Filter", "frames 120");
+			Assert.True (Served ("Food/fav"));
+			int money = UserData.Get ().money;
+			Materials ();
+			Sandwich ();
+			Assert.True (Served ("Food/CreateFood") && Served ("Food/OrderComplete"));
+			Assert.Equal (new[] { 1, 50, money + 4 + 8 }, new[] { UserData.Get ().playerLv, UserData.Get ().playerExp, UserData.Get ().money });
+			// The second order served passes level 1's 100 exp: the level-up opens ゆでたまご (limit_lv 2).
+			Run ("click " + Orders + "bt_back", "frames 120");
+			Materials ();
+			Sandwich ();
+			Run ("click LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/box00001", "frames 60", "until ゆでたまご 10", "click LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/btn_ok", "frames 60");
+			Start ();
+			Assert.Equal (2, UserData.Get ().playerLv);
+		}
+
+		[Fact]
+		public void TheKitchenQueueStaysChainedAfterACancelAndAPurchaseAndRefusesPastItsStock ()
+		{
+			const string Kitchen = "KitchenMenu(Clone)/UICanvas/RectMask/";
+			ToMain ("device-k");
+			Run ("click Main/UICanvas/RectMask/UIO_UI/bt_chouri", "frames 200", "tap Main/Main3D/Area[1]/Interior/キッチン/Collider", "frames 60");
+			// パン, たまご, パン (5 s each) fill the three free slots, each ending after the one before; a fourth is refused.
+			Run ("click " + Kitchen + "UIO_top/bt_thumb_food1", "frames 10", "click " + Kitchen + "UIO_top/bt_thumb_food2", "frames 10", "click " + Kitchen + "UIO_top/bt_thumb_food1", "frames 10");
+			List<CookItem> queue = UserData.Get ().kitchenItem [1].cookItem;
+			Assert.Equal (new long[] { 5, 5 }, new[] { queue [1].finish_time - queue [0].finish_time, queue [2].finish_time - queue [1].finish_time });
+			Run ("click " + Kitchen + "UIO_top/bt_thumb_food2", "until 予約枠 60", "click SimpleDialog(Clone)/UICanvas/RectMask/UIO_Dialog/btn_ok", "frames 10");
+			Assert.Equal (3, queue.Count);
+
+			// Cancelling the second moves the third up by the time the second had: it ends 5 s after the first.
+			long first = queue [0].finish_time;
+			Run ("click " + Kitchen + "UIO_top/makefood1/btn_cancel", "frames 60");
+			Assert.Equal (new[] { 5011, 5011 }, queue.Select (c => c.item_id));
+			Assert.Equal (new[] { first, first + 5 }, queue.Select (c => c.finish_time));
+			// Buying the one in the making at once moves the next up by the time it had left: it ends 5 s after the purchase.
+			long before = Util.DateTimeSecond ();
+			Run ("click " + Kitchen + "UIO_top/bt_makefood1", "frames 10", "click " + Kitchen + "UIO_dialog/btn_shortening", "frames 60");
+			Assert.Single (queue);
+			Assert.InRange (queue [0].finish_time - 5, before, Util.DateTimeSecond ());
+			Assert.Equal (99, UserData.Get ().coin);
+		}
+
+		[Fact]
+		public void ExpLevelsUpByExpCsvAndStopsAtItsTopLevel ()
+		{
+			ToMain ("device-l");
+			UserData user = UserData.Get ();
+			// exp.csv: next 100 at level 1, 200 at 2, 300 at 3, and no level 4 row.
+			user.AddPlayerExp (350);
+			Assert.Equal (new[] { 3, 50 }, new[] { user.playerLv, user.playerExp });
+			Assert.Equal (new[] { 1, 3 }, new[] { user.playerLvupInfo.beforeLv, user.playerLvupInfo.afterLv });
+			user.AddPlayerExp (300);
+			Assert.Equal (new[] { 4, 0 }, new[] { user.playerLv, user.playerExp });
+			Assert.Equal (0, user.AddPlayerExp (10));
+		}
+	}
+}
