@@ -87,9 +87,9 @@ namespace VelteRo.Tests
 		const string Orders = "OrderMenu(Clone)/OrderListCanvas/RectMask/TopMenu/Scroll/Content/1/", Offer = "OrderMenu(Clone)/UICanvas/RectMask/OfferMenu/Scroll/Content/1/bt_choicefood";
 		const string Deck = "CardDeckMenu(Clone)/UICanvas/RectMask/", Dance = "DanceMenu(Clone)/UICanvas/RectMask/";
 		const string TapKitchen = "tap Main/Main3D/Area[1]/Interior/キッチン/Collider", TapStage = "tap Main/Main3D/Area[0]/Interior/ステージ/Collider";
-		/// <summary>A material made in the kitchen (its menu opened from the cook menu's recipe) and taken on the 3D kitchen once made.</summary>
 		/// <summary>The dish made is shown (GetItemEffect) until a tap.</summary>
 		static readonly string[] Made = new[] { "until サンドイッチを1個作りました 600" }.Concat (Click ("GetItemEffect(Clone)/UICanvas/RectMask/UIO_Effect/box00001")).ToArray ();
+		/// <summary>A material made in the kitchen (its menu opened from the cook menu's recipe) and taken on the 3D kitchen once made.</summary>
 		static string[] Material (int n) { return Click (UI + "bt_cooking").Concat (Click (Cook + "bt_recipe_" + n)).Concat (Click (Kitchen + "UIO_top/bt_thumb_food" + n, 120)).Concat (new[] { "frames 600", TapKitchen }).ToArray (); }
 
 		[Fact]
