@@ -156,11 +156,7 @@ namespace GameServer
 			// owned interiors: the placed ones and the room's stage, wall, floor and door; a kitchen for each placed kitchen interior
 			List<int> owned = Init("interior_set").Select(r => N(r, "value1")).Concat(new[] { V("stage"), V("area_wall"), V("area_floor"), V("door") }.Where(i => i > 0)).ToList();
 			foreach (IGrouping<int, int> g in owned.GroupBy(i => i)) A(u, "interior").Add(new JsonObject { ["item_id"] = g.Key, ["count"] = g.Count() });
-			foreach (int kitchen in owned.Select(i => N(Row("interior", "interior_id", i), "kitchen_id")).Where(k => k > 0).Distinct())
-			{
-				Dictionary<string, string> k = Row("kitchen", "kitchen_id", kitchen);	// stock1..stock9: a slot of cost 0 or less is free
-				A(u, "kitchen").Add(new JsonObject { ["kitchen_id"] = kitchen, ["max_stock"] = k == null ? 0 : Enumerable.Range(1, 9).Count(i => N(k, "stock" + i) <= 0), ["kitchen"] = new JsonArray() });
-			}
+			Kitchens(u);
 			foreach (int card in Init("card").Select(r => N(r, "value1")).Distinct()) A(u, "card").Add(NewCard(card));
 			for (int slot = 0; slot < Math.Max(1, N(master.Utility(), "card_deck_max")); slot++)
 			{
@@ -224,6 +220,10 @@ namespace GameServer
 					}
 					return r;
 				case "Room/UpdateInteriorSet": return SetInterior(u, q);
+				case "Room/BuyInterior": return Buy(u, q.getInt("buy_interior_id"), q.getInt("buy_count")) ? SetInterior(u, q) : Result(Refused);
+				case "Room/UpdateRoom": return Room(u, q, false);
+				case "Room/BuyRoomInterior": return Room(u, q, true);
+				case "Room/UpdateRoomSize": return RoomSize(u, q);
 				case "Tutorial/dance":	// kept on the user as "dance", which Player/LoadUser answers
 					JsonObject dance = Dance(u, q.getInt("dance_id"), q.getInt("deck_no"));
 					if (dance == null) return Result(Refused);
@@ -262,13 +262,82 @@ namespace GameServer
 			return Result(Refused);
 		}
 
-		// Room/UpdateInteriorSet: the placed interiors (r of 100 and up in the
-		// kitchen), the client count the shop now seats, and the orders that follow from it.
+		// Room/UpdateInteriorSet: the placed interiors (r of 100 and up in the kitchen; a kitchen interior placed
+		// for the first time brings its kitchen), the client count the shop now seats, and the orders that follow from it.
 		JsonObject SetInterior(JsonObject u, JSON2Object q)
 		{
 			if (q.has("interior_set")) u["room"]["items"] = Field(q, "interior_set");
 			if (q.has("max_client")) u["_max_client"] = q.getInt("max_client");
+			Kitchens(u);
 			return Orders(u, Result(OK));
+		}
+
+		// A kitchen for each placed kitchen interior (interior.csv kitchen_id) that has none; max_stock: kitchen.csv's
+		// free stock slots, stock1..stock9 of cost 0 or less (MKitchen's defaultStock).
+		void Kitchens(JsonObject u)
+		{
+			foreach (int kitchen in A(u["room"].AsObject(), "items").Select(i => N(Row("interior", "interior_id", (int)L(i["item_id"])), "kitchen_id")).Where(k => k > 0 && Kitchen(u, k) == null).Distinct().ToList())
+			{
+				Dictionary<string, string> k = Row("kitchen", "kitchen_id", kitchen);
+				A(u, "kitchen").Add(new JsonObject { ["kitchen_id"] = kitchen, ["max_stock"] = k == null ? 0 : Enumerable.Range(1, 9).Count(i => N(k, "stock" + i) <= 0), ["kitchen"] = new JsonArray() });
+			}
+		}
+
+		// Interiors bought as the shop sells them (InteriorShop.UpdateInteriorListOne, MoveInterior.MoveOk): an interior.csv
+		// row on sale (money and lv above 0, lv not above the user's), count more held (placed or not: UserData's interior
+		// count) staying within its buy_limit (0: none), its money × count covered by the user's; the money taken.
+		bool Buy(JsonObject u, int id, int count)
+		{
+			Dictionary<string, string> row = Row("interior", "interior_id", id);
+			long cost = (long)N(row, "money") * count;
+			if (row == null || count <= 0 || N(row, "money") <= 0 || N(row, "lv") <= 0 || L(u["lv"]) < N(row, "lv")
+				|| (0 < N(row, "buy_limit") && N(row, "buy_limit") < Held(u, id) + count) || L(u["money"]) < cost) return false;
+			AddMoney(u, -cost);
+			Add(Have(u, "interior", "item_id", id), "count", count);
+			return true;
+		}
+		long Held(JsonObject u, int id) { return L(A(u, "interior").OfType<JsonObject>().FirstOrDefault(h => L(h["item_id"]) == id)?["count"]); }
+
+		// The room's fields, and the utility.csv value UserData reads for one of 0 (none: the 0 itself).
+		static readonly string[][] RoomFields = { new[] { "stage_id", "" }, new[] { "floor_id", "" }, new[] { "wall_id", "" }, new[] { "door_id", "" },
+			new[] { "kitchen_wall_id", "kitchen_wall_id" }, new[] { "kitchen_floor_id", "kitchen_floor_id" }, new[] { "background_id", "shop_bg" } };
+
+		// Room/UpdateRoom {stage_id, floor_id, wall_id, door_id, kitchen_wall_id, kitchen_floor_id, background_id} and
+		// Room/BuyRoomInterior (the same, buy_interior_id, interior_set, max_client): each field the one the room has (as
+		// UserData reads it), one the user holds, or the one bought (one, as Room/BuyInterior buys it, the placed set and
+		// seats then kept as Room/UpdateInteriorSet keeps them); else refused with nothing changed.
+		JsonObject Room(JsonObject u, JSON2Object q, bool buy)
+		{
+			JsonObject room = u["room"].AsObject();
+			Dictionary<string, string> util = master.Utility();
+			int bought = q.getInt("buy_interior_id");
+			bool Kept(string[] f) { long v = L(room[f[0]]); return q.getInt(f[0]) == (v <= 0 && f[1] != "" ? N(util, f[1]) : v); }
+			if (RoomFields.Any(f => !Kept(f) && !(buy && q.getInt(f[0]) == bought) && Held(u, q.getInt(f[0])) <= 0) || (buy && !Buy(u, bought, 1))) return Result(Refused);
+			foreach (string[] f in RoomFields) room[f[0]] = q.getInt(f[0]);
+			return buy ? SetInterior(u, q) : Result(OK);
+		}
+
+		// Room/UpdateRoomSize {size_x, size_z, max_client}: the shop's size as InteriorShop.ResizeStep sets it: a side grown
+		// passes each size up to it at a shop_size.csv lv the user has reached, up to the last row's size; a side shrunk
+		// stays at the first row's size at least. Each size past size_max (the largest bought) costs its row's money
+		// (UpdateResizeCost), covered by the user's; size_max is then the larger side, and the seats and orders follow.
+		JsonObject RoomSize(JsonObject u, JSON2Object q)
+		{
+			JsonObject room = u["room"].AsObject();
+			List<int> sizes = master.Rows("shop_size").Select(s => N(s, "size")).ToList();
+			int x = q.getInt("size_x"), z = q.getInt("size_z"), max = (int)L(room["size_max"]);
+			bool Fits(int to, int from)
+			{
+				if (to <= from) return to == from || (sizes.Count > 0 && sizes[0] <= to);
+				return sizes.Count > 0 && to <= sizes[^1] && Enumerable.Range(from + 1, to - from).All(s => N(Row("shop_size", "size", s), "lv") <= L(u["lv"]));
+			}
+			long cost = Enumerable.Range(max + 1, Math.Max(0, Math.Max(x, z) - max)).Sum(s => (long)N(Row("shop_size", "size", s), "money"));
+			if (!Fits(x, (int)L(room["size_x"])) || !Fits(z, (int)L(room["size_z"])) || L(u["money"]) < cost) return Result(Refused);
+			AddMoney(u, -cost);
+			room["size_x"] = x;
+			room["size_z"] = z;
+			room["size_max"] = Math.Max(max, Math.Max(x, z));
+			return SetInterior(u, q);
 		}
 
 		// Fills the order slots up to the client count: each new order is a food_order.csv row whose lv_min..lv_max
