@@ -74,6 +74,10 @@ PLACEHOLDERS = {
     "AssetBundlesAnd/interior/interior_8": "bundle",
     "interior_icon/interior_9.png": "png",
     "AssetBundlesAnd/interior/interior_9": "bundle",
+    "interior_icon/interior_10.png": "png",
+    "AssetBundlesAnd/interior/interior_10": "bundle",
+    "interior_icon/interior_11.png": "png",
+    "AssetBundlesAnd/interior/interior_11": "bundle",
     # Init, per chara_model.csv row: the body, hair and face bundles (every row shares ids 1).
     "AssetBundlesAnd/chara_body/chara_body_1": "bundle",
     "AssetBundlesAnd/chara_hair/chara_hair_1": "bundle",
@@ -81,14 +85,18 @@ PLACEHOLDERS = {
     # Init, per food.csv row: the icon; per food_material.csv row: the icons before and after cooking.
     "food_icon/food_2001.png": "png",
     "food_icon/food_2002.png": "png",
+    "food_icon/food_2003.png": "png",
     "food_before_icon/before_5011.png": "png",
     "food_after_icon/after_5011.png": "png",
     "food_before_icon/before_13007.png": "png",
     "food_after_icon/after_13007.png": "png",
+    "food_before_icon/before_5012.png": "png",
+    "food_after_icon/after_5012.png": "png",
     # Init, per client.csv row: the wait icon; per kitchen.csv row: the icon.
     "client_wait_icon/client_wait_icon_1.png": "png",
     "client_wait_icon/client_wait_icon_70000.png": "png",
     "kitchen_icon/kitchen_icon_1.png": "png",
+    "kitchen_icon/kitchen_icon_2.png": "png",
     # Init, per storage_group.csv row: the tab icon.
     "storage_group_icon/group_1.png": "png",
     "storage_group_icon/group_2.png": "png",
