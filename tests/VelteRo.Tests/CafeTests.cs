@@ -10,8 +10,8 @@ using Xunit;
 
 namespace VelteRo.Tests
 {
-	/// <summary>The café's client rules, read off the game's own state after a run from Root in this process, against the
-	/// server stand-in on a free loopback port.</summary>
+	/// <summary>The café and its interior, and the client rules they rest on, read off the game's own state after a run from
+	/// Root in this process, against the server stand-in on a free loopback port.</summary>
 	public class CafeTests : IDisposable
 	{
 		readonly string dir = Directory.CreateTempSubdirectory ("velte-cafe").FullName;
@@ -186,6 +186,106 @@ namespace VelteRo.Tests
 			user.AddPlayerExp (300);
 			Assert.Equal (new[] { 4, 0 }, new[] { user.playerLv, user.playerExp });
 			Assert.Equal (0, user.AddPlayerExp (10));
+		}
+
+		const string Shop = "InteriorShop(Clone)/UICanvas/RectMask/UIO_top/", Move = "MoveInterior(Clone)/UICanvas/RectMask/Buttons/";
+		const string Buy = "click InteriorBuyConfirm(Clone)/UICanvas/RectMask/UIO_Dialog/btn_buy", Close = "click InteriorShop(Clone)/UICanvas/RectMask/MapScroll";
+		const string Floor = "Main/Main3D/Area[0]/TempInterior/FloorCollider", Wall = "Main/Main3D/Area[0]/TempInterior/WallColliderLeft6";
+		/// <summary>The interior shop opened at a tab (1 すべて, 2 テーブル, 3 かべかざり, 4 かべがみ, 5 ゆか).</summary>
+		static string[] Tab (int tab) { return new[] { "click " + UI + "bt_layout", "frames 60", "click " + Shop + "Scroll[0]/Content/" + tab + "/bt_cate_all", "frames 10" }; }
+		static string Drop (int item, string on) { return "dragto " + Shop + "Scroll[1]/Content/" + item + "/bt_interior " + on; }
+		AreaSetting Room { get { return UserData.Get ().shopSetting; } }
+		FieldObject Placed (int interior) { return Room.objectLand.Concat (Room.objectWall).FirstOrDefault (o => o.interior_id == interior); }
+
+		[Fact]
+		public void AnItemIsBoughtAndPlacedWhereItWasPutAndOneTheMoneyDoesNotCoverIsRefused ()
+		{
+			ToMain ("device-i");
+			Assert.Equal (2, UserData.Get ().ClientCount ());
+			// The sofa set (3000) is more than the 1000 held; the café table (100) is put on the floor, turned and bought.
+			Run (Tab (2).Concat (new[] { Drop (3, Floor), "frames 10", "click " + Move + "OkButton", "until 所持コイン不足 30",
+				"click SimpleDialog(Clone)/UICanvas/RectMask/UIO_Dialog/btn_ok", "frames 30", Drop (2, Floor), "frames 10", "click " + Move + "RotateButton", "frames 5",
+				"click " + Move + "OkButton", "frames 30", Buy, "frames 60", Close, "frames 60" }).ToArray ());
+			Assert.True (Served ("Room/BuyInterior"));
+			FieldObject table = Placed (4);
+			Assert.Equal (new[] { 900, 1 }, new[] { UserData.Get ().money, table.rotate });
+			// Its two chairs are two more seats, so two more orders.
+			Assert.Equal (4, UserData.Get ().ClientCount ());
+			Start ();
+			Assert.Equal (new[] { table.pos_x, table.pos_z, 1 }, new[] { Placed (4).pos_x, Placed (4).pos_z, Placed (4).rotate });
+		}
+
+		[Fact]
+		public void APlacedItemIsLiftedByALongPressMovedAndPutBackInStorage ()
+		{
+			ToMain ("device-j");
+			FieldObject before = Placed (2);
+			Run ("drag 375 490 375 650 40", "frames 10", "click " + Move + "RotateButton", "frames 2", "click " + Move + "OkButton", "frames 60");
+			Assert.NotEqual (new[] { before.pos_x, before.pos_z, before.rotate }, new[] { Placed (2).pos_x, Placed (2).pos_z, Placed (2).rotate });
+			Start ();
+			Assert.Equal (1, Placed (2).rotate);
+			Assert.Equal (0, UserData.Get ().haveInterior.Stock (2));
+			Run ("drag 375 650 375 650 40", "frames 10", "click " + Move + "ReleaseButton", "frames 60");
+			Assert.Null (Placed (2));
+			Assert.Equal (1, UserData.Get ().haveInterior.Stock (2));
+		}
+
+		[Fact]
+		public void AnotherFloorAndWallAreBoughtAFloorHeldIsChosenAgainAndAClockHangsOnAWall ()
+		{
+			ToMain ("device-w");
+			// 木の床 is bought; the list shows the old フローリング as held once the tab is chosen again, and it is laid back.
+			Run (Tab (5).Concat (new[] { Drop (1, Floor), "frames 30", Buy, "frames 60" }).ToArray ());
+			Assert.Equal (8, Room.area_floor_id);
+			Run ("click " + Shop + "Scroll[0]/Content/5/bt_cate_all", "frames 10", Drop (2, Floor), "frames 60", Close, "frames 60");
+			Assert.True (Served ("Room/BuyRoomInterior") && Served ("Room/UpdateRoom"));
+			// The walls are off the start camera: a pan first.
+			Run (new[] { "drag 300 700 414 616", "frames 30" }.Concat (Tab (4)).Concat (new[] { Drop (1, Wall), "frames 30", Buy, "frames 60",
+				"click " + Shop + "Scroll[0]/Content/3/bt_cate_all", "frames 10", Drop (1, Wall), "frames 10", "click " + Move + "OkButton", "frames 30", Buy, "frames 60", Close }).ToArray ());
+			Start ();
+			Assert.Equal (new[] { 11, 7, 700 }, new[] { Room.area_floor_id, Room.area_wall_id, UserData.Get ().money });
+			Assert.NotNull (Placed (6));
+		}
+
+		[Fact]
+		public void TheShopGrowsAStepAndNotToAStepAboveThePlayersLevel ()
+		{
+			const string Extension = "InteriorShop(Clone)/UICanvas/RectMask/UIO_Extension/";
+			ToMain ("device-s");
+			// z+ twice: 9 costs 200 at level 1, 10 needs level 5 and stays out.
+			Run ("click " + UI + "bt_layout", "frames 60", "click " + Shop + "btn_extension", "frames 10", "click " + Extension + "btn_ctl_04", "frames 5",
+				"click " + Extension + "btn_ctl_04", "frames 5", "click " + Extension + "btn_ctl_ok", "frames 30", Buy, "frames 60", Close, "frames 60");
+			Start ();
+			Assert.Equal (new[] { 8, 9, 800 }, new[] { Room.size_x, Room.size_z, UserData.Get ().money });
+		}
+
+		[Fact]
+		public void ARecipeWhoseKitchenIsNotPlacedOpensTheShopForItAndPlacingItMakesTheKitchenWork ()
+		{
+			ToMain ("device-o");
+			// ホットミルク's 牛乳 is made in the オーブン (kitchen 2), which is not placed: its recipe opens the shop with it alone.
+			Run ("click " + UI + "bt_cooking", "frames 60", "click " + Cook + "UIO_top/Scroll/Content/2/bt_choicefood", "frames 60",
+				"click " + Cook + "UIO_makefood/bt_recipe_1", "frames 200", Drop (1, "Main/Main3D/Area[1]/TempInterior/WallColliderLeft5"), "frames 10",
+				"click " + Move + "OkButton", "frames 30", Buy, "frames 200", "tap Main/Main3D/Area[1]/Interior/オーブン/Collider", "frames 60",
+				"click " + Kitchen + "UIO_top/bt_thumb_food1", "frames 10", "click " + Kitchen + "Back", "frames 120");
+			Assert.Equal (5012, UserData.Get ().kitchenItem [2].cookItem.Single ().item_id);
+			Assert.True (Served ("Food/CreateFoodMaterial"));
+		}
+
+		[Fact]
+		public void PlacementIsRefusedOnATakenCellOrOffTheFloorAndATurnTurnsTheFigure ()
+		{
+			ToMain ("device-p");
+			// The 8 x 8 shop holds the table set (2 x 1) at 4, 4.
+			Assert.False (Room.IsEnableLandSet (4, 4, 0, 0));
+			Assert.False (Room.IsEnableLandSet (5, 4, 0, 0));
+			Assert.True (Room.IsEnableLandSet (6, 4, 0, 0));
+			Assert.False (Room.IsEnableLandSet (7, 6, 1, 0));
+			// Turned, the café table's 3 x 1 figure runs along z.
+			Room.SetInterior (4, 0, 5, 1);
+			Room.UpdateAreaObject ();
+			Assert.Equal (new[] { false, false, false, true }, new[] { Room.IsEnableLandSet (0, 5, 0, 0), Room.IsEnableLandSet (0, 6, 0, 0),
+				Room.IsEnableLandSet (0, 7, 0, 0), Room.IsEnableLandSet (1, 5, 0, 0) });
 		}
 	}
 }
