@@ -13,7 +13,7 @@ namespace GameServer
 	{
 		// Result codes the client knows (SvrConnect).
 		public const int OK = 0, Mainte = 1, SessionOut = 1001001, NoUser = 1100101, MoveMistake = 1100301,
-			CannotCreate = 1100201, AlreadyCreate = 1100202;
+			CannotCreate = 1100201, AlreadyCreate = 1100202, OutOfSale = 1080002;
 		// The stand-in's own code for a request it refuses: an unknown id, or an operation it does not make
 		// (the client shows its connect-error dialog with the code).
 		public const int Refused = 9;
@@ -224,12 +224,45 @@ namespace GameServer
 				case "Room/UpdateRoom": return Room(u, q, false);
 				case "Room/BuyRoomInterior": return Room(u, q, true);
 				case "Room/UpdateRoomSize": return RoomSize(u, q);
-				case "Tutorial/dance":	// kept on the user as "dance", which Player/LoadUser answers
+				case "Tutorial/dance":	// kept on the user as "dance", which Player/LoadUser answers; the orders toward the next one counted from 0
 					JsonObject dance = Dance(u, q.getInt("dance_id"), q.getInt("deck_no"));
 					if (dance == null) return Result(Refused);
 					u["dance"] = dance;
+					u["_dance_orders"] = 0;
 					foreach (KeyValuePair<string, JsonNode> kv in dance) r[kv.Key] = kv.Value.DeepClone();
 					return r;
+				case "Card/UpdateDeck":	// as the tutorial's, for decks the client's deck menu can make
+					if (!Decks(u, q)) return Result(Refused);
+					goto case "Tutorial/UpdateDeck";
+				case "Card/UpdateDeckSlot":
+					if (q.getInt("deck_slot") < 0 || DeckMax() <= q.getInt("deck_slot")) return Result(Refused);
+					Copy(u, q, "deck_slot");
+					return r;
+				case "Card/sell": return Sell(u, q);
+				case "Card/ev":	// the art shown (CardDetail.CardEv)
+					if (Card(u, q.getInt("card_id")) == null) return Result(Refused);
+					Card(u, q.getInt("card_id"))["ev"] = q.getInt("ev");
+					return r;
+				case "Card/CardGrow": return CardGrow(u, q);
+				case "Gacha/ready":	// a transaction for goods on sale, which Gacha/lot sends back (Gacha.GachaReady)
+					Dictionary<string, string> goods = Row("gacha_goods", "id", q.getInt("gacha_goods_id"));
+					if (goods == null) return Result(Refused);
+					if (!OnSale(goods)) return Result(OutOfSale);
+					u["_gacha_ready"] = new JsonObject { ["id"] = Guid.NewGuid().ToString("N"), ["goods"] = q.getInt("gacha_goods_id") };
+					r["transaction_id"] = S(u["_gacha_ready"]["id"]);
+					return r;
+				case "Gacha/lot": return GachaLot(u, q);
+				case "Gacha/history": r["history"] = A(u, "_gacha_history").DeepClone(); return r;	// newest first
+				case "Dance/start":	// as the tutorial's dance, once the gauge is full and no dance runs (DanceMenu.Drive); use_rm is always 0.
+					// The gauge: the orders served since the last dance began (the client counts only those after it ends).
+					if (Dancing(u) || L(u["_dance_orders"]) < N(Row("exp", "lv", (int)L(u["lv"])), "dance_order_count")
+						|| !A(u, "deck").Any(d => L(d["slot"]) == q.getInt("deck_no"))) return Result(Refused);
+					goto case "Tutorial/dance";
+				case "Dance/cancel":	// the running dance dropped, its jewels with it
+					if (u["dance"] == null) return Result(Refused);
+					u.Remove("dance");
+					return r;
+				case "Dance/collect": return Collect(u, q);
 				case "Tutorial/gacha":	// the tutorial card the client drew, if tutorial_gacha_drop.csv holds it
 					if (Row("tutorial_gacha_drop", "card_id", q.getInt("card_id")) == null) return Result(Refused);
 					GetCard(u, q.getInt("card_id"));
@@ -400,7 +433,8 @@ namespace GameServer
 
 		// A dance of dance.csv with the deck of slot deck_no, as UserData.SetDanceResult reads it: it ends dance_time
 		// seconds from now, the next one may start after exp.csv dance_order_count orders, and it drops drop_count
-		// small jewels, each of a kind drawn by da_rate/vo_rate/rh_rate.
+		// small jewels, each of a kind drawn by da_rate/vo_rate/rh_rate. A slot's over is its card's skill level, which
+		// the client takes for the dance's skills (UserData.SetSkillFactor, as StartSkillDance fills it).
 		JsonObject Dance(JsonObject u, int danceId, int deckNo)
 		{
 			Dictionary<string, string> d = Row("dance", "dance_id", danceId);
@@ -416,7 +450,137 @@ namespace GameServer
 				["dance_interval"] = N(Row("exp", "lv", (int)L(u["lv"])), "dance_order_count"), ["jewel"] = jewel,
 			};
 			foreach (string[] p in DanceSlots)
-				r[p[0]] = new JsonObject { ["card_id"] = L(deck[p[1]]), ["over"] = L(Card(u, (int)L(deck[p[1]]))?["over"]) };
+				r[p[0]] = new JsonObject { ["card_id"] = L(deck[p[1]]), ["over"] = L(Card(u, (int)L(deck[p[1]]))?["skill"]) };
+			return r;
+		}
+
+		// A dance runs from Dance/start (or Tutorial/dance) until its jewels are collected or it is cancelled; one that
+		// dropped none, which the client never collects, until its end_date on the server's clock.
+		static bool Dancing(JsonObject u)
+		{
+			return u["dance"] is JsonObject d && (Jewels.Any(j => L(d["jewel"]?[j]) > 0) || string.CompareOrdinal(Server.Time(Server.Now()), S(d["end_date"])) < 0);
+		}
+
+		// Dance/collect {jewel{da_s…rh_l}}: the jewels picked up, added to the user's. The client drops each jewel of
+		// the dance by its size and sends it as a dance one (MainField.OnDanceFinishJewel, Main.GetJewel), so each size
+		// is covered by the dance's jewels of that size, of any kind. The first collect ends the dance; what it has left
+		// stays to be collected by the later ones (the client sends what is picked up in batches).
+		JsonObject Collect(JsonObject u, JSON2Object q)
+		{
+			JsonObject sent = Field(q, "jewel") as JsonObject ?? new JsonObject();
+			JsonObject left = u["_jewel_left"]?.DeepClone() as JsonObject ?? new JsonObject();
+			foreach (string j in Jewels) Add(left, j.Substring(3), L(u["dance"]?["jewel"]?[j]) - L(sent[j]));
+			if (Jewels.Any(j => L(sent[j]) < 0) || left.Any(kv => L(kv.Value) < 0)) return Result(Refused);
+			foreach (string j in Jewels) Add(u["jewel"].AsObject(), j, L(sent[j]));
+			u["_jewel_left"] = left;
+			u.Remove("dance");
+			return Result(OK);
+		}
+
+		// ---- cards and the gacha ----
+
+		int DeckMax() { return Math.Max(1, N(master.Utility(), "card_deck_max")); }
+
+		// Card/UpdateDeck: decks the client's deck menu can make (CardDeckMenu.ChangeCardStep's tabs, CardDeck.SetCard):
+		// a slot below card_deck_max, the cards held, center/left/right of characters 1-3 and the supports of the others,
+		// a character once among each.
+		bool Decks(JsonObject u, JSON2Object q)
+		{
+			bool Group(JsonObject deck, bool main)
+			{
+				List<int> charas = DanceSlots.Skip(main ? 0 : 3).Take(3).Select(p => (int)L(deck[p[1]])).Where(c => c > 0)
+					.Select(c => Card(u, c) == null ? 0 : N(Row("card", "card_id", c), "chara_id")).ToList();
+				return charas.All(c => 0 < c && main == (c <= 3)) && charas.Distinct().Count() == charas.Count;
+			}
+			return 0 <= q.getInt("deck_slot") && q.getInt("deck_slot") < DeckMax() && Array(q, "deck").All(d => d is JsonObject deck
+				&& 0 <= L(deck["slot"]) && L(deck["slot"]) < DeckMax() && Group(deck, true) && Group(deck, false));
+		}
+
+		// Card/sell {card_id, over}: over copies sold for card.csv sale_money each, one kept at least (CardDetail.SaleStep);
+		// answers the new money and the copies left, which the client takes as they are (CardDetail.CardSale).
+		JsonObject Sell(JsonObject u, JSON2Object q)
+		{
+			JsonObject card = Card(u, q.getInt("card_id"));
+			int n = q.getInt("over");
+			if (card == null || n <= 0 || L(card["over"]) <= n) return Result(Refused);
+			Add(card, "over", -n);
+			AddMoney(u, (long)N(Row("card", "card_id", q.getInt("card_id")), "sale_money") * n);
+			JsonObject r = Result(OK);
+			r["money"] = L(u["money"]);
+			r["over"] = L(card["over"]);
+			return r;
+		}
+
+		// Card/CardGrow {card_id, grow_id, is_jewel}: a node of csv/card_grow_<card_id>.csv opened as CardGrow.SelectStep
+		// offers it and HaveCard.Grow applies it: not open yet, its parent open, limitover copies held; paid in jewels
+		// (dance_jewel_small/medium/large of da_s/da_m/da_l, HaveJewel's type 1; a free node is sent so) or in its cost
+		// dia (sent only for a cost above 0), refused when short. It gives the first of its money, dia, story (a card
+		// story opened: story type 3 new), voice, recipe, exceed (the card's skill up); voice and recipe the client takes
+		// again from card_grow at each load. The node is kept there.
+		JsonObject CardGrow(JsonObject u, JSON2Object q)
+		{
+			int id = q.getInt("card_id"), grow = q.getInt("grow_id");
+			JsonObject card = Card(u, id);
+			Dictionary<string, string> row = Row("card_grow_" + id, "grow_id", grow);
+			JsonObject have = A(u, "card_grow").OfType<JsonObject>().FirstOrDefault(g => L(g["card_id"]) == id);
+			List<long> open = have == null ? new List<long>() : A(have, "grow").Select(L).ToList();
+			string[] cost = { "dance_jewel_small", "dance_jewel_medium", "dance_jewel_large" };
+			bool jewel = q.getInt("is_jewel") != 0;
+			if (card == null || row == null || open.Contains(grow) || (0 < N(row, "parent") && !open.Contains(N(row, "parent"))) || L(card["over"]) < N(row, "limitover")
+				|| (jewel ? Enumerable.Range(0, 3).Any(i => L(u["jewel"][Jewels[i]]) < N(row, cost[i])) : N(row, "cost") <= 0 || L(u["dia"]) < N(row, "cost"))) return Result(Refused);
+			if (jewel) for (int i = 0; i < 3; i++) Add(u["jewel"].AsObject(), Jewels[i], -Math.Max(0, N(row, cost[i])));
+			else Add(u, "dia", -N(row, "cost"));
+			if (0 < N(row, "money")) AddMoney(u, N(row, "money"));
+			else if (0 < N(row, "dia")) u["dia"] = Math.Min(999999, L(u["dia"]) + N(row, "dia"));	// UserData.AddCoin
+			else if (0 < N(row, "story"))
+			{
+				JsonObject story = A(u, "story").OfType<JsonObject>().FirstOrDefault(s => L(s["type"]) == 3);
+				if (story == null) A(u, "story").Add(story = new JsonObject { ["type"] = 3, ["read"] = new JsonArray(), ["new"] = new JsonArray() });
+				if (!A(story, "read").Concat(A(story, "new")).Any(s => L(s) == N(row, "story"))) A(story, "new").Add(N(row, "story"));
+			}
+			else if (N(row, "voice") <= 0 && N(row, "recipe") <= 0 && 0 < N(row, "exceed")) Add(card, "skill", N(row, "exceed"));
+			if (have == null) A(u, "card_grow").Add(have = new JsonObject { ["card_id"] = id, ["grow"] = new JsonArray() });
+			A(have, "grow").Add(grow);
+			return Result(OK);
+		}
+
+		// gacha_goods.csv goods on sale on the server's clock: start_date to end_date, both included, a blank or 0 one no
+		// bound (MGachaGoods.IsOpen); a shorter date read as Date.Parse reads it (the time it lacks 0).
+		static bool OnSale(Dictionary<string, string> goods)
+		{
+			string now = Server.Time(Server.Now()), start = Get(goods, "start_date"), end = Get(goods, "end_date");
+			string When(string d) { return d.Length < 10 ? "2000/01/01 00:00:00" : d + "2000/01/01 00:00:00".Substring(Math.Min(19, d.Length)); }
+			return (start == "" || start == "0" || string.CompareOrdinal(When(start), now) <= 0) && (end == "" || end == "0" || string.CompareOrdinal(now, When(end)) <= 0);
+		}
+
+		// Gacha/lot {gacha_goods_id, transaction_id}: the goods' lot_count cards drawn from the gacha_drop.csv rows of its
+		// gacha_id by rate, each given as one more copy (UserData.GetCard, as Gacha.GachaLot adds them), for price_mc dia;
+		// refused for another transaction or short dia, 1080002 once out of sale. drop_cards[{card_id, is_new (not held
+		// before), bild, item_id, money}]: the client keeps bild and item_id unread and adds money; no card here brings
+		// an item or money (it adds each card drawn), so they are 0. Kept for Gacha/history.
+		JsonObject GachaLot(JsonObject u, JSON2Object q)
+		{
+			int id = q.getInt("gacha_goods_id");
+			Dictionary<string, string> goods = Row("gacha_goods", "id", id);
+			List<Dictionary<string, string>> drops = master.Rows("gacha_drop").Where(d => N(d, "gacha_id") == N(goods, "gacha_id") && 0 < N(d, "rate")).ToList();
+			if (goods == null || S(u["_gacha_ready"]?["id"]) == "" || S(u["_gacha_ready"]["id"]) != q.getString("transaction_id") || L(u["_gacha_ready"]["goods"]) != id
+				|| drops.Count == 0 || N(goods, "lot_count") <= 0) return Result(Refused);
+			if (!OnSale(goods)) return Result(OutOfSale);
+			if (L(u["dia"]) < N(goods, "price_mc")) return Result(Refused);
+			u.Remove("_gacha_ready");
+			Add(u, "dia", -N(goods, "price_mc"));
+			JsonArray cards = new JsonArray(), drop = new JsonArray();
+			int[] rates = drops.Select(d => N(d, "rate")).ToArray();
+			for (int i = 0; i < N(goods, "lot_count"); i++)
+			{
+				int card = N(drops[Pick(rates)], "card_id");
+				cards.Add(new JsonObject { ["card_id"] = card, ["is_new"] = Card(u, card) == null ? 1 : 0, ["bild"] = 0, ["item_id"] = 0, ["money"] = 0 });
+				drop.Add(new JsonObject { ["card_id"] = card });
+				GetCard(u, card);
+			}
+			A(u, "_gacha_history").Insert(0, new JsonObject { ["gacha_goods_id"] = id, ["lot_date"] = Server.Time(Server.Now()), ["drop"] = drop });
+			JsonObject r = Result(OK);
+			r["drop_cards"] = cards;
 			return r;
 		}
 
@@ -589,6 +753,7 @@ namespace GameServer
 				A(u, "chara_client").Add(new JsonObject { ["chara_id"] = L(order["client"]), ["cooldown"] = N(span, key) + random.Next(Math.Max(0, N(span, key + "_rand")) + 1) });
 			}
 			A(u, "client").Remove(order);
+			Add(u, "_dance_orders", 1);	// toward the next dance (Dance/start)
 			JsonObject r = Orders(u, Result(OK));
 			r["reward"] = reward;
 			r["food"] = foods;
