@@ -108,6 +108,14 @@ PLACEHOLDERS = {
     "gacha_header/gacha_0_ef.png": "png",
     "gacha_header/gacha_0_logo.png": "png",
     "gacha_header/gacha_0_SR.png": "png",
+    # Init, per gacha_goods.csv gacha_id: the header images (gacha 1).
+    "gacha_header/gacha_1_bg.png": "png",
+    "gacha_header/gacha_1_chara_1.png": "png",
+    "gacha_header/gacha_1_chara_2.png": "png",
+    "gacha_header/gacha_1_chara_3.png": "png",
+    "gacha_header/gacha_1_ef.png": "png",
+    "gacha_header/gacha_1_logo.png": "png",
+    "gacha_header/gacha_1_SR.png": "png",
     # Init, per card.csv row: the small, large, cut-in and icon pictures (the grow CSVs are plain); dance_id 0
     # is the shared dance_anim_default bundle.
     "card_small/card_small_1.png": "png",
