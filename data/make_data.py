@@ -24,7 +24,7 @@ RESOURCES = os.path.join(DATA, "..", "src", "Resources", "UIO")
 CDN = os.path.join(DATA, "game_resources")
 
 RESOURCE_ARCHIVES = ["title", "loading", "dialog", "maintenance", "notice"]
-THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile", "gacha", "dance_start", "party", "dance", "performance", "levelup"]
+THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile", "gacha", "dance_start", "party", "dance", "performance", "levelup", "runwayroad"]
 
 PLACEHOLDERS = {
     # Init, always: the shared bundles (common_anim is read without a null check, MaterialData.LoadCharaCommonAnimCtrl;
@@ -42,6 +42,8 @@ PLACEHOLDERS = {
     "emote/emote_3.zip": "zip",
     "chara_small/chara_small_10.png": "png",
     "emote/emote_10.zip": "zip",
+    "chara_small/chara_small_4.png": "png",
+    "emote/emote_4.zip": "zip",
     # Init, per avatar.csv row (the five default parts of the new player): the icon and the model bundle.
     "avatar_icon/avatar_1.png": "png",
     "AssetBundlesAnd/avatar/avatar_1": "bundle",
@@ -126,6 +128,10 @@ PLACEHOLDERS = {
     "card_large/card_large_4.png": "png",
     "card_cutin/cutin_4.png": "png",
     "card_icon/card_icon_4.png": "png",
+    "card_small/card_small_5.png": "png",
+    "card_large/card_large_5.png": "png",
+    "card_cutin/cutin_5.png": "png",
+    "card_icon/card_icon_5.png": "png",
     "AssetBundlesAnd/chara_anim/dance_anim_default": "controller",
     # Init, per dance_music.csv row: the dance's BGM bundle (dance_bgm).
     "AssetBundlesAnd/bgm/bgm_201": "bundle",
