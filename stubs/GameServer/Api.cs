@@ -157,7 +157,7 @@ namespace GameServer
 			List<int> owned = Init("interior_set").Select(r => N(r, "value1")).Concat(new[] { V("stage"), V("area_wall"), V("area_floor"), V("door") }.Where(i => i > 0)).ToList();
 			foreach (IGrouping<int, int> g in owned.GroupBy(i => i)) A(u, "interior").Add(new JsonObject { ["item_id"] = g.Key, ["count"] = g.Count() });
 			Kitchens(u);
-			foreach (int card in Init("card").Select(r => N(r, "value1")).Distinct()) A(u, "card").Add(NewCard(card));
+			foreach (int card in Init("card").Select(r => N(r, "value1"))) GetCard(u, card);	// a card listed twice is held twice
 			for (int slot = 0; slot < Math.Max(1, N(master.Utility(), "card_deck_max")); slot++)
 			{
 				JsonObject deck = new JsonObject { ["slot"] = slot, ["name"] = "" };
