@@ -287,5 +287,153 @@ namespace VelteRo.Tests
 			Assert.Equal (new[] { false, false, false, true }, new[] { Room.IsEnableLandSet (0, 5, 0, 0), Room.IsEnableLandSet (0, 6, 0, 0),
 				Room.IsEnableLandSet (0, 7, 0, 0), Room.IsEnableLandSet (1, 5, 0, 0) });
 		}
+
+		const string Deck = "CardDeckMenu(Clone)/UICanvas/RectMask/", Gacha = "Gacha(Clone)/UICanvas/RectMask/", Ok = "click SimpleDialog(Clone)/UICanvas/RectMask/UIO_Dialog/btn_ok";
+		const string Stage = "tap Main/Main3D/Area[0]/Interior/ステージ/Collider", Dance = "DanceMenu(Clone)/UICanvas/RectMask/";
+		static readonly string[] DeckMenu = { "click " + UI + "bt_menu", "frames 30", "click Main/UICanvas/RectMask/UIO_menu/bt_card", "frames 60" };
+		UserData.CardDeck NowDeck { get { return UserData.Get ().NowDeck (); } }
+		int Copies (int card) { return UserData.Get ().haveCard [card].count; }
+
+		[Fact]
+		public void ADeckIsRenamedChangedAndSavedASecondIsChosenAndAnUnsavedChangeIsDropped ()
+		{
+			ToMain ("device-deck");
+			Run (DeckMenu.Concat (new[] { "click " + Deck + "Main/ctl_btn_edit", "frames 10", "type " + Deck + "Main/win00000 ゆかたデッキ", "frames 10",
+				"click " + Deck + "Main/Mask/pattern_card2", "frames 30", "click " + Deck + "Card/Scroll/Content/2/pattern_card", "frames 30",
+				"click " + Deck + "Main/btn_decision", "frames 120" }).ToArray ());
+			Assert.True (Served ("Card/UpdateDeck"));
+			// Changed and left without saving: the saved deck stays.
+			Run (DeckMenu.Concat (new[] { "click " + Deck + "Main/Mask/pattern_card2", "frames 30", "click " + Deck + "Card/Scroll/Content/1/pattern_card", "frames 30",
+				"click " + Deck + "Main/btn_return", "frames 120" }).ToArray ());
+			Assert.Equal (4, NowDeck.center);
+			Run (DeckMenu.Concat (new[] { "dragto " + Deck + "Main/Mask/pattern_card3 " + Deck + "Main/Mask/pattern_card1", "frames 30", "click " + Deck + "Main/btn_decision", "frames 120" }).ToArray ());
+			Assert.True (Served ("Card/UpdateDeckSlot"));
+			Start ();
+			Assert.Equal (1, UserData.Get ().selectCardDeckIdx);
+			Assert.Equal (new object[] { "ゆかたデッキ", 4 }, new object[] { UserData.Get ().cardDecks [0].name, UserData.Get ().cardDecks [0].center });
+		}
+
+		[Fact]
+		public void ACopyOfACardHeldTwiceIsSoldAndTheLastCopyIsNot ()
+		{
+			const string Detail = "CardDetail(Clone)/";
+			ToMain ("device-sell");
+			int money = UserData.Get ().money;
+			Run (DeckMenu.Concat (new[] { "click " + Deck + "Main/btn_unit", "frames 30", "click " + Deck + "Card/Scroll/Content/2/pattern_card", "frames 60",
+				"click " + Detail + "UICanvas/RectMask/UIO_Detail/ctl_sale", "frames 30", "click " + Detail + "ZoomCanvas/RectMask/UIO_Dialog/btn_ctl_yes", "frames 60" }).ToArray ());
+			Assert.Equal (new[] { money + 300, 1 }, new[] { UserData.Get ().money, Copies (4) });
+			Run ("click " + Detail + "ZoomCanvas/RectMask/UIO_Dialog/ctl_btn_close", "frames 30", "click " + Detail + "UICanvas/RectMask/UIO_Detail/ctl_sale",
+				"until 売却することができません 30", Ok, "frames 30");
+			Assert.Equal (1, Copies (4));
+		}
+
+		[Fact]
+		public void ACardGrowsANodeItsCostCoversAndNotOneItDoesNot ()
+		{
+			const string Grow = "CardGrow(Clone)/UICanvas/RectMask/Main/Scroll/Content/";
+			ToMain ("device-grow");
+			int money = UserData.Get ().money;
+			// Node 2 asks 150 diamonds of the 100 held; node 1 asks 10 and gives 300 coins.
+			Run ("click " + UI + "btn_runway", "frames 60", "click CardGrowDeck(Clone)/UICanvas/RectMask/Main/Mask/pattern_card2", "frames 60",
+				"click " + Grow + "2/btn_road", "until ダイヤが不足しています 30", Ok, "frames 30", "click " + Grow + "1/btn_road", "frames 30",
+				"click SimpleDialog(Clone)/UICanvas/RectMask/UIO_Dialog/btn_yes", "until 300コイン獲得しました 200", "click " + Made, "frames 60");
+			Assert.True (Served ("Card/CardGrow"));
+			Assert.Equal (new[] { 90, money + 300 }, new[] { UserData.Get ().coin, UserData.Get ().money });
+			Assert.Contains (1, UserData.Get ().haveCard [1].grow_ids);
+		}
+
+		[Fact]
+		public void TheGachaDrawsWithBothGoodsAndAsksForDiamondsItCannotPay ()
+		{
+			const string Top = "Gacha(Clone)/UICanvas/RectMask/UIO_Top/", Confirm = "Gacha(Clone)/ConfirmCanvas/RectMask/UIO_Confirm/";
+			string[] Draw (int goods, int cards) {
+				return new[] { "click " + Top + "Mask/btn_gacha_0" + goods, "frames 30", "click " + Confirm + "btn_ok", "frames 390" }
+					.Concat (Enumerable.Range (0, cards).SelectMany (i => new[] { "click " + Gacha + "Gacha/TouchScreen", "frames 180" }))
+					.Concat (new[] { "click Gacha(Clone)/DialogCanvas/RectMask/UIO_Result/bt_ok", "frames 30" }).ToArray ();
+			}
+			ToMain ("device-gacha");
+			int held = UserData.Get ().haveCard.Values.Sum (c => c.count);
+			// 100 diamonds: the 3-card goods (60), then the 1-card goods (20); the 3-card goods again asks to buy diamonds.
+			Run (new[] { "click " + UI + "btn_gacha", "frames 120" }.Concat (Draw (2, 3)).Concat (Draw (1, 1)).ToArray ());
+			Assert.Equal (new[] { 20, held + 4 }, new[] { UserData.Get ().coin, UserData.Get ().haveCard.Values.Sum (c => c.count) });
+			int ready = server.Log.ToString ().Split ("API Gacha/ready").Length;
+			Run ("click " + Top + "Mask/btn_gacha_02", "frames 30", "until ダイヤを60個 10", "click " + Confirm + "bt_leftclose", "frames 30",
+				"click " + Top + "btn_history", "frames 60");
+			Assert.Equal (ready, server.Log.ToString ().Split ("API Gacha/ready").Length);
+			Assert.NotNull (player.Find ("Gacha(Clone)/DialogCanvas/RectMask/UIO_History/btn_history_2"));
+		}
+
+		/// <summary>Three orders served (the second one's level-up closed), which fills the dance gauge; the skill dance started.</summary>
+		void StartDance ()
+		{
+			for (int i = 1; i <= 3; i++) {
+				Materials ();
+				Sandwich ();
+				if (i == 2) Run ("click LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/box00001", "frames 60", "click LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/btn_ok", "frames 60");
+				Run ("click " + Orders + "bt_back", "frames 120");
+			}
+			Run ("frames 300", Stage, "frames 60", "click " + Dance + "UIO_SelectDeck/btn_start", "frames 320");
+			Assert.True (Served ("Dance/start"));
+		}
+
+		[Fact]
+		public void ARunningDanceIsCancelledAndTheGaugeStartsAgain ()
+		{
+			ToMain ("device-cancel");
+			StartDance ();
+			Run ("frames 100", Stage, "frames 60", "click " + Dance + "UIO_Dialog/btn_chuusi", "frames 60");
+			Assert.True (Served ("Dance/cancel"));
+			Assert.False (UserData.Get ().IsSkillDancePlay ());
+			Run (Stage, "frames 60");
+			Assert.NotNull (player.Find (Dance + "UIO_Dialog/dance_gauge_dialog.uio"));
+		}
+
+		[Fact]
+		public void TheDanceEndsDropsItsJewelsAndTheyAreCollectedByTouch ()
+		{
+			ToMain ("device-dance");
+			StartDance ();
+			// dance.csv: 600 s; then a tap on the stage drops its three jewels.
+			Run ("frames 18000", Stage, "frames 60");
+			Run (Enumerable.Repeat (new[] { "tap Main/Main3D/DropJewel/jewel_1(Clone)", "frames 2" }, 3).SelectMany (x => x).Concat (new[] { "frames 400" }).ToArray ());
+			Assert.True (Served ("Dance/collect"));
+			Assert.Equal (3, Enumerable.Range (1, 3).Sum (size => UserData.Get ().haveJewel.JewelNum (size)));
+		}
+
+		[Fact]
+		public void AGrowIsPaidInJewelsOrDiamondsAndGivesItsFirstReward ()
+		{
+			ToMain ("device-rule");
+			UserData user = UserData.Get ();
+			HaveCard card = user.haveCard [1];
+			int money = user.money;
+			// card_grow_1: node 1 costs 2 small jewels or 10 diamonds and gives 300 coins; node 2 costs 1 medium jewel or 150 diamonds.
+			Assert.False (card.Grow (1, true));
+			user.haveJewel.AddJewel (1, 2);
+			Assert.True (card.Grow (1, true));
+			Assert.Equal (new[] { 0, 100, money + 300 }, new[] { user.haveJewel.JewelNum (1), user.coin, user.money });
+			Assert.False (card.Grow (2, false));
+			Assert.Equal (100, user.coin);
+		}
+
+		[Fact]
+		public void ACharacterStandsInOneMainSlotAndOneSupportSlotOnly ()
+		{
+			ToMain ("device-slots");
+			UserData.CardDeck deck = new UserData.CardDeck ();
+			deck.SetCenter (1);
+			deck.SetLeft (2);
+			// Card 4 is Hiyori's as card 1 is: set on the left it swaps with her centre card.
+			deck.SetLeft (4);
+			Assert.Equal (new[] { 2, 4 }, new[] { deck.center, deck.left });
+			// Into an empty slot no swap takes her from the centre, which would leave it empty.
+			UserData.CardDeck empty = new UserData.CardDeck ();
+			empty.SetCenter (1);
+			empty.SetLeft (4);
+			Assert.Equal (new[] { 1, 0 }, new[] { empty.center, empty.left });
+			deck.SetSupport1 (5);
+			deck.SetSupport2 (5);
+			Assert.Equal (new[] { 0, 5 }, new[] { deck.support1, deck.support2 });
+		}
 	}
 }
