@@ -467,7 +467,6 @@ namespace VelteRo
         {
           if (!userData_.IsReadStory(selectStory))
           {
-            userData_.ReadMainStory(selectStory);
             yield return Save();
           }
         }
@@ -877,7 +876,8 @@ namespace VelteRo
 
     /// <summary>
     /// Marks the chapter as read on the server. Only a result of 0 updates the local read state.
-    /// Other results and failed connections only show a dialog, and playback still counts as done.
+    /// Other results and failed connections only show a dialog: a short story still counts as read
+    /// (Drive marks it first), a main story stays unread.
     /// </summary>
     private System.Collections.IEnumerator Save()
     {

@@ -542,7 +542,7 @@ namespace VelteRo
 			uiCanvasScaler_.gameObject.SetActive(true);
 
 			if (ConstData.StoryType.MAIN == item.type) {
-				// Read only when the story really played to the end.
+				// Read only when the story played to the end and the server took the read (Story.Save).
 				if (!isRead && userData_.IsReadStory(item.id)) {
 					MStory.One story = masterData_.mStory.Get(item.id);
 					if (0 < story.dia) {

@@ -244,6 +244,7 @@ namespace GameServer
 					Card(u, q.getInt("card_id"))["ev"] = q.getInt("ev");
 					return r;
 				case "Card/CardGrow": return CardGrow(u, q);
+				case "Player/ReadStory": return ReadStory(u, q);
 				case "Gacha/ready":	// a transaction for goods on sale, which Gacha/lot sends back (Gacha.GachaReady)
 					Dictionary<string, string> goods = Row("gacha_goods", "id", q.getInt("gacha_goods_id"));
 					if (goods == null) return Result(Refused);
@@ -534,8 +535,7 @@ namespace GameServer
 			else if (0 < N(row, "dia")) u["dia"] = Math.Min(999999, L(u["dia"]) + N(row, "dia"));	// UserData.AddCoin
 			else if (0 < N(row, "story"))
 			{
-				JsonObject story = A(u, "story").OfType<JsonObject>().FirstOrDefault(s => L(s["type"]) == 3);
-				if (story == null) A(u, "story").Add(story = new JsonObject { ["type"] = 3, ["read"] = new JsonArray(), ["new"] = new JsonArray() });
+				JsonObject story = Stories(u, 3);
 				if (!A(story, "read").Concat(A(story, "new")).Any(s => L(s) == N(row, "story"))) A(story, "new").Add(N(row, "story"));
 			}
 			else if (N(row, "voice") <= 0 && N(row, "recipe") <= 0 && 0 < N(row, "exceed")) Add(card, "skill", N(row, "exceed"));
@@ -543,6 +543,53 @@ namespace GameServer
 			A(have, "grow").Add(grow);
 			return Result(OK);
 		}
+
+		// ---- stories ----
+
+		// Player/ReadStory {story_type, story_id}: the story moved to read in the user's story list (Stories), when the
+		// client could have played it (it sends types 1-3):
+		// - main (story.csv): its parents read (all of parent, one of parent_or: UserData.IsOpenedMainStory), player_lv and
+		//   lv (its character's level, 0 without one) reached, as StoryMenu.LockText checks;
+		// - short (short_story.csv), by one of the client's ways: a birthday story (Main.IsTouchChara), one with neither
+		//   chara_lv nor player_lv (the tutorial's), a chara_lv its character has reached (1 without one: the talk list,
+		//   CharaDetail's list), a talk story (weight) with no chara_lv, or a player_lv reached with its parents read
+		//   (UserData.CheckShortStoryPlayerLv);
+		// - card: one made new by Card/CardGrow.
+		// Else refused. A main story's dia goes to the gift box (the client shows it and counts one more gift:
+		// StoryMenu.PlayStep, LevelupEffect.StoryStep); no other story carries a reward. A story read again changes
+		// nothing. Nothing is opened: the client opens the next main and short stories from those read.
+		JsonObject ReadStory(JsonObject u, JSON2Object q)
+		{
+			int type = q.getInt("story_type"), id = q.getInt("story_id");
+			Dictionary<string, string> row = Row(type == 1 ? "story" : "short_story", "story_id", id);
+			int pl = N(row, "player_lv"), cl = N(row, "chara_lv");
+			long chara = L(A(u, "chara").OfType<JsonObject>().FirstOrDefault(c => L(c["chara_id"]) == N(row, "chara_id"))?["lv"]);
+			bool Read(int p) { return Listed(u, type, "read", p); }
+			bool open = type == 1 ? row != null && Ids(row, "parent").All(Read) && (!Ids(row, "parent_or").Any() || Ids(row, "parent_or").Any(Read))
+					&& pl <= L(u["lv"]) && N(row, "lv") <= chara
+				: type == 2 ? row != null && (N(row, "birthday") != 0 || (0 < cl ? cl <= Math.Max(1, chara) : pl <= 0 || 0 < N(row, "weight"))
+					|| (0 < pl && pl <= L(u["lv"]) && Ids(row, "parent").All(Read)))
+				: type == 3 && Listed(u, 3, "new", id);
+			if (Read(id)) return Result(OK);
+			if (!open) return Result(Refused);
+			JsonObject stories = Stories(u, type);
+			A(stories, "new").Remove(A(stories, "new").FirstOrDefault(n => L(n) == id));
+			A(stories, "read").Add(id);
+			if (type == 1) AddGift(u, ConstValue.GIFT_TYPE_DIA, 0, N(row, "dia"), "ストーリー");
+			return Result(OK);
+		}
+
+		// The user's stories of a type as UserData reads them: {type, read[], new[]} (new: opened, unread; required for
+		// card and event stories, empty for the others), made when missing.
+		static JsonObject Stories(JsonObject u, int type)
+		{
+			JsonObject s = A(u, "story").OfType<JsonObject>().FirstOrDefault(o => L(o["type"]) == type);
+			if (s == null) A(u, "story").Add(s = new JsonObject { ["type"] = type, ["read"] = new JsonArray(), ["new"] = new JsonArray() });
+			return s;
+		}
+		static bool Listed(JsonObject u, int type, string list, int id) { return A(u, "story").OfType<JsonObject>().Any(s => L(s["type"]) == type && A(s, list).Any(n => L(n) == id)); }
+		// A slash list of ids ("12/15"), the blank and non-positive ones dropped (MStory, MShortStory parent).
+		static IEnumerable<int> Ids(Dictionary<string, string> r, string key) { return Get(r, key).Split('/').Select(p => int.TryParse(p, out int v) ? v : 0).Where(v => v > 0); }
 
 		// gacha_goods.csv goods on sale on the server's clock: start_date to end_date, both included, a blank or 0 one no
 		// bound (MGachaGoods.IsOpen); a shorter date read as Date.Parse reads it (the time it lacks 0).
