@@ -9,14 +9,18 @@
       "controller"  an asset bundle that lists one asset, named as the file, a RuntimeAnimatorController (a bundle is
                     a text file of "asset name<TAB>Unity type" lines: what a load that names no type answers)
       "png"         a 1x1 white PNG (the client decodes images it reads, so an image is never empty)
-      "zip"         an empty zip archive (read through the encrypted cache, which cannot hold an empty file)
+      "zip"         a zip archive holding one entry named as the file with ".psb" for ".zip" (emote/emote_<id>.zip
+                    holds emote_<id>.psb, which CharaDetail.LoadEmote opens), the 4 bytes "PSB\0" (Utils.Zip.Load drops
+                    empty entries); read through the encrypted cache
 
 The CSVs under data/game_resources are plain text, kept as they are. Run: python3 data/make_data.py
 """
+import io
 import os
 import struct
 import subprocess
 import sys
+import zipfile
 import zlib
 
 DATA = os.path.dirname(os.path.abspath(__file__))
@@ -24,7 +28,7 @@ RESOURCES = os.path.join(DATA, "..", "src", "Resources", "UIO")
 CDN = os.path.join(DATA, "game_resources")
 
 RESOURCE_ARCHIVES = ["title", "loading", "dialog", "maintenance", "notice"]
-THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile", "gacha", "dance_start", "party", "dance", "performance", "levelup", "runwayroad"]
+THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile", "gacha", "dance_start", "party", "dance", "performance", "levelup", "runwayroad", "chara_prof"]
 
 PLACEHOLDERS = {
     # Init, always: the shared bundles (common_anim is read without a null check, MaterialData.LoadCharaCommonAnimCtrl;
@@ -44,6 +48,15 @@ PLACEHOLDERS = {
     "emote/emote_10.zip": "zip",
     "chara_small/chara_small_4.png": "png",
     "emote/emote_4.zip": "zip",
+    "chara_small/chara_small_5.png": "png",
+    "emote/emote_5.zip": "zip",
+    "chara_small/chara_small_6.png": "png",
+    "emote/emote_6.zip": "zip",
+    # Init, per chara_still.csv row: the list's thumbnail and the still itself (bg/bg<file_name>.jpg; the client's
+    # image decoding reads a PNG whatever the name says); per chara_voice.csv row: the voice bundle.
+    "chara_still/chara_still_1.png": "png",
+    "bg/bg001.jpg": "png",
+    "AssetBundlesAnd/story_voice/001_0001": "bundle",
     # Init, per avatar.csv row (the five default parts of the new player): the icon and the model bundle.
     "avatar_icon/avatar_1.png": "png",
     "AssetBundlesAnd/avatar/avatar_1": "bundle",
@@ -153,12 +166,18 @@ def png_1x1():
             + chunk(b"IDAT", zlib.compress(b"\x00\xff\xff\xff\xff")) + chunk(b"IEND", b""))
 
 
+def zip_one(name, data):
+    out = io.BytesIO()
+    with zipfile.ZipFile(out, "w") as z:
+        z.writestr(zipfile.ZipInfo(name, date_time=(1980, 1, 1, 0, 0, 0)), data)
+    return out.getvalue()
+
+
 CONTENT = {
     "bundle": lambda path: b"",
     "controller": lambda path: (os.path.basename(path) + "\tRuntimeAnimatorController\n").encode(),
     "png": lambda path: png_1x1(),
-    # End of central directory record with no entries.
-    "zip": lambda path: b"PK\x05\x06" + b"\x00" * 18,
+    "zip": lambda path: zip_one(os.path.basename(path)[:-len(".zip")] + ".psb", b"PSB\0"),
 }
 
 
