@@ -24,7 +24,7 @@ RESOURCES = os.path.join(DATA, "..", "src", "Resources", "UIO")
 CDN = os.path.join(DATA, "game_resources")
 
 RESOURCE_ARCHIVES = ["title", "loading", "dialog", "maintenance", "notice"]
-THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile", "gacha", "dance_start", "party", "dance", "performance", "levelup", "runwayroad"]
+THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile", "gacha", "dance_start", "party", "dance", "performance", "levelup", "runwayroad", "story"]
 
 PLACEHOLDERS = {
     # Init, always: the shared bundles (common_anim is read without a null check, MaterialData.LoadCharaCommonAnimCtrl;
@@ -55,8 +55,10 @@ PLACEHOLDERS = {
     "AssetBundlesAnd/avatar/avatar_4": "bundle",
     "avatar_icon/avatar_5.png": "png",
     "AssetBundlesAnd/avatar/avatar_5": "bundle",
-    # Init, per common_icon.csv row: the icon (utility client_wait_icon_user = 1 is read at the start).
+    # Init, per common_icon.csv row: the icon (utility client_wait_icon_user = 1 is read at the start; dia_icon = 2, the
+    # diamonds a story gives).
     "common_icon/client_user.png": "png",
+    "common_icon/dia.png": "png",
     # Init, per interior.csv row (model_id = interior_id): the icon and the model bundle.
     "interior_icon/interior_1.png": "png",
     "AssetBundlesAnd/interior/interior_1": "bundle",
