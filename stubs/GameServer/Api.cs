@@ -548,8 +548,9 @@ namespace GameServer
 
 		// Player/ReadStory {story_type, story_id}: the story moved to read in the user's story list (Stories), when the
 		// client could have played it (it sends types 1-3):
-		// - main (story.csv): its parents read (all of parent, one of parent_or: UserData.IsOpenedMainStory), player_lv and
-		//   lv (its character's level, 0 without one) reached, as StoryMenu.LockText checks;
+		// - main (story.csv): its parents read (all of parent, one of parent_or: UserData.IsOpenedMainStory) and player_lv
+		//   reached; its lv (the character's affection) is the client's to check, as the tutorial raises Hiyori's on the
+		//   client alone (OrderMenu.Tutorial_step_800_13_0) and LevelupEffect then plays her story;
 		// - short (short_story.csv), by one of the client's ways: a birthday story (Main.IsTouchChara), one with neither
 		//   chara_lv nor player_lv (the tutorial's), a chara_lv its character has reached (1 without one: the talk list,
 		//   CharaDetail's list), a talk story (weight) with no chara_lv, or a player_lv reached with its parents read
@@ -566,7 +567,7 @@ namespace GameServer
 			long chara = L(A(u, "chara").OfType<JsonObject>().FirstOrDefault(c => L(c["chara_id"]) == N(row, "chara_id"))?["lv"]);
 			bool Read(int p) { return Listed(u, type, "read", p); }
 			bool open = type == 1 ? row != null && Ids(row, "parent").All(Read) && (!Ids(row, "parent_or").Any() || Ids(row, "parent_or").Any(Read))
-					&& pl <= L(u["lv"]) && N(row, "lv") <= chara
+					&& pl <= L(u["lv"])
 				: type == 2 ? row != null && (N(row, "birthday") != 0 || (0 < cl ? cl <= Math.Max(1, chara) : pl <= 0 || 0 < N(row, "weight"))
 					|| (0 < pl && pl <= L(u["lv"]) && Ids(row, "parent").All(Read)))
 				: type == 3 && Listed(u, 3, "new", id);

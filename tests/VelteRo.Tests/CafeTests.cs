@@ -125,7 +125,7 @@ namespace VelteRo.Tests
 		}
 
 		[Fact]
-		public void DishesAreCookedAndServedAndTheLevelUpShowsWhatItOpens ()
+		public void DishesAreCookedAndServedAndTheLevelUpShowsWhatItOpensAndPlaysItsShortStoryOnce ()
 		{
 			ToMain ("device-d");
 			// With no materials the sandwich cannot be made.
@@ -143,9 +143,13 @@ namespace VelteRo.Tests
 			Run ("click " + Orders + "bt_back", "frames 120");
 			Materials ();
 			Sandwich ();
-			Run ("click LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/box00001", "frames 60", "until ゆでたまご 10", "click LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/btn_ok", "frames 60");
+			Run ("click LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/box00001", "frames 60", "until ゆでたまご 10", "click LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/btn_ok");
+			// Level 2 opens a short story, which plays at once, and once: the next start plays nothing.
+			Run (new[] { "until 新しいメニューを考えよう 900" }.Concat (Pages ("絵を描いている。", "考えてくれますか？")).Concat (new[] { "frames 60" }).ToArray ());
+			Assert.True (Served ("Player/ReadStory"));
 			Start ();
 			Assert.Equal (2, UserData.Get ().playerLv);
+			Assert.Null (player.Find ("Story(Clone)"));
 		}
 
 		[Fact]
@@ -369,7 +373,9 @@ namespace VelteRo.Tests
 			for (int i = 1; i <= 3; i++) {
 				Materials ();
 				Sandwich ();
-				if (i == 2) Run ("click LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/box00001", "frames 60", "click LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/btn_ok", "frames 60");
+				// The second one passes level 1: the level-up, then the short story level 2 opens.
+				if (i == 2) Run ("click LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/box00001", "frames 60", "click LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/btn_ok",
+					"until 絵を描いている。 900", "click Story(Clone)/UICanvas/RectMask/UIO_Window", "until 考えてくれますか？ 120", "click Story(Clone)/UICanvas/RectMask/UIO_Window", "frames 60");
 				Run ("click " + Orders + "bt_back", "frames 120");
 			}
 			Run ("frames 300", Stage, "frames 60", "click " + Dance + "UIO_SelectDeck/btn_start", "frames 320");
@@ -434,6 +440,105 @@ namespace VelteRo.Tests
 			deck.SetSupport1 (5);
 			deck.SetSupport2 (5);
 			Assert.Equal (new[] { 0, 5 }, new[] { deck.support1, deck.support2 });
+		}
+
+		const string Window = "click Story(Clone)/UICanvas/RectMask/UIO_Window", Stories = "StoryMenu(Clone)/UICanvas/RectMask/UIO_Story/Scroll/Content/";
+		static readonly string[] StoryMenu = { "click " + UI + "bt_menu", "frames 30", "click Main/UICanvas/RectMask/UIO_menu/bt_story", "frames 60" };
+		/// <summary>Story pages read one after another: each shown to its end, then a tap.</summary>
+		static string[] Pages (params string[] pages) { return pages.SelectMany (p => new[] { "until " + p + " 300", "frames 10", Window }).ToArray (); }
+
+		[Fact]
+		public void AMainStoryIsReadToItsEndOrSkippedAndALockedOneIsNotOpened ()
+		{
+			ToMain ("device-story");
+			// Hiyori's second story waits for her affection level 2.
+			Run (StoryMenu.Concat (new[] { "click " + Stories + "1/btn_story", "frames 30", "click " + Stories + "2/btn_story", "until ストーリー未解放 30", Ok, "frames 30",
+				"click " + Stories + "1/btn_story", "frames 60" }).Concat (Pages ("ひよりがやってきた。", "働かせてください！", "毎日がはじまった。"))
+				.Concat (new[] { "frames 240", "click Story(Clone)/UICanvas/RectMask/story_end", "until ダイヤを5個獲得しました 120", "frames 60", "click " + Made, "frames 60" }).ToArray ());
+			Assert.True (Served ("Player/ReadStory"));
+			// Akane's story: a page, the log holds it, then skipped to its end.
+			Run (new[] { "click StoryMenu(Clone)/UICanvas/RectMask/UIO_Story/btn_return", "frames 30", "click " + Stories + "2/btn_story", "frames 30",
+				"click " + Stories + "1/btn_story", "frames 60" }.Concat (Pages ("あかねが店に入ってきた。")).Concat (new[] { "frames 30", "click Story(Clone)/UICanvas/RectMask/UIO_Menu/bt_openmenu",
+				"frames 10", "click Story(Clone)/UICanvas/RectMask/UIO_Menu/bt_log", "frames 30" }).ToArray ());
+			Assert.NotNull (player.Find ("Story(Clone)/UICanvas/RectMask/UIO_Log/Scroll/Content/1"));
+			Run ("click Story(Clone)/UICanvas/RectMask/UIO_Log/btn_back", "frames 10", "click Story(Clone)/UICanvas/RectMask/UIO_Menu/bt_skip", "until ダイヤを5個獲得しました 300",
+				"frames 60", "click " + Made, "frames 60");
+			Start ();
+			Assert.True (UserData.Get ().IsReadStory (1) && UserData.Get ().IsReadStory (3));
+			Assert.False (UserData.Get ().IsReadStory (2));
+		}
+
+		[Fact]
+		public void ACardsStoryOpensFromItsDetailOnceItsGrowNodeIsOpen ()
+		{
+			const string Detail = "CardDetail(Clone)/UICanvas/RectMask/UIO_Detail/";
+			ToMain ("device-cardstory");
+			Run (DeckMenu.Concat (new[] { "click " + Deck + "Main/btn_unit", "frames 30", "click " + Deck + "Card/Scroll/Content/1/pattern_card", "frames 60",
+				"click " + Detail + "btn_story", "until 解放されているカードストーリーはありません 30", Ok, "frames 30", "click " + Detail + "btn_ability", "frames 60",
+				"click CardGrow(Clone)/UICanvas/RectMask/Main/Scroll/Content/3/btn_road", "frames 30", "click SimpleDialog(Clone)/UICanvas/RectMask/UIO_Dialog/btn_yes",
+				"frames 200", "click " + Made, "frames 60", "click CardGrow(Clone)/UICanvas/RectMask/Main/btn_return", "frames 60", "click " + Detail + "btn_story", "frames 60",
+				"click " + Stories + "1/btn_story", "frames 60" }).ToArray ());
+			Run (Pages ("大事そうに抱えている。", "レシピ帳なんです。").Concat (new[] { "frames 120" }).ToArray ());
+			Assert.True (Served ("Player/ReadStory"));
+			Assert.True (UserData.Get ().IsReadCardStory (1));
+		}
+
+		[Fact]
+		public void ACharactersPageShowsHerProfileAndListsAndGoesBackToTheMenu ()
+		{
+			const string Chara = "CharaDetail(Clone)/UICanvas/RectMask/", Back = "click CharaDetail(Clone)/BgUICanvas/RectMask/UIO_BgUI/btn_return";
+			ToMain ("device-chara");
+			Run ("click " + UI + "bt_menu", "frames 30", "click Main/UICanvas/RectMask/UIO_menu/bt_chara", "frames 120", "click " + Chara + "UIO_Select/btn_hyuuga",
+				"until 4/12 60", "click " + Chara + "UIO_Prof/btn_shortstory", "frames 30", Back, "frames 30", "click " + Chara + "UIO_Prof/btn_still", "frames 30",
+				"click " + Chara + "UIO_Still/btn_return", "frames 30", "click " + Chara + "UIO_Prof/btn_voice", "frames 30", Back, "frames 30",
+				"click " + Chara + "UIO_Prof/btn_card", "frames 30", "click " + Chara + "UIO_Card/Scroll/Content/2/pattern_card", "until ゆかたのひより 60",
+				"click CardDetail(Clone)/UICanvas/RectMask/UIO_Detail/btn_return", "frames 60", "click " + Chara + "UIO_Card/btn_return", "frames 30", Back, "frames 30",
+				"click " + Chara + "UIO_Select/btn_return", "frames 60");
+			Assert.Null (player.Find ("CharaDetail(Clone)"));
+			Assert.NotNull (player.Find (UI + "bt_menu"));
+		}
+
+		[Fact]
+		public void TheVrRoomsDoorAsksAndLeavesAndTheArRoomOpensAndLeaves ()
+		{
+			const string Maker = "RoomVR(Clone)/Main/Sub3D/Maker/";
+			ToMain ("device-vr");
+			// The door marker straight ahead decides (its animation's event); "いいえ" stays, "は　い" leaves.
+			Run ("click " + UI + "bt_menu", "frames 30", "click Main/UICanvas/RectMask/UIO_menu/btn_vr", "frames 150", "send " + Maker + "Marker(Clone) OnAnimationEvent 2",
+				"until ＶＲ体験を終了します 120", "send " + Maker + "VRChoice(Clone)/VRButton(Clone)[1]/idle OnSelectAnimation", "frames 120");
+			Assert.NotNull (player.Find ("RoomVR(Clone)"));
+			Run ("send " + Maker + "Marker(Clone) OnAnimationEvent 2", "frames 120", "send " + Maker + "VRChoice(Clone)/VRButton(Clone)[0]/idle OnSelectAnimation", "frames 120");
+			Assert.Null (player.Find ("RoomVR(Clone)"));
+			Assert.NotNull (player.Find ("Main/Main3D/Area[0]/Interior/テーブルセット"));
+			Run ("send Main OnRoomAROpen", "frames 150", "click RoomVR(Clone)/Main/Overlay2D/AllTouch", "frames 120");
+			Assert.Null (player.Find ("RoomVR(Clone)"));
+		}
+
+		[Fact]
+		public void AShortStoryOpensAtItsPlayerLevelAndNotOnceRead ()
+		{
+			ToMain ("device-short");
+			UserData user = UserData.Get ();
+			Assert.Equal (0, user.ActiveShortStoryID ());
+			// short_story.csv: story 1 at player level 2.
+			user.AddPlayerExp (100);
+			Assert.Equal (1, user.ActiveShortStoryID ());
+			user.ReadShortStory (1);
+			user.CheckShortStoryPlayerLv ();
+			Assert.Equal (0, user.ActiveShortStoryID ());
+		}
+
+		[Fact]
+		public void AScriptLineTakesItsMacrosCommandAndBlankParametersAndTimesAreHundredths ()
+		{
+			ScriptMacro fade = (ScriptMacro)Activator.CreateInstance (typeof (ScriptMacro), true);
+			typeof (ScriptMacro).GetProperty ("command").SetValue (fade, (int)StoryScript.Command.BG);
+			typeof (ScriptMacro).GetProperty ("param").SetValue (fade, new[] { "bg001", "1", "100", "", "", "", "", "", "", "", "", "" });
+			byte[] csv = System.Text.Encoding.UTF8.GetBytes ("id,attr,param1,param2,param3,param4,param5,param6,param7,param8,param9,param10,param11,param12\n"
+				+ "1,0,こんにちは,,,,,,,,,,,\n2,fade,,,50,,,,,,,,,\n3,21,9,,,,,,,,,,,\n");
+			List<StoryScript> lines = StoryScript.Create (csv, new Dictionary<string, ScriptMacro> { ["fade"] = fade });
+			Assert.Equal (new[] { (int)StoryScript.Command.TEXT, (int)StoryScript.Command.BG, (int)StoryScript.Command.GOTO }, lines.Select (l => l.command));
+			Assert.Equal (new object[] { "bg001", 0.5f, 9 }, new object[] { lines [1].getStr (0), lines [1].getSec (2), lines [2].getInt (0) });
 		}
 	}
 }

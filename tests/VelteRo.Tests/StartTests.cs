@@ -111,7 +111,8 @@ namespace VelteRo.Tests
 				.Concat (Read ("よろこんでくれた", "少しずつお客さん", "もっとがんばろう", "ひよりがお店に来てくれた", "ひよりの注文を")).Concat (Click (UI + "bt_order"))
 				.Concat (Read ("注文ボタンを押してね")).Concat (Click (Orders + "img00002")).Concat (Click (Cook + "bt_recipe_1")).Concat (Click (Kitchen + "UIO_top/bt_thumb_food1", 120))
 				.Concat (new[] { "frames 600", TapKitchen }).Concat (Material (2)).Concat (Click (UI + "bt_cooking")).Concat (Click (Cook + "btn_ryouri_03")).Concat (Made)
-				.Concat (Click (UI + "bt_order", 300)).Concat (Click (Orders + "btn_offer")).Concat (Click (Offer)).Concat (Click ("LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/box00001", 360)).Concat (Read ("ひよりがよろこんでくれた", "ありがとう"))
+				.Concat (Click (UI + "bt_order", 300)).Concat (Click (Orders + "btn_offer")).Concat (Click (Offer)).Concat (Click ("LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/box00001", 360))
+				.Concat (Click ("LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/btn_imasugu")).Concat (Read ("何か考えこんでいる。", "笑顔にしたいです！")).Concat (Click ("Story(Clone)/UICanvas/RectMask/story_end", 120)).Concat (Read ("ひよりがよろこんでくれた", "ありがとう"))
 				.Concat (new[] { "until 広場に行ってみよう 1500" }).ToArray ();
 			Play ("Root", Title (names.Concat (orders).ToArray ()));
 			string state = File.ReadAllText (Path.Combine (dir, "server-state.json"));
