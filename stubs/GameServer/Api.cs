@@ -30,6 +30,7 @@ namespace GameServer
 		readonly JsonObject state;
 		readonly Dictionary<string, Session> sessions = new Dictionary<string, Session>();
 		readonly Random random = new Random();
+		readonly List<int> cleared = new List<int>();	// the missions the current call cleared (Advance)
 		string sessionOutSeen;
 
 		public Api(string csvDir, string stateFile)
@@ -69,7 +70,9 @@ namespace GameServer
 			else if (!sessions.TryGetValue(q.getString("sess"), out Session s)) return Result(SessionOut);
 			else
 			{
+				cleared.Clear();
 				reply = Op(ope, q, s.user);
+				if (cleared.Count > 0) reply["clear_mission"] = new JsonArray(cleared.Select(m => (JsonNode)m).ToArray());	// ServerFlag.Set reads it from any reply
 				if (ope.StartsWith("Tutorial/") && q.has("step") && L(reply["result"]) == OK) s.user["_tutorial"] = q.getInt("step");	// the step the tutorial reports, kept once its operation succeeded
 				if (s.day != Server.Today()) reply["is_himatagi"] = 1;
 			}
@@ -167,12 +170,11 @@ namespace GameServer
 			// avatars: the is_default ones of avatar.csv; worn: init's player_avatar of each type, else the type's first default
 			List<Dictionary<string, string>> defaults = master.Rows("avatar").Where(r => N(r, "is_default") != 0).ToList();
 			List<int> have = defaults.Select(r => N(r, "avatar_id")).ToList();
-			string[] parts = { "", "hair", "face", "top", "bottom", "eye" };	// MAvatar.Type 1..5
 			for (int type = 1; type <= 5; type++)
 			{
 				int avatar = Init("player_avatar").Where(r => N(r, "value1") == type).Select(r => N(r, "value2")).LastOrDefault();
 				if (avatar <= 0) avatar = defaults.Where(r => N(r, "type") == type).Select(r => N(r, "avatar_id")).FirstOrDefault();
-				u["set_avatar"][parts[type]] = avatar;
+				u["set_avatar"][AvatarParts[type]] = avatar;
 				if (avatar > 0) have.Add(avatar);
 			}
 			foreach (int avatar in have.Distinct()) A(u, "avatar").Add(new JsonObject { ["item_id"] = avatar, ["fav"] = 0 });
@@ -183,6 +185,9 @@ namespace GameServer
 			}
 			return u;
 		}
+
+		// The worn avatar's fields of set_avatar by MAvatar.Type (1..5).
+		static readonly string[] AvatarParts = { "", "hair", "face", "top", "bottom", "eye" };
 
 		// A card as held (HaveCard): over is the count held, 1 for a new one.
 		static JsonObject NewCard(int card) { return new JsonObject { ["card_id"] = card, ["over"] = 1, ["skill"] = 1, ["fav"] = 0, ["ev"] = 0 }; }
@@ -201,7 +206,34 @@ namespace GameServer
 					foreach (KeyValuePair<string, JsonNode> kv in u.Where(kv => !kv.Key.StartsWith("_"))) r[kv.Key] = kv.Value?.DeepClone();
 					return r;
 				case "MyPage/check": r["loginbonus"] = LoginBonus(u); return r;
-				case "Gift/GiftList": r["gift"] = u["_gift"].DeepClone(); return r;
+				case "Gift/GiftList":	// the gifts not past their limit
+					r["gift"] = new JsonArray(A(u, "_gift").Where(g => !Past(g)).Select(g => g.DeepClone()).ToArray());
+					return r;
+				case "Gift/ReceiveGift": return ReceiveGift(u, q);
+				case "Gift/giftHistory": r["gift"] = A(u, "_gift_history").DeepClone(); return r;	// newest first
+				case "MyPage/getMission":	// each mission of mission.csv as MissionMenu.MissionProgress reads it
+					r["mission"] = new JsonArray(master.Rows("mission").Select(m => Mission(u, N(m, "mission_id"))).Select(m => (JsonNode)new JsonObject { ["mission_id"] = L(m["mission_id"]),
+						["progress"] = L(m["progress"]), ["is_clear"] = L(m["is_clear"]), ["clear_date"] = S(m["clear_date"]) }).ToArray());
+					return r;
+				case "Player/setName":	// name, sname, profile: kept when not empty (the client sends none empty: Mypage's onEndEdit)
+				case "Player/setSname":
+				case "Player/Profile":
+					string key = ope == "Player/setName" ? "name" : ope == "Player/setSname" ? "sname" : "profile";
+					if (q.getString(key) == "") return Result(Refused);
+					Copy(u, q, key);
+					return r;
+				case "Player/setComment":	// {<message_type>: text}: kept in comment, which UserData reads by message_type.csv's keys
+					List<string> keys = q.nodes.Keys.Where(k => k != "ope" && k != "sess").ToList();
+					if (keys.Count == 0 || keys.Any(k => q.getString(k) == "" || !master.Rows("message_type").Any(m => Get(m, "message_type") == k))) return Result(Refused);
+					foreach (string k in keys) u["comment"][k] = q.getString(k);
+					return r;
+				case "Player/UpdateAvatar": return UpdateAvatar(u, q);
+				case "Player/favAvatar":	// the fav flags of held avatars (the closet offers it on those alone)
+					if (Array(q, "on").Concat(Array(q, "off")).Any(a => Avatar(u, (int)L(a)) == null)) return Result(Refused);
+					foreach (JsonNode a in Array(q, "on")) Avatar(u, (int)L(a))["fav"] = 1;
+					foreach (JsonNode a in Array(q, "off")) Avatar(u, (int)L(a))["fav"] = 0;
+					return r;
+				case "Player/setNotify": u["notify"] = new JsonObject { ["event"] = q.getInt("event"), ["prepare"] = q.getInt("prepare") }; return r;
 				case "Player/getTakeoverCode":	// issued once, unique among the users
 					while (S(u["_code"]) == "" || Users.Count(o => S(o["_code"]) == S(u["_code"])) > 1)
 						u["_code"] = new string(Enumerable.Range(0, 10).Select(i => "ABCDEFGHJKLMNPQRSTUVWXYZ23456789"[random.Next(32)]).ToArray());
@@ -348,6 +380,7 @@ namespace GameServer
 			bool Kept(string[] f) { long v = L(room[f[0]]); return q.getInt(f[0]) == (v <= 0 && f[1] != "" ? N(util, f[1]) : v); }
 			if (RoomFields.Any(f => !Kept(f) && !(buy && q.getInt(f[0]) == bought) && Held(u, q.getInt(f[0])) <= 0) || (buy && !Buy(u, bought, 1))) return Result(Refused);
 			foreach (string[] f in RoomFields) room[f[0]] = q.getInt(f[0]);
+			Advance(u, "Room:change", 1);
 			return buy ? SetInterior(u, q) : Result(OK);
 		}
 
@@ -402,7 +435,8 @@ namespace GameServer
 		}
 
 		// MyPage/check: the first check of a server day gives the next day of each login bonus of
-		// loginbonus_prize.csv (after its last day it starts again at day 1); the day's prizes go to the gift box.
+		// loginbonus_prize.csv (after its last day it starts again at day 1), the day's prizes to the gift box,
+		// and counts a login for the missions (Login:login).
 		JsonArray LoginBonus(JsonObject u)
 		{
 			JsonArray given = new JsonArray();
@@ -412,17 +446,29 @@ namespace GameServer
 			{
 				int day = (int)(L(u["_bonus"][bonus.Key.ToString()]) % Math.Max(1, bonus.Max(p => N(p, "day")))) + 1;
 				u["_bonus"][bonus.Key.ToString()] = day;
-				Dictionary<string, string> p = bonus.LastOrDefault(x => N(x, "day") == day);
-				foreach (string[] prize in Prizes)	// gift type (ConstValue.GIFT_TYPE_*), id column, count column
-					AddGift(u, int.Parse(prize[0]), N(p, prize[1]), prize[2] == "1" ? 1 : N(p, prize[2]), "ログインボーナス");
+				Gifts(u, bonus.LastOrDefault(x => N(x, "day") == day), "ログインボーナス");
 				given.Add(new JsonObject { ["loginbonus_id"] = bonus.Key, ["day"] = day });
 			}
+			Advance(u, "Login:login", 1);
 			return given;
 		}
 
-		static readonly string[][] Prizes = { new[] { "1", "", "money" }, new[] { "2", "", "dia" }, new[] { "3", "card_id", "1" }, new[] { "4", "avatar_id", "1" },
-			new[] { "5", "interior_id", "interior_num" }, new[] { "6", "food_id", "food_num" }, new[] { "7", "food_material_id", "food_material_num" }, new[] { "8", "item_id", "item_num" } };
+		// ---- rewards: the gift box and what it gives ----
 
+		// The reward columns of loginbonus_prize.csv and mission_reward.csv: gift type (ConstValue.GIFT_TYPE_*), id column,
+		// count column ("1": one). A chara_story_id (a card story) has no gift type and is not given.
+		static readonly string[][] Rewards = { new[] { "1", "", "money" }, new[] { "2", "", "dia" }, new[] { "3", "card_id", "1" }, new[] { "4", "avatar_id", "1" },
+			new[] { "5", "interior_id", "interior_num" }, new[] { "6", "food_id", "food_num" }, new[] { "7", "food_material_id", "food_material_num" },
+			new[] { "8", "item_id", "item_num" }, new[] { "11", "chara_voice_id", "1" }, new[] { "12", "chara_still_id", "1" } };
+
+		// A row's rewards, each a gift in the box.
+		void Gifts(JsonObject u, Dictionary<string, string> row, string comment)
+		{
+			foreach (string[] c in Rewards) AddGift(u, int.Parse(c[0]), N(row, c[1]), c[2] == "1" ? 1 : N(row, c[2]), comment);
+		}
+
+		// A reward for the user goes to the gift box (Gift/GiftList), to be given when received (Grant); it can be
+		// received until its limitdate, 30 days on.
 		void AddGift(JsonObject u, int type, int item, int num, string comment)
 		{
 			if (num <= 0 || (item <= 0 && type > ConstValue.GIFT_TYPE_DIA)) return;
@@ -430,6 +476,131 @@ namespace GameServer
 			u["_gift_next"] = id + 1;
 			A(u, "_gift").Add(new JsonObject { ["id"] = id, ["type"] = type, ["item_id"] = item, ["num"] = num,
 				["comment"] = comment, ["limitdate"] = Server.Time(Server.Now().AddDays(30)) });
+		}
+		static bool Past(JsonNode gift) { return string.CompareOrdinal(S(gift["limitdate"]), Server.Time(Server.Now())) < 0; }
+
+		// Gift/ReceiveGift {receive_ids[]}: each gift still in the box and not past its limit is given and moves to the
+		// history (Gift/giftHistory: newest first, recved the server's time) and answers in receive; one received before
+		// answers in already, one past its limit in past (it stays, unlisted). An id never in the box is refused. The dia
+		// given is answered as add_dia, which the client adds; it adds the rest itself (UserData.ReciveGift).
+		JsonObject ReceiveGift(JsonObject u, JSON2Object q)
+		{
+			List<long> ids = Array(q, "receive_ids").Select(L).Distinct().ToList();
+			JsonArray box = A(u, "_gift"), history = A(u, "_gift_history"), receive = new JsonArray(), already = new JsonArray(), past = new JsonArray();
+			if (ids.Any(id => !box.Concat(history).Any(g => L(g["id"]) == id))) return Result(Refused);
+			long dia = 0;
+			foreach (long id in ids)
+			{
+				JsonObject gift = box.OfType<JsonObject>().FirstOrDefault(g => L(g["id"]) == id);
+				if (gift == null) already.Add(id);
+				else if (Past(gift)) past.Add(id);
+				else
+				{
+					box.Remove(gift);
+					gift.Remove("limitdate");
+					gift["recved"] = Server.Time(Server.Now());
+					history.Insert(0, gift);
+					Grant(u, (int)L(gift["type"]), (int)L(gift["item_id"]), (int)L(gift["num"]));
+					if (L(gift["type"]) == ConstValue.GIFT_TYPE_DIA) dia += L(gift["num"]);
+					receive.Add(id);
+				}
+			}
+			JsonObject r = Result(OK);
+			r["already"] = already;
+			r["past"] = past;
+			r["receive"] = receive;
+			r["add_dia"] = dia;
+			return r;
+		}
+
+		// A reward given, into what Player/LoadUser answers as UserData.Init reads it (and as UserData.ReciveGift adds it):
+		// money, dia (999999 at most, UserData.AddCoin), a card (one more copy), an avatar (held, not fav), interiors
+		// (count, unplaced), foods and materials (999 at most), items (count), an event story (story type 4 new).
+		// UserData reads no list of recipes, voices or stills (it makes them from card_grow and the main stories read):
+		// those given are kept in the server's own _recipe, _voice and _still.
+		void Grant(JsonObject u, int type, int item, int num)
+		{
+			switch (type)
+			{
+				case ConstValue.GIFT_TYPE_MONEY: AddMoney(u, num); break;
+				case ConstValue.GIFT_TYPE_DIA: u["dia"] = Math.Min(999999, L(u["dia"]) + num); break;
+				case ConstValue.GIFT_TYPE_CARD: GetCard(u, item); break;
+				case ConstValue.GIFT_TYPE_AVATAR: if (Avatar(u, item) == null) A(u, "avatar").Add(new JsonObject { ["item_id"] = item, ["fav"] = 0 }); break;
+				case ConstValue.GIFT_TYPE_INTERIOR: Add(Have(u, "interior", "item_id", item), "count", num); break;
+				case ConstValue.GIFT_TYPE_FOOD: Give(Have(u, "food", "food_id", item), num); break;
+				case ConstValue.GIFT_TYPE_FOOD_MATERIAL: Give(Have(u, "food_mat", "item_id", item), num); break;
+				case ConstValue.GIFT_TYPE_ITEM: Add(Have(u, "item", "item_id", item), "count", num); break;
+				case ConstValue.GIFT_TYPE_EVENT_STORY: if (!Listed(u, 4, "read", item) && !Listed(u, 4, "new", item)) A(Stories(u, 4), "new").Add(item); break;
+				default:
+					string list = type == ConstValue.GIFT_TYPE_FOOD_RECIPE ? "_recipe" : type == ConstValue.GIFT_TYPE_VOICE ? "_voice" : "_still";
+					if (!A(u, list).Any(i => L(i) == item)) A(u, list).Add(item);
+					break;
+			}
+		}
+
+		// ---- missions ----
+
+		// A task of mission.csv (its task column, as MMission names them) done n times. The operations count: Food/GetFoodMaterial
+		// the materials taken (Kitchen:prepare), Food/PurchaseFoodMaterial (Kitchen:buy), Food/OrderComplete (Character:order),
+		// Dance/collect the dance ended (Dance:total) and the jewels of each kind sent (Jewel:da_total, vo_total, rh_total),
+		// Gacha/lot (Gacha:lot), Player/ReadStory a story read for the first time (Story:read), Player/UpdateAvatar (Avatar:change),
+		// Room/UpdateRoom and Room/BuyRoomInterior (Room:change), the first MyPage/check of a server day (Login:login).
+		// Each mission of the task not cleared, whose parent was cleared before, gains n; one reaching its count is cleared:
+		// its mission_reward.csv rows go to the gift box and its id is answered in the call's clear_mission. target is unread.
+		void Advance(JsonObject u, string task, long n)
+		{
+			if (n <= 0) return;
+			List<Dictionary<string, string>> open = master.Rows("mission").Where(m => Get(m, "task") == task && L(Mission(u, N(m, "mission_id"))["is_clear"]) == 0
+				&& (N(m, "parent") <= 0 || L(Mission(u, N(m, "parent"))["is_clear"]) != 0)).ToList();
+			foreach (Dictionary<string, string> m in open)
+			{
+				JsonObject state = Mission(u, N(m, "mission_id"));
+				Add(state, "progress", n);
+				if (L(state["progress"]) < N(m, "count")) continue;
+				state["is_clear"] = 1;
+				state["clear_date"] = Server.Time(Server.Now());
+				foreach (Dictionary<string, string> reward in master.Rows("mission_reward").Where(x => N(x, "mission_id") == N(m, "mission_id"))) Gifts(u, reward, "ミッション達成|" + Get(m, "name"));
+				cleared.Add(N(m, "mission_id"));
+			}
+		}
+
+		// The user's state of a mission {mission_id, progress, is_clear, clear_date, day}, made when missing; a daily one
+		// (is_daily) starts again on a new server day.
+		JsonObject Mission(JsonObject u, int id)
+		{
+			JsonArray missions = A(u, "_mission");
+			JsonObject state = missions.OfType<JsonObject>().FirstOrDefault(m => L(m["mission_id"]) == id);
+			if (state != null && N(Row("mission", "mission_id", id), "is_daily") > 0 && S(state["day"]) != Server.Today()) missions.Remove(state);
+			else if (state != null) return state;
+			missions.Add(state = new JsonObject { ["mission_id"] = id, ["progress"] = 0, ["is_clear"] = 0, ["clear_date"] = "", ["day"] = Server.Today() });
+			return state;
+		}
+
+		// ---- the player: avatars ----
+
+		JsonObject Avatar(JsonObject u, int id) { return A(u, "avatar").OfType<JsonObject>().FirstOrDefault(a => L(a["item_id"]) == id); }
+
+		// Player/UpdateAvatar {hair, face, top, bottom, eye}: the set worn, as the closet sends it (Closet.SaveAvatar): each
+		// the one worn, or an avatar.csv row of that type held or on sale (money above 0); those not held are bought for
+		// their money, refused when the user's money does not cover them all (Closet.CheckHaveAvatarBuy).
+		JsonObject UpdateAvatar(JsonObject u, JSON2Object q)
+		{
+			List<int> buy = new List<int>();
+			for (int type = 1; type <= 5; type++)
+			{
+				int id = q.getInt(AvatarParts[type]);
+				Dictionary<string, string> row = Row("avatar", "avatar_id", id);
+				if (id == L(u["set_avatar"][AvatarParts[type]]) || (Avatar(u, id) != null && N(row, "type") == type)) continue;
+				if (row == null || N(row, "type") != type || N(row, "money") <= 0) return Result(Refused);
+				buy.Add(id);
+			}
+			long cost = buy.Sum(id => (long)N(Row("avatar", "avatar_id", id), "money"));
+			if (L(u["money"]) < cost) return Result(Refused);
+			AddMoney(u, -cost);
+			foreach (int id in buy) A(u, "avatar").Add(new JsonObject { ["item_id"] = id, ["fav"] = 0 });
+			for (int type = 1; type <= 5; type++) u["set_avatar"][AvatarParts[type]] = q.getInt(AvatarParts[type]);
+			Advance(u, "Avatar:change", 1);
+			return Result(OK);
 		}
 
 		// A dance of dance.csv with the deck of slot deck_no, as UserData.SetDanceResult reads it: it ends dance_time
@@ -474,6 +645,8 @@ namespace GameServer
 			if (Jewels.Any(j => L(sent[j]) < 0) || left.Any(kv => L(kv.Value) < 0)) return Result(Refused);
 			foreach (string j in Jewels) Add(u["jewel"].AsObject(), j, L(sent[j]));
 			u["_jewel_left"] = left;
+			Advance(u, "Dance:total", u["dance"] == null ? 0 : 1);
+			foreach (string kind in new[] { "da", "vo", "rh" }) Advance(u, "Jewel:" + kind + "_total", Jewels.Where(j => j.StartsWith(kind)).Sum(j => L(sent[j])));
 			u.Remove("dance");
 			return Result(OK);
 		}
@@ -577,6 +750,7 @@ namespace GameServer
 			A(stories, "new").Remove(A(stories, "new").FirstOrDefault(n => L(n) == id));
 			A(stories, "read").Add(id);
 			if (type == 1) AddGift(u, ConstValue.GIFT_TYPE_DIA, 0, N(row, "dia"), "ストーリー");
+			Advance(u, "Story:read", 1);
 			return Result(OK);
 		}
 
@@ -627,6 +801,7 @@ namespace GameServer
 				GetCard(u, card);
 			}
 			A(u, "_gacha_history").Insert(0, new JsonObject { ["gacha_goods_id"] = id, ["lot_date"] = Server.Time(Server.Now()), ["drop"] = drop });
+			Advance(u, "Gacha:lot", 1);
 			JsonObject r = Result(OK);
 			r["drop_cards"] = cards;
 			return r;
@@ -685,6 +860,7 @@ namespace GameServer
 			Drop(queue, slot);
 			Give(Have(u, "food_mat", "item_id", item), 1);
 			AddExp(u, N(Row("food_material", "food_material_id", item), "exp"), "exp");
+			Advance(u, "Kitchen:buy", 1);
 			JsonObject r = Orders(u, Result(OK));
 			r["cost"] = cost;
 			return r;
@@ -722,6 +898,7 @@ namespace GameServer
 					queue.RemoveAt(0);
 				}
 			}
+			Advance(u, "Kitchen:prepare", items.Sum(g => L(g["count"])));
 			return Orders(u, Result(OK));
 		}
 
@@ -802,6 +979,7 @@ namespace GameServer
 			}
 			A(u, "client").Remove(order);
 			Add(u, "_dance_orders", 1);	// toward the next dance (Dance/start)
+			Advance(u, "Character:order", 1);
 			JsonObject r = Orders(u, Result(OK));
 			r["reward"] = reward;
 			r["food"] = foods;
