@@ -28,7 +28,7 @@ RESOURCES = os.path.join(DATA, "..", "src", "Resources", "UIO")
 CDN = os.path.join(DATA, "game_resources")
 
 RESOURCE_ARCHIVES = ["title", "loading", "dialog", "maintenance", "notice"]
-THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile", "gacha", "dance_start", "party", "dance", "performance", "levelup", "runwayroad", "chara_prof", "story"]
+THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile", "gacha", "dance_start", "party", "dance", "performance", "levelup", "runwayroad", "chara_prof", "story", "gift", "loginbounus", "mission"]
 
 PLACEHOLDERS = {
     # Init, always: the shared bundles (common_anim is read without a null check, MaterialData.LoadCharaCommonAnimCtrl;
@@ -69,9 +69,12 @@ PLACEHOLDERS = {
     "avatar_icon/avatar_5.png": "png",
     "AssetBundlesAnd/avatar/avatar_5": "bundle",
     # Init, per common_icon.csv row: the icon (utility client_wait_icon_user = 1 is read at the start; dia_icon = 2, the
-    # diamonds a story gives).
+    # diamonds a story gives; money_icon = 3, coins in the gift box, the login bonus and missions).
     "common_icon/client_user.png": "png",
     "common_icon/dia.png": "png",
+    "common_icon/money.png": "png",
+    # Init, per loginbonus_prize.csv row: the day's event image (event_id, 0 too); its bg_id 001 is the still's bg/bg001.jpg.
+    "login_bonus_image/login_bonus_event_0.png": "png",
     # Init, per interior.csv row (model_id = interior_id): the icon and the model bundle.
     "interior_icon/interior_1.png": "png",
     "AssetBundlesAnd/interior/interior_1": "bundle",
