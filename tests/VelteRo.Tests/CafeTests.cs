@@ -65,6 +65,8 @@ namespace VelteRo.Tests
 			Api ("{\"ope\":\"Tutorial/end\",\"sess\":\"" + sess + "\"}");
 			File.WriteAllText (Path.Combine (dir, "android_id"), udid);
 			Start (frames);
+			// The day's first start shows the login bonus over the main screen.
+			Run ("click LoginBonus(Clone)/UICanvas/RectMask/TouchLayer", "frames 30");
 		}
 		/// <summary>The game started; frames run on from when the main screen shows its dance gauge (orders served of 3).</summary>
 		void Start (int frames = 1000)

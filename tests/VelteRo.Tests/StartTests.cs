@@ -58,6 +58,8 @@ namespace VelteRo.Tests
 		static string[] Title (params string[] then) { return new[] { "frames 200" }.Concat (then).ToArray (); }
 		const string Start = "click " + TitleUI + "box00000";
 		static readonly string[] ToMain = { Start, "frames 1500", "dump Main/Camera" };
+		/// <summary>The login bonus a day's first start shows over the main screen, closed.</summary>
+		const string Bonus = "click LoginBonus(Clone)/UICanvas/RectMask/TouchLayer";
 
 		/// <summary>One API call as the client makes it (XOR-ed JSON), for setting up the server's users.</summary>
 		JSON2Object Api (string json)
@@ -148,7 +150,7 @@ namespace VelteRo.Tests
 		{
 			ThisDevice ("device-f");
 			Register ("device-f", "かえで");
-			string output = Play ("Root", Title (ToMain.Concat (new[] { TapStage, "frames 60", "dump " + Dance + "UIO_Dialog" }).Concat (Click (Dance + "UIO_Dialog/bt_close"))
+			string output = Play ("Root", Title (ToMain.Concat (new[] { Bonus, "frames 30", TapStage, "frames 60", "dump " + Dance + "UIO_Dialog" }).Concat (Click (Dance + "UIO_Dialog/bt_close"))
 				.Concat (new[] { "drag 375 600 375 700", "dump Main/Camera", "drag 375 200 375 1200", "dump Main/Camera", "drag 375 200 375 1200", "dump Main/Camera" })
 				.Concat (Click (UI + "bt_chouri")).Concat (new[] { "frames 200", TapKitchen, "frames 60", "dump " + Kitchen + "UIO_top" }).ToArray ()));
 			// A player with no dance run yet has the gauge to fill: the stage shows the gauge dialog.
@@ -167,7 +169,7 @@ namespace VelteRo.Tests
 			ThisDevice ("device-a");
 			Register ("device-a", "はるか");
 			int before = server.Log.ToString ().Length;
-			string output = Play ("Root", Title (ToMain.Concat (new[] { "click Main/UICanvas/RectMask/UIO_UI/bt_menu", "frames 30",
+			string output = Play ("Root", Title (ToMain.Concat (new[] { Bonus, "frames 30", "click Main/UICanvas/RectMask/UIO_UI/bt_menu", "frames 30",
 				"click Main/UICanvas/RectMask/UIO_menu/btn_mypage", "until はるか 600", "until ゆり 1" }).ToArray ()));
 			Assert.Contains ("Main/Camera/MainCamera", output);
 			Assert.Contains ("API Player/LoadUser -> result 0", server.Log.ToString ().Substring (before));
