@@ -31,6 +31,7 @@ namespace VelteRo.Tests
 		{
 			server.Stop ();
 			Environment.SetEnvironmentVariable ("VELTERO_SERVER", null);
+			Environment.SetEnvironmentVariable ("VELTERO_SERVER_DAY_CHANGE", null);
 			Directory.Delete (dir, true);
 		}
 
@@ -541,6 +542,65 @@ namespace VelteRo.Tests
 			List<StoryScript> lines = StoryScript.Create (csv, new Dictionary<string, ScriptMacro> { ["fade"] = fade });
 			Assert.Equal (new[] { (int)StoryScript.Command.TEXT, (int)StoryScript.Command.BG, (int)StoryScript.Command.GOTO }, lines.Select (l => l.command));
 			Assert.Equal (new object[] { "bg001", 0.5f, 9 }, new object[] { lines [1].getStr (0), lines [1].getSec (2), lines [2].getInt (0) });
+		}
+
+		const string GiftBox = "Gift(Clone)/UICanvas/";
+		static readonly string[] OpenGiftBox = { "click " + UI + "bt_menu", "frames 30", "click Main/UICanvas/RectMask/UIO_menu/btn_present", "frames 60" };
+
+		[Fact]
+		public void TheLoginBonusShowsOnceADayAndItsPrizeWaitsInTheGiftBox ()
+		{
+			// ToMain closes the first day's bonus (day 1: 300 coins); a second start that day shows none.
+			ToMain ("device-bonus");
+			Start ();
+			Assert.Null (player.Find ("LoginBonus(Clone)"));
+			Environment.SetEnvironmentVariable ("VELTERO_SERVER_DAY_CHANGE", "1");
+			Start ();
+			Run ("click LoginBonus(Clone)/UICanvas/RectMask/TouchLayer", "frames 30");
+			Run (OpenGiftBox.Concat (new[] { "until ログインボーナス 30" }).ToArray ());
+			Assert.NotNull (player.Find (GiftBox + "UIOTopLayer/Scroll/Content/2/btn_receive"));
+		}
+
+		[Fact]
+		public void GiftsAreReceivedOneAndAllListedInTheHistoryAndAnExpiredOneIsRefused ()
+		{
+			ToMain ("device-gift");
+			Environment.SetEnvironmentVariable ("VELTERO_SERVER_DAY_CHANGE", "1");
+			Start ();
+			Run ("click LoginBonus(Clone)/UICanvas/RectMask/TouchLayer", "frames 30");
+			int money = UserData.Get ().money, dia = UserData.Get ().coin;
+			// Day 1's 300 coins, then day 2's 5 diamonds with all.
+			Run (OpenGiftBox.Concat (new[] { "click " + GiftBox + "UIOTopLayer/Scroll/Content/1/btn_receive", "frames 60", "click " + GiftBox + "UIODialogLayer/btn_ok", "frames 30",
+				"click " + GiftBox + "UIOTopLayer/btn_recei_all", "frames 60", "click " + GiftBox + "UIODialogLayer/btn_ok", "frames 30",
+				"click " + GiftBox + "UIOTopLayer/btn_recei_his", "frames 60" }).ToArray ());
+			Assert.Equal (new[] { money + 300, dia + 5 }, new[] { UserData.Get ().money, UserData.Get ().coin });
+			Assert.NotNull (player.Find (GiftBox + "UIOTraceLayer/Scroll/Content/2"));
+			// Day 3's prize taken 40 days on, past its 30 days: refused.
+			Run ("click " + GiftBox + "UIOTraceLayer/btn_presentbox", "frames 30", "click " + GiftBox + "UIOTopLayer/bt_leftclose", "frames 30");
+			Environment.SetEnvironmentVariable ("VELTERO_SERVER_DAY_CHANGE", "2");
+			Start ();
+			Run (new[] { "click LoginBonus(Clone)/UICanvas/RectMask/TouchLayer", "frames 30" }.Concat (OpenGiftBox).ToArray ());
+			Environment.SetEnvironmentVariable ("VELTERO_SERVER_DAY_CHANGE", "42");
+			Run ("click " + GiftBox + "UIOTopLayer/Scroll/Content/1/btn_receive", "until 受け取れなかったプレゼントがあります 60");
+		}
+
+		[Fact]
+		public void AMissionIsClearedByItsTaskItsRewardWaitsAndItStaysCleared ()
+		{
+			const string Missions = "MissionMenu(Clone)/UICanvas/RectMask/UIO_Top/";
+			ToMain ("device-mission");
+			Run ("click " + UI + "bt_menu", "frames 30", "click Main/UICanvas/RectMask/UIO_menu/bt_mission", "frames 60", "until 注文に5回応えよう 10",
+				"click " + Missions + "tub_02", "frames 10", "until ガチャを1回引こう 10", "click " + Missions + "tub_03", "frames 10", "until はじめてのガチャ 10",
+				"click " + Missions + "bt_leftclose", "frames 60");
+			// A gacha draw clears the daily and the beginner's mission: their effects play once the gacha closes.
+			Run ("click " + UI + "btn_gacha", "frames 120", "click Gacha(Clone)/UICanvas/RectMask/UIO_Top/Mask/btn_gacha_01", "frames 30",
+				"click Gacha(Clone)/ConfirmCanvas/RectMask/UIO_Confirm/btn_ok", "frames 390", "click " + Gacha + "Gacha/TouchScreen", "frames 180",
+				"click Gacha(Clone)/DialogCanvas/RectMask/UIO_Result/bt_ok", "frames 30", "click Gacha(Clone)/UICanvas/RectMask/UIO_Top/btn_return", "frames 120",
+				"until を達成しました 120", "frames 60", "click " + Made, "frames 120", "until を達成しました 120", "frames 60", "click " + Made, "frames 60");
+			// At the next start the rewards wait in the gift box, and the beginner's tab lists the mission the cleared one opens.
+			Start ();
+			Run (OpenGiftBox.Concat (new[] { "until ガチャを1回引こう 30", "click " + GiftBox + "UIOTopLayer/bt_leftclose", "frames 30", "click " + UI + "bt_menu", "frames 30",
+				"click Main/UICanvas/RectMask/UIO_menu/bt_mission", "frames 60", "click " + Missions + "tub_03", "frames 10", "until 注文に3回応えよう 10" }).ToArray ());
 		}
 	}
 }
