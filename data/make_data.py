@@ -28,7 +28,7 @@ RESOURCES = os.path.join(DATA, "..", "src", "Resources", "UIO")
 CDN = os.path.join(DATA, "game_resources")
 
 RESOURCE_ARCHIVES = ["title", "loading", "dialog", "maintenance", "notice"]
-THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile", "gacha", "dance_start", "party", "dance", "performance", "levelup", "runwayroad", "chara_prof", "story"]
+THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile", "gacha", "dance_start", "party", "dance", "performance", "levelup", "runwayroad", "chara_prof", "story", "fashion"]
 
 PLACEHOLDERS = {
     # Init, always: the shared bundles (common_anim is read without a null check, MaterialData.LoadCharaCommonAnimCtrl;
@@ -68,6 +68,27 @@ PLACEHOLDERS = {
     "AssetBundlesAnd/avatar/avatar_4": "bundle",
     "avatar_icon/avatar_5.png": "png",
     "AssetBundlesAnd/avatar/avatar_5": "bundle",
+    # Init, per avatar.csv row on sale (two of each type: one the new player's money covers, one it does not).
+    "avatar_icon/avatar_6.png": "png",
+    "AssetBundlesAnd/avatar/avatar_6": "bundle",
+    "avatar_icon/avatar_7.png": "png",
+    "AssetBundlesAnd/avatar/avatar_7": "bundle",
+    "avatar_icon/avatar_8.png": "png",
+    "AssetBundlesAnd/avatar/avatar_8": "bundle",
+    "avatar_icon/avatar_9.png": "png",
+    "AssetBundlesAnd/avatar/avatar_9": "bundle",
+    "avatar_icon/avatar_10.png": "png",
+    "AssetBundlesAnd/avatar/avatar_10": "bundle",
+    "avatar_icon/avatar_11.png": "png",
+    "AssetBundlesAnd/avatar/avatar_11": "bundle",
+    "avatar_icon/avatar_12.png": "png",
+    "AssetBundlesAnd/avatar/avatar_12": "bundle",
+    "avatar_icon/avatar_13.png": "png",
+    "AssetBundlesAnd/avatar/avatar_13": "bundle",
+    "avatar_icon/avatar_14.png": "png",
+    "AssetBundlesAnd/avatar/avatar_14": "bundle",
+    "avatar_icon/avatar_15.png": "png",
+    "AssetBundlesAnd/avatar/avatar_15": "bundle",
     # Init, per common_icon.csv row: the icon (utility client_wait_icon_user = 1 is read at the start; dia_icon = 2, the
     # diamonds a story gives).
     "common_icon/client_user.png": "png",
