@@ -602,5 +602,75 @@ namespace VelteRo.Tests
 			Run (OpenGiftBox.Concat (new[] { "until ガチャを1回引こう 30", "click " + GiftBox + "UIOTopLayer/bt_leftclose", "frames 30", "click " + UI + "bt_menu", "frames 30",
 				"click Main/UICanvas/RectMask/UIO_menu/bt_mission", "frames 60", "click " + Missions + "tub_03", "frames 10", "until 注文に3回応えよう 10" }).ToArray ());
 		}
+
+		const string MyPage = "Mypage(Clone)/UICanvas/RectMask/UIO_Profile/", Names = MyPage + "Mask/New Game Object[0]/";
+		static readonly string[] Menu = { "click " + UI + "bt_menu", "frames 30" };
+
+		[Fact]
+		public void MyPageKeepsTheNamesAndProfileRefusesAnEmptyNameIssuesTheCodeCopiesAndShares ()
+		{
+			const string Dialog = "Mypage(Clone)/DialogCanvas/RectMask/";
+			ToMain ("device-mypage");
+			Directory.CreateDirectory (Path.Combine (dir, "cache", "VRCapture"));
+			File.WriteAllBytes (Path.Combine (dir, "cache", "VRCapture", "2025_01_01_12_00_00.png"), new UnityEngine.Texture2D (1, 1).EncodeToPNG ());
+			Run (Menu.Concat (new[] { "click Main/UICanvas/RectMask/UIO_menu/btn_mypage", "frames 60",
+				"click " + Names + "btn_editing_1", "type " + Names + "box00003 はるか", "frames 30", "click " + Names + "btn_editing_1", "type " + Names + "box00003", "frames 30",
+				"click " + Names + "btn_editing_2", "type " + Names + "box00005 さくら", "frames 30", "click " + Names + "btn_editing_3", "type " + Names + "box00009 カフェ好きです", "frames 30",
+				"click " + MyPage + "btn_code", "frames 60" }).ToArray ());
+			Assert.True (Served ("Player/setName") && Served ("Player/setSname") && Served ("Player/Profile") && Served ("Player/getTakeoverCode"));
+			Assert.Contains (player.Find (Dialog + "UIO_Dialog").GetComponentsInChildren<UnityEngine.UI.Text> (), t => t.text.Contains (UserData.Get ().issue_code));
+			Run ("click " + Dialog + "UIO_Dialog/btn_ctl_cancel", "frames 30", "click " + Names + "btn_copy", "until コピー完了 30", Ok, "frames 30", "click " + Names + "btn_tweet", "frames 30");
+			Assert.Contains (UnityEngine.Engine.Log, l => l.StartsWith ("SocialConnector.Share"));
+			Start ();
+			Assert.Equal (new[] { "はるか", "さくら", "カフェ好きです" }, new[] { UserData.Get ().user_name, UserData.Get ().heroine_name, UserData.Get ().profile });
+		}
+
+		[Fact]
+		public void TheClosetBuysAndPutsOnAnItemKeepsAFavouriteAndShowsWhatMoneyLacks ()
+		{
+			const string Closet = "Closet(Clone)/UICanvas/RectMask/", Items = Closet + "UIO_Window/Scroll[1]/Content/", Avatar = Closet + "AvatarTouchLayer";
+			ToMain ("device-closet");
+			int money = UserData.Get ().money;
+			// Tops: ボーダーシャツ (affordable) and ドレス (3000, more than held).
+			Run (Menu.Concat (new[] { "click Main/UICanvas/RectMask/UIO_menu/bt_avatar", "frames 60", "click " + Closet + "UIO_Window/Scroll[0]/Content/2/bt_cate_all", "frames 30",
+				"click " + Items + "1/favorite_onoff", "frames 10", "dragto " + Items + "3/bt_choicecloth " + Avatar, "frames 30", "click " + Closet + "UIO_Top/btn_ok", "frames 30",
+				"click " + Closet + "UIO_Dialog/btn_ok", "frames 30", "dragto " + Items + "2/bt_choicecloth " + Avatar, "frames 30", "click " + Closet + "UIO_Top/btn_ok", "frames 30",
+				"click " + Closet + "UIO_Dialog/btn_buy", "frames 120", "click " + Closet + "UIO_Top/bt_back", "frames 60" }).ToArray ());
+			Assert.True (Served ("Player/UpdateAvatar") && Served ("Player/favAvatar"));
+			Start ();
+			Assert.Equal (10, UserData.Get ().equipPlayerAvatar [MAvatar.Type.TOP]);
+			Assert.True (UserData.Get ().money < money);
+		}
+
+		[Fact]
+		public void OptionsSaveTheVolumesAndTheNoticeSwitchAndOpenTheHelpAndNoticePages ()
+		{
+			const string Option = "OptionMenu(Clone)/UICanvas/RectMask/UIO_Option/", Close = "click NoticeDialog(Clone)/UICanvas/RectMask/UIO_Dialog/bt_leftclose";
+			ToMain ("device-option");
+			Run (Menu.Concat (new[] { "click Main/UICanvas/RectMask/UIO_menu/bt_option", "frames 60", "click " + Option + "btn_minus_1", "click " + Option + "btn_minus_1",
+				"click " + Option + "btn_minus_3", "click " + Option + "onoff_check_1", "click " + Option + "btn_help", "frames 30", Close, "frames 30",
+				"click " + Option + "bt_leftclose", "frames 60" }).Concat (Menu).Concat (new[] { "click Main/UICanvas/RectMask/UIO_menu/btn_notice", "frames 30", Close, "frames 30" }).ToArray ());
+			Assert.True (Served ("Player/setNotify"));
+			Assert.Contains (UnityEngine.Engine.Log, l => l.Contains ("help.html"));
+			Assert.Contains (UnityEngine.Engine.Log, l => l.Contains ("app/info_top.php"));
+			Start ();
+			UserData.Config config = UserData.Get ().config;
+			Assert.Equal (new[] { 8, 9 }, new[] { config.bgm_volume_scale, config.se_volume_scale + config.voice_volume_scale - 10 });
+			Assert.False (config.notice_event);
+		}
+
+		[Fact]
+		public void TheConfigSavedIsTheConfigLoaded ()
+		{
+			ToMain ("device-config");
+			UserData.Config config = UserData.Get ().config;
+			config.bgm_volume_scale = 3;
+			config.se_volume_scale = 4;
+			config.voice_volume_scale = 5;
+			LocalSave.SaveConfig ();
+			config.bgm_volume_scale = config.se_volume_scale = config.voice_volume_scale = 10;
+			LocalSave.LoadConfig ();
+			Assert.Equal (new[] { 3, 4, 5 }, new[] { config.bgm_volume_scale, config.se_volume_scale, config.voice_volume_scale });
+		}
 	}
 }
