@@ -672,5 +672,29 @@ namespace VelteRo.Tests
 			LocalSave.LoadConfig ();
 			Assert.Equal (new[] { 3, 4, 5 }, new[] { config.bgm_volume_scale, config.se_volume_scale, config.voice_volume_scale });
 		}
+
+		[Fact]
+		public void ALoginBonusMissingADayOrPastItsFifthIsNotShown ()
+		{
+			ToMain ("device-days");
+			LoginBonus bonus = (LoginBonus)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject (typeof (LoginBonus));
+			foreach (var f in new[] { ("userData_", (object)UserData.Get ()), ("masterData_", MasterData.Get ()) })
+				typeof (LoginBonus).GetField (f.Item1, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue (bonus, f.Item2);
+			bool Shown (int day) {
+				UserData.Get ().RemoveLoginBonus ();
+				UserData.Get ().AddLoginBonus (1, day);
+				return (bool)typeof (LoginBonus).GetMethod ("Check", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke (bonus, null);
+			}
+			Assert.Equal (new[] { true, false }, new[] { Shown (3), Shown (6) });
+			// Without its fourth day's prize the whole bonus is dropped.
+			var days = MasterData.Get ().mLoginBonusPrize.Items (1);
+			var fourth = days [4];
+			days.Remove (4);
+			try {
+				Assert.False (Shown (3));
+			} finally {
+				days [4] = fourth;
+			}
+		}
 	}
 }
