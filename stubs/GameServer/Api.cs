@@ -1,7 +1,10 @@
-// Stands in for the game's API server (<svrver>/if/ms_if.php): each operation the client sends, answered from
-// the users' state (made at registration, kept in memory, written to the state file after each call) and
-// from the master CSVs the client downloads. Fields of a user that start with "_" are the server's own.
+// Stands in for the game's API server (<svrver>/if/ms_if.php) and its receipt check (<svrver>/if/iab.php): each
+// operation the client sends, answered from the users' state (made at registration, kept in memory, written to the
+// state file after each call) and from the master CSVs the client downloads. Fields of a user that start with "_"
+// are the server's own; the friendships, visits, messages and receipts between users are kept beside the users.
 using System.Globalization;
+using System.Security.Cryptography;
+using System.Text;
 using System.Text.Encodings.Web;
 using System.Text.Json;
 using System.Text.Json.Nodes;
@@ -13,7 +16,10 @@ namespace GameServer
 	{
 		// Result codes the client knows (SvrConnect).
 		public const int OK = 0, Mainte = 1, SessionOut = 1001001, NoUser = 1100101, MoveMistake = 1100301,
-			CannotCreate = 1100201, AlreadyCreate = 1100202, OutOfSale = 1080002;
+			CannotCreate = 1100201, AlreadyCreate = 1100202, OutOfSale = 1080002,
+			FriendOrderAlready = 1070101, FriendOrderBoth = 1070102, FriendOrderFriend = 1070103, FriendOrderNotExist = 1070104,
+			FriendAgreeNotExist = 1070201, FriendRejectNotExist = 1070301, FriendOrderCancelNotExist = 1070401, FriendRemoveNotExist = 1070501,
+			MessageNgUser = 1150102;
 		// The stand-in's own code for a request it refuses: an unknown id, or an operation it does not make
 		// (the client shows its connect-error dialog with the code).
 		public const int Refused = 9;
@@ -75,6 +81,7 @@ namespace GameServer
 				if (cleared.Count > 0) reply["clear_mission"] = new JsonArray(cleared.Select(m => (JsonNode)m).ToArray());	// ServerFlag.Set reads it from any reply
 				if (ope.StartsWith("Tutorial/") && q.has("step") && L(reply["result"]) == OK) s.user["_tutorial"] = q.getInt("step");	// the step the tutorial reports, kept once its operation succeeded
 				if (s.day != Server.Today()) reply["is_himatagi"] = 1;
+				s.user["_updated"] = Server.Time(Server.Now());	// the last play, shown to the other users (updated)
 			}
 			Save();
 			return reply;
@@ -324,6 +331,61 @@ namespace GameServer
 					foreach (JsonObject o in cancel) A(u, "client").Remove(o);
 					return Orders(u, r);
 				case "Food/Yobikomi": return Yobikomi(u, q);
+				case "Friend/GetFriend": return GetFriend(u);
+				case "Friend/FriendOrder":
+				case "Friend/FriendAgree":
+				case "Friend/FriendReject":
+				case "Friend/FriendOrderCancel":
+				case "Friend/FriendRemove": return Friend(ope, u, q.getInt("friend_id"));
+				case "Friend/getOther":	// the user of a user code (FriendMenu and EventDetail's search)
+					JsonObject other = Find("user_code", q.getString("user_code"));
+					if (other == null) return Result(Refused);
+					r["player"] = Player(other);
+					r["set_avatar"] = other["set_avatar"].DeepClone();
+					return r;
+				case "Friend/VisitUser": return Visit(u, q.getInt("visit_user_id"));
+				case "Message/getList": return Messages(u, q.getInt("user_id"));
+				case "Message/send": return SendMessage(u, q);
+				case "Shop/buy":	// trade.csv's money for its price_dia, amt times (TradeDialog.TradeConnect); refused for short dia
+					Dictionary<string, string> trade = Row("trade", "id", q.getInt("trade_id"));
+					long price = (long)N(trade, "price_dia") * q.getInt("amt");
+					if (trade == null || q.getInt("amt") <= 0 || L(u["dia"]) < price) return Result(Refused);
+					Add(u, "dia", -price);
+					AddMoney(u, (long)N(trade, "money") * q.getInt("amt"));
+					return r;
+				case "Shop/paymentList":	// the packs on sale, higher priority first (PaymentDialog.GetListStep)
+					r["payment_list"] = new JsonArray(Payments(u).OrderByDescending(p => N(p, "priority")).Select(p => (JsonNode)new JsonObject { ["payment_id"] = Get(p, "id"),
+						["buy_limit"] = N(p, "buy_limit"), ["end_date"] = Get(p, "end_date"), ["buy_count"] = Bought(u, Get(p, "id")) }).ToArray());
+					return r;
+				case "Shop/paymentReserve":	// the pack the store is asked for next (PaymentDialog.TradeConnect); its receipt is then checked against it
+					Dictionary<string, string> pack = Payments(u).FirstOrDefault(p => Get(p, "id") == q.getString("payment_item_id"));
+					if (pack == null) return Result(Refused);
+					u["_payment_reserve"] = Get(pack, "id");
+					return r;
+				// The debug menu's setters (DebugMenu), each what the menu has just set on the client.
+				case "Debug/SetMoney": u["money"] = q.getInt("money"); return r;	// the amount shown (MoneyEditStep)
+				case "Debug/SetRealMoney": u["dia"] = Math.Clamp(L(u["dia"]) + q.getInt("dia"), 0, 999999); return r;	// the change made (DiaEditStep; AddCoin, SubCoin)
+				case "Debug/SetPlayerExp": Copy(u, q, "lv", "exp"); return r;
+				case "Debug/SetCharaExp":	// chara[{chara_id, lv, exp}] of the characters held (captureTarget)
+					if (Array(q, "chara").Any(c => Chara(u, L(c["chara_id"])) == null)) return Result(Refused);
+					foreach (JsonNode c in Array(q, "chara")) { Chara(u, L(c["chara_id"]))["lv"] = L(c["lv"]); Chara(u, L(c["chara_id"]))["exp"] = L(c["exp"]); }
+					return r;
+				case "Debug/GetItem": return DebugItem(u, q.getInt("item_type"), q.getInt("item_id"), q.getInt("item_num"));
+				case "Debug/GetItemSum":	// add_num more of every dish (6) or material (7) of its table
+					int type = q.getInt("item_type");
+					if (type != ConstValue.GIFT_TYPE_FOOD && type != ConstValue.GIFT_TYPE_FOOD_MATERIAL) return Result(Refused);
+					string[] t = DebugItems[type - ConstValue.GIFT_TYPE_CARD];
+					foreach (Dictionary<string, string> row in master.Rows(t[0])) Give(Have(u, t[2], t[3], N(row, t[1])), q.getInt("add_num"));
+					return r;
+				case "Debug/FoodCreateCount":	// a dish's create count, which its level follows
+					if (Row("food", "food_id", q.getInt("item_id")) == null) return Result(Refused);
+					Have(u, "food", "food_id", q.getInt("item_id"))["create_cnt"] = q.getInt("create_count");
+					return r;
+				case "Debug/JewelCount": foreach (string j in Jewels) u["jewel"][j] = q.getInt(j); return r;	// every count held
+				case "Debug/danceCoolDown":	// the dance gauge full (AddSkillDanceGauge): the orders toward the next dance reached, the running dance's interval 0
+					u["_dance_orders"] = Math.Max(L(u["_dance_orders"]), N(Row("exp", "lv", (int)L(u["lv"])), "dance_order_count"));
+					if (u["dance"] is JsonObject running) running["dance_interval"] = 0;
+					return r;
 			}
 			return Result(Refused);
 		}
@@ -544,7 +606,8 @@ namespace GameServer
 		// the materials taken (Kitchen:prepare), Food/PurchaseFoodMaterial (Kitchen:buy), Food/OrderComplete (Character:order),
 		// Dance/collect the dance ended (Dance:total) and the jewels of each kind sent (Jewel:da_total, vo_total, rh_total),
 		// Gacha/lot (Gacha:lot), Player/ReadStory a story read for the first time (Story:read), Player/UpdateAvatar (Avatar:change),
-		// Room/UpdateRoom and Room/BuyRoomInterior (Room:change), the first MyPage/check of a server day (Login:login).
+		// Room/UpdateRoom and Room/BuyRoomInterior (Room:change), the first MyPage/check of a server day (Login:login),
+		// Friend/FriendOrder a request made (Social:friend_request), Message/send (Social:message_send).
 		// Each mission of the task not cleared, whose parent was cleared before, gains n; one reaching its count is cleared:
 		// its mission_reward.csv rows go to the gift box and its id is answered in the call's clear_mission. target is unread.
 		void Advance(JsonObject u, string task, long n)
@@ -1048,6 +1111,190 @@ namespace GameServer
 
 		// jitan.csv: the cost of the highest min_sec the time reaches, 0 below them all (MJitan.GetCost).
 		int Jitan(long sec) { return master.Rows("jitan").Where(j => N(j, "min_sec") <= sec).OrderBy(j => N(j, "min_sec")).Select(j => N(j, "cost")).LastOrDefault(); }
+
+		// ---- friends, visits and messages between the users ----
+
+		JsonObject User(long id) { return Users.OfType<JsonObject>().FirstOrDefault(o => L(o["user_id"]) == id); }
+		JsonObject Chara(JsonObject u, long id) { return A(u, "chara").OfType<JsonObject>().FirstOrDefault(c => L(c["chara_id"]) == id); }
+		// Another user as FriendMenu, EventDetail and MessageRoom read one (AnotherPlayer.SetStatus); updated: the last play.
+		static JsonObject Player(JsonObject o) { return new JsonObject { ["user_id"] = L(o["user_id"]), ["name"] = S(o["name"]), ["lv"] = L(o["lv"]), ["profile"] = S(o["profile"]), ["updated"] = S(o["_updated"]) }; }
+		// A user's worn avatar with its user_id (FriendMenu's avatar[], MessageRoom's with the name).
+		static JsonObject Look(JsonObject o)
+		{
+			JsonObject a = new JsonObject { ["user_id"] = L(o["user_id"]) };
+			foreach (string part in AvatarParts.Skip(1)) a[part] = L(o["set_avatar"]?[part]);
+			return a;
+		}
+
+		// Friendships, kept as links {from_user_id, for_user_id, status} (0: asked by from_user_id, 1: friends).
+		JsonArray Links { get { return A(state, "friends"); } }
+		JsonObject Link(JsonObject u, long other)
+		{
+			long me = L(u["user_id"]);
+			return Links.OfType<JsonObject>().FirstOrDefault(f => (L(f["from_user_id"]) == me && L(f["for_user_id"]) == other) || (L(f["for_user_id"]) == me && L(f["from_user_id"]) == other));
+		}
+
+		// Friend/GetFriend, as FriendMenu.UpdateFriendConnect reads it: friend[] the user's links (friends, requests both ways),
+		// recommend[] the other named users with no link, newest play first, visitor[{user, date}] who visited the user and
+		// visit[{user, date}] whom the user visited (oldest first, the client puts the newest last), player[] the users of
+		// the links and visits, avatar[] of all of them.
+		JsonObject GetFriend(JsonObject u)
+		{
+			long me = L(u["user_id"]);
+			List<JsonObject> links = Links.OfType<JsonObject>().Where(f => L(f["from_user_id"]) == me || L(f["for_user_id"]) == me).ToList();
+			List<JsonObject> visitor = A(state, "visits").OfType<JsonObject>().Where(v => L(v["visited"]) == me).ToList();
+			List<JsonObject> visit = A(state, "visits").OfType<JsonObject>().Where(v => L(v["user"]) == me).ToList();
+			List<JsonObject> players = links.Select(f => L(f["from_user_id"]) + L(f["for_user_id"]) - me).Concat(visitor.Select(v => L(v["user"]))).Concat(visit.Select(v => L(v["visited"])))
+				.Distinct().Select(User).Where(o => o != null).ToList();
+			List<JsonObject> recommend = Users.OfType<JsonObject>().Where(o => L(o["user_id"]) != me && S(o["name"]) != "" && Link(u, L(o["user_id"])) == null).OrderByDescending(o => S(o["_updated"]), StringComparer.Ordinal).ToList();
+			JsonObject r = Result(OK);
+			r["friend"] = new JsonArray(links.Select(f => f.DeepClone()).ToArray());
+			r["recommend"] = new JsonArray(recommend.Select(o => (JsonNode)Player(o)).ToArray());
+			r["avatar"] = new JsonArray(recommend.Concat(players).Distinct().Select(o => (JsonNode)Look(o)).ToArray());
+			r["visitor"] = new JsonArray(visitor.Select(v => (JsonNode)new JsonObject { ["user"] = L(v["user"]), ["date"] = S(v["date"]) }).ToArray());
+			r["visit"] = new JsonArray(visit.Select(v => (JsonNode)new JsonObject { ["user"] = L(v["visited"]), ["date"] = S(v["date"]) }).ToArray());
+			r["player"] = new JsonArray(players.Select(o => (JsonNode)Player(o)).ToArray());
+			return r;
+		}
+
+		// Friend/FriendOrder, FriendAgree, FriendReject, FriendOrderCancel, FriendRemove {friend_id}, refused with the client's
+		// codes (SvrConnect.FriendOrderResult and the others): a request to a user there is (not oneself) with no link (a request
+		// of one's own pending: already; theirs: both; friends: friend); agreeing to or rejecting a request of theirs, cancelling
+		// one's own, removing a friend (none: not exist). No master table holds a friend limit, so none is applied.
+		JsonObject Friend(string ope, JsonObject u, int id)
+		{
+			JsonObject link = Link(u, id);
+			bool mine = L(link?["from_user_id"]) == L(u["user_id"]), asked = link != null && L(link["status"]) == 0;
+			switch (ope)
+			{
+				case "Friend/FriendOrder":
+					if (User(id) == null || id == L(u["user_id"])) return Result(FriendOrderNotExist);
+					if (link != null) return Result(!asked ? FriendOrderFriend : mine ? FriendOrderAlready : FriendOrderBoth);
+					Links.Add(new JsonObject { ["from_user_id"] = L(u["user_id"]), ["for_user_id"] = id, ["status"] = 0 });
+					Advance(u, "Social:friend_request", 1);
+					break;
+				case "Friend/FriendAgree":
+					if (!asked || mine) return Result(FriendAgreeNotExist);
+					link["status"] = 1;
+					break;
+				case "Friend/FriendReject":
+				case "Friend/FriendOrderCancel":
+					if (!asked || mine != (ope == "Friend/FriendOrderCancel")) return Result(ope == "Friend/FriendReject" ? FriendRejectNotExist : FriendOrderCancelNotExist);
+					Links.Remove(link);
+					break;
+				default:
+					if (link == null || asked) return Result(FriendRemoveNotExist);
+					Links.Remove(link);
+					break;
+			}
+			return Result(OK);
+		}
+
+		// Friend/VisitUser {visit_user_id}: the other user's shop as MessageRoom.LoadPlayer builds it (player, set_avatar, room,
+		// the selected deck with the slots' card ids), the visit kept for both users' lists (once a pair, its latest date).
+		JsonObject Visit(JsonObject u, int id)
+		{
+			JsonObject o = User(id);
+			if (o == null || o == u) return Result(Refused);
+			JsonArray visits = A(state, "visits");
+			visits.Remove(visits.FirstOrDefault(v => L(v["user"]) == L(u["user_id"]) && L(v["visited"]) == id));
+			visits.Add(new JsonObject { ["user"] = L(u["user_id"]), ["visited"] = id, ["date"] = Server.Time(Server.Now()) });
+			JsonObject deck = A(o, "deck").OfType<JsonObject>().FirstOrDefault(d => L(d["slot"]) == L(o["deck_slot"])) ?? new JsonObject();
+			JsonObject r = Result(OK), shown = new JsonObject { ["name"] = S(deck["name"]) };
+			foreach (string[] p in DanceSlots) shown[p[0]] = L(deck[p[1]]);
+			r["player"] = Player(o);
+			r["set_avatar"] = o["set_avatar"].DeepClone();
+			r["room"] = o["room"].DeepClone();
+			r["deck"] = shown;
+			return r;
+		}
+
+		// Message/send {to_user_id, message, x, z, r}: a message left at a spot of that user's room (MessageRoom.MessageSendStep),
+		// new to the room's owner until the owner reads the room's list; 1150102 for no such user, an empty text refused.
+		JsonObject SendMessage(JsonObject u, JSON2Object q)
+		{
+			if (User(q.getInt("to_user_id")) == null) return Result(MessageNgUser);
+			if (q.getString("message") == "") return Result(Refused);
+			int id = (int)L(state["next_message"]) + 1;
+			state["next_message"] = id;
+			A(state, "messages").Add(new JsonObject { ["id"] = id, ["to_user_id"] = q.getInt("to_user_id"), ["user_id"] = L(u["user_id"]), ["message"] = q.getString("message"),
+				["x"] = q.getInt("x"), ["z"] = q.getInt("z"), ["r"] = q.getInt("r"), ["is_new"] = 1, ["registed"] = Server.Time(Server.Now()) });
+			Advance(u, "Social:message_send", 1);
+			return Result(OK);
+		}
+
+		// Message/getList {user_id}: the messages left in that user's room, oldest first, and the avatar and name of each
+		// sender (MessageRoom.MessageGetList).
+		JsonObject Messages(JsonObject u, int owner)
+		{
+			if (User(owner) == null) return Result(Refused);
+			List<JsonObject> list = A(state, "messages").OfType<JsonObject>().Where(m => L(m["to_user_id"]) == owner).ToList();
+			JsonObject r = Result(OK);
+			r["messages"] = new JsonArray(list.Select(m => (JsonNode)new JsonObject { ["id"] = L(m["id"]), ["user_id"] = L(m["user_id"]), ["message"] = S(m["message"]),
+				["x"] = L(m["x"]), ["z"] = L(m["z"]), ["r"] = L(m["r"]), ["is_new"] = L(m["is_new"]), ["registed"] = S(m["registed"]) }).ToArray());
+			r["avatar"] = new JsonArray(list.Select(m => User(L(m["user_id"]))).Where(o => o != null).Distinct().Select(o => { JsonObject a = Look(o); a["name"] = S(o["name"]); return (JsonNode)a; }).ToArray());
+			if (owner == L(u["user_id"])) foreach (JsonObject m in list) m["is_new"] = 0;
+			return r;
+		}
+
+		// ---- diamonds bought: payment.csv packs, reserved, then paid in the store ----
+
+		// The packs the user can buy: on sale on the server's clock (start_date..end_date, as gacha goods) and bought fewer
+		// times than their buy_limit (0: no limit).
+		IEnumerable<Dictionary<string, string>> Payments(JsonObject u) { return master.Rows("payment").Where(p => OnSale(p) && (N(p, "buy_limit") <= 0 || Bought(u, Get(p, "id")) < N(p, "buy_limit"))); }
+		static long Bought(JsonObject u, string id) { return L(u["_payment_count"]?[id]); }
+
+		// The key the client signs a receipt's request with (PaymentDialog.OnIAPInitialize).
+		static readonly byte[] IapKey = Encoding.UTF8.GetBytes("YOUR_IAP_SECURITY_KEY");
+
+		// <svrver>/if/iab.php {uid, receipt, sign} (IAPManager.Verify): a store's receipt ({Store, TransactionID, Payload: the
+		// product's store id}) for the pack the user of uid reserved last (Shop/paymentReserve), signed as IAPManager signs it,
+		// each TransactionID once. It credits the pack's dia (999999 at most, UserData.AddCoin, which the client also adds
+		// itself) and counts the buy; the pack's payment_omake.csv rows go to the gift box; answers money (the dia) and worth
+		// (the price). Anything else answers result 9 and credits nothing.
+		public JsonObject Receipt(string uid, string receipt, string sign)
+		{
+			JsonObject u = Find("_uid", uid ?? "");
+			JSON2Object paid = JSON2Parser.parseObject(receipt ?? "");
+			Dictionary<string, string> pack = master.Rows("payment").FirstOrDefault(p => Get(p, "id") == S(u?["_payment_reserve"]));
+			string tx = paid.getString("TransactionID");
+			if (u == null || sign != Convert.ToHexStringLower(HMACSHA256.HashData(IapKey, Encoding.UTF8.GetBytes(uid + receipt))) || pack == null || paid.getString("Store") != "GooglePlay"
+				|| paid.getString("Payload") != Get(pack, "product_id") || tx == "" || A(state, "receipts").Any(t => S(t) == tx)) return Result(Refused);
+			A(state, "receipts").Add(tx);
+			u.Remove("_payment_reserve");
+			if (!(u["_payment_count"] is JsonObject count)) u["_payment_count"] = count = new JsonObject();
+			Add(count, Get(pack, "id"), 1);
+			u["dia"] = Math.Min(999999, L(u["dia"]) + N(pack, "dia"));
+			foreach (Dictionary<string, string> omake in master.Rows("payment_omake").Where(o => Get(o, "payment_id") == Get(pack, "id")))
+			{
+				AddGift(u, ConstValue.GIFT_TYPE_MONEY, 0, N(omake, "money"), "購入特典|" + Get(pack, "name"));
+				AddGift(u, ConstValue.GIFT_TYPE_DIA, 0, N(omake, "dia"), "購入特典|" + Get(pack, "name"));
+				AddGift(u, ConstValue.GIFT_TYPE_CARD, N(omake, "card_id"), 1, "購入特典|" + Get(pack, "name"));
+			}
+			Save();
+			JsonObject r = Result(OK);
+			r["money"] = N(pack, "dia");
+			r["worth"] = N(pack, "price");
+			return r;
+		}
+
+		// ---- the debug menu ----
+
+		// Debug/GetItem's item types from 3 (ConstValue.GIFT_TYPE_*): the table and id column, and for the counted ones the user's list and its key.
+		static readonly string[][] DebugItems = { new[] { "card", "card_id" }, new[] { "avatar", "avatar_id" }, new[] { "interior", "interior_id", "interior", "item_id" },
+			new[] { "food", "food_id", "food", "food_id" }, new[] { "food_material", "food_material_id", "food_mat", "item_id" }, new[] { "item", "item_id", "item", "item_id" } };
+
+		// Debug/GetItem {item_type, item_id, item_num}, as DebugMenu sends it: a card or an avatar given (ItemGetCoroutine, one
+		// more copy), or the count held set of an interior, a dish, a material or an item (the count the menu now shows); an
+		// id missing from its table refused.
+		JsonObject DebugItem(JsonObject u, int type, int id, int num)
+		{
+			string[] t = ConstValue.GIFT_TYPE_CARD <= type && type <= ConstValue.GIFT_TYPE_ITEM ? DebugItems[type - ConstValue.GIFT_TYPE_CARD] : null;
+			if (t == null || Row(t[0], t[1], id) == null) return Result(Refused);
+			if (t.Length == 2) Grant(u, type, id, num);
+			else Have(u, t[2], t[3], id)["count"] = num;
+			return Result(OK);
+		}
 
 		// ---- helpers ----
 

@@ -1,11 +1,12 @@
 // Stands in for the game's web server, API server and CDN: one plain HttpListener on 127.0.0.1 that answers
-// the version check, the API (ms_if.php), the file loader and game_resources of the CDN, and the web pages the
-// client opens, in the formats the client parses. It is a stand-in, not a rebuilt server.
+// the version check, the API (ms_if.php) and its receipt check (iab.php), the file loader and game_resources of the
+// CDN, and the web pages the client opens, in the formats the client parses. It is a stand-in, not a rebuilt server.
 using System.Globalization;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
+using System.Web;
 using jp_co_norterix_data;
 
 namespace GameServer
@@ -118,6 +119,7 @@ namespace GameServer
 				c.Request.InputStream.CopyTo(body);
 				if (path == "c/ver_android.php") reply = Encoding.UTF8.GetBytes(Json.Write(VersionCheck(c.Request.QueryString["ver"])));
 				else if (what == "if/ms_if.php") reply = Xor(Encoding.UTF8.GetBytes(Json.Write(CallApi(Encoding.UTF8.GetString(Xor(body.ToArray()))))));
+				else if (what == "if/iab.php") reply = Encoding.UTF8.GetBytes(Json.Write(Receipt(HttpUtility.ParseQueryString(Encoding.UTF8.GetString(body.ToArray())))));
 				else if (what == "cgi-bin/file_loader.php") reply = cdn.Loader(c.Request.QueryString);
 				else if (what == "game_resources/") reply = cdn.File(seg[2]);
 				else if ((reply = Page(path, c.Request.QueryString["code"])) != null) type = "text/html; charset=utf-8";
@@ -176,6 +178,24 @@ namespace GameServer
 				}
 			}
 			Write("API " + req.getString("ope") + " -> result " + reply["result"]);
+			return reply;
+		}
+
+		// <svrver>/if/iab.php: the receipt check IAPManager posts a purchase to (a form of uid, receipt and sign), answered
+		// in plain JSON (IAPManager.Verify).
+		JsonObject Receipt(System.Collections.Specialized.NameValueCollection form)
+		{
+			JsonObject reply;
+			lock (api)
+			{
+				try { reply = api.Receipt(form["uid"], form["receipt"], form["sign"]); }
+				catch (Exception e)
+				{
+					Write("error in the receipt check: " + e);
+					reply = new JsonObject { ["result"] = Api.Refused };
+				}
+			}
+			Write("receipt -> result " + reply["result"]);
 			return reply;
 		}
 
