@@ -28,7 +28,7 @@ RESOURCES = os.path.join(DATA, "..", "src", "Resources", "UIO")
 CDN = os.path.join(DATA, "game_resources")
 
 RESOURCE_ARCHIVES = ["title", "loading", "dialog", "maintenance", "notice"]
-THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile", "gacha", "dance_start", "party", "dance", "performance", "levelup", "runwayroad", "chara_prof", "story", "gift", "loginbounus", "mission", "fashion"]
+THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile", "gacha", "dance_start", "party", "dance", "performance", "levelup", "runwayroad", "chara_prof", "story", "gift", "loginbounus", "mission", "fashion", "friend", "message"]
 
 PLACEHOLDERS = {
     # Init, always: the shared bundles (common_anim is read without a null check, MaterialData.LoadCharaCommonAnimCtrl;
@@ -182,6 +182,15 @@ PLACEHOLDERS = {
     "AssetBundlesAnd/chara_anim/dance_anim_default": "controller",
     # Init, per dance_music.csv row: the dance's BGM bundle (dance_bgm).
     "AssetBundlesAnd/bgm/bgm_201": "bundle",
+    # Init, per friend_tab.csv row: the tab's icon (tabs 1-7: friends, requests to me, my requests, recommended,
+    # search, visitors, visited).
+    "friend_tab_icon/tab_1.png": "png",
+    "friend_tab_icon/tab_2.png": "png",
+    "friend_tab_icon/tab_3.png": "png",
+    "friend_tab_icon/tab_4.png": "png",
+    "friend_tab_icon/tab_5.png": "png",
+    "friend_tab_icon/tab_6.png": "png",
+    "friend_tab_icon/tab_7.png": "png",
 }
 
 
