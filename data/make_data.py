@@ -28,7 +28,7 @@ RESOURCES = os.path.join(DATA, "..", "src", "Resources", "UIO")
 CDN = os.path.join(DATA, "game_resources")
 
 RESOURCE_ARCHIVES = ["title", "loading", "dialog", "maintenance", "notice"]
-THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile", "gacha", "dance_start", "party", "dance", "performance", "levelup", "runwayroad", "chara_prof", "story", "gift", "loginbounus", "mission", "fashion"]
+THEME_ARCHIVES = ["top_ui", "storehouse", "menu", "script", "arrow", "order", "makefood_interior", "cooking", "profile", "gacha", "dance_start", "party", "dance", "performance", "levelup", "runwayroad", "chara_prof", "story", "gift", "loginbounus", "mission", "fashion", "shop"]
 
 PLACEHOLDERS = {
     # Init, always: the shared bundles (common_anim is read without a null check, MaterialData.LoadCharaCommonAnimCtrl;
