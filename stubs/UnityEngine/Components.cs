@@ -64,9 +64,11 @@ namespace UnityEngine
 		public int fontSize { get; set; }
 	}
 
+	/// <summary>A placeholder controller holds one clip named as itself, of no length (a motion done at once).</summary>
 	public class RuntimeAnimatorController : Object
 	{
-		public AnimationClip[] animationClips { get; set; } = new AnimationClip[0];
+		AnimationClip[] clips;
+		public AnimationClip[] animationClips { get { return clips ?? (clips = new[] { new AnimationClip { name = name } }); } set { clips = value; } }
 	}
 	public class AnimationClip : Object { public float length { get; set; } }
 	public struct AnimatorStateInfo
