@@ -58,12 +58,23 @@ namespace VelteRo.Tests
 		bool Served (string ope) { return server.Log.ToString ().Contains ("API " + ope + " -> result 0"); }
 		int Held (int material) { return UserData.Get ().HaveFoodMaterialNum (material); }
 
+		/// <summary>A user registered and through the tutorial as the client does it: its reply (sess, user_id, user_code).</summary>
+		JSON2Object Register (string udid, string name = "みお")
+		{
+			JSON2Object user = Api ("{\"ope\":\"Login/regist\",\"sess\":\"\",\"udid\":\"" + udid + "\"}");
+			Api ("{\"ope\":\"Tutorial/setName\",\"sess\":\"" + user.getString ("sess") + "\",\"name\":\"" + name + "\",\"sname\":\"ゆり\",\"birthday\":412,\"step\":100}");
+			Api ("{\"ope\":\"Tutorial/end\",\"sess\":\"" + user.getString ("sess") + "\"}");
+			return user;
+		}
 		/// <summary>A user through the tutorial, on this device, at the main screen.</summary>
 		void ToMain (string udid, int frames = 1000)
 		{
-			string sess = Api ("{\"ope\":\"Login/regist\",\"sess\":\"\",\"udid\":\"" + udid + "\"}").getString ("sess");
-			Api ("{\"ope\":\"Tutorial/setName\",\"sess\":\"" + sess + "\",\"name\":\"みお\",\"sname\":\"ゆり\",\"birthday\":412,\"step\":100}");
-			Api ("{\"ope\":\"Tutorial/end\",\"sess\":\"" + sess + "\"}");
+			Register (udid);
+			OnDevice (udid, frames);
+		}
+		/// <summary>The game started on the device of a registered user, at the main screen.</summary>
+		void OnDevice (string udid, int frames = 1000)
+		{
 			File.WriteAllText (Path.Combine (dir, "android_id"), udid);
 			Start (frames);
 			// The day's first start shows the login bonus over the main screen.
@@ -696,5 +707,108 @@ namespace VelteRo.Tests
 				days [4] = fourth;
 			}
 		}
-	}
+	
+		const string Friends = "FriendMenu(Clone)/UICanvas/RectMask/", FriendDialog = "FriendMenu(Clone)/DialogCanvas/RectMask/UIO_Dialog/";
+		const string Messages = "MessageRoom(Clone)/UICanvas/RectMask/UIO_Message/", Dialog = "SimpleDialog(Clone)/UICanvas/RectMask/UIO_Dialog/";
+		static string[] FriendTab (int tab) { return new[] { "click " + Friends + "UIO_Top/Scroll[0]/Content/" + tab + "/bt_cate_all", "frames 120" }; }
+		/// <summary>The tab's Nth user tapped and the dialog's button.</summary>
+		static string[] OnUser (int row, string button) { return new[] { "click " + Friends + "UIO_Top/Scroll[1]/Content/" + row + "/bt_friend", "frames 60", "click " + FriendDialog + button, "frames 60" }; }
+		static string[] Search (string code) { return new[] { "type " + Friends + "UIO_Search/win00000 " + code, "click " + Friends + "UIO_Search/btn_search", "frames 60" }; }
+		static readonly string[] Apply = { "click " + Friends + "UIO_Search/btn_application", "frames 60" }, FriendOk = { "click " + FriendDialog + "btn_ok", "frames 30" };
+		int Rows (string scroll) { return player.Find (scroll).transform.Cast<UnityEngine.Transform> ().Count (t => t.gameObject.activeSelf); }
+		string Api (JSON2Object user, string ope, string fields) { return Api ("{\"ope\":\"" + ope + "\",\"sess\":\"" + user.getString ("sess") + "\"," + fields + "}").getInt ("result").ToString (); }
+
+		[Fact]
+		public void FriendsAreFoundByCodeAskedAgreedRejectedCancelledAndRemovedAndASecondRequestIsRefused ()
+		{
+			JSON2Object b = Register ("device-friend-b", "はるか"), c = Register ("device-friend-c"), d = Register ("device-friend-d");
+			ToMain ("device-friend-a");
+			Assert.Equal ("0", Api (c, "Friend/FriendOrder", "\"friend_id\":" + UserData.Get ().user_id));
+			// A asks B, asks again, asks D; cancels the request to D and rejects C's.
+			Run (new[] { "click " + UI + "bt_friend", "frames 120" }.Concat (FriendTab (5)).Concat (Search (b.getString ("user_code"))).Concat (Apply).Concat (FriendOk)
+				.Concat (Search (b.getString ("user_code"))).Concat (Apply).Concat (new[] { "until 既にフレンド申請を送っています。 10" }).Concat (FriendOk)
+				.Concat (Search (d.getString ("user_code"))).Concat (Apply).Concat (FriendOk).Concat (FriendTab (3)).Concat (OnUser (2, "bt_release"))
+				.Concat (new[] { "until フレンド申請をキャンセルしました。 10" }).Concat (FriendOk).Concat (FriendTab (2)).Concat (OnUser (1, "bt_cancel"))
+				.Concat (new[] { "until フレンド申請を断りました。 10" }).Concat (FriendOk).Concat (FriendTab (3)).ToArray ());
+			Assert.Equal (1, Rows (Friends + "UIO_Top/Scroll[1]/Content"));
+			// On B's device A's request is listed; agreed, each lists the other; then B removes A.
+			OnDevice ("device-friend-b");
+			Run (new[] { "click " + UI + "bt_friend", "frames 120" }.Concat (FriendTab (2)).Concat (OnUser (1, "bt_approval")).Concat (new[] { "until みおさんと 10" })
+				.Concat (FriendOk).Concat (FriendTab (1)).ToArray ());
+			Assert.Equal (1, Rows (Friends + "UIO_Top/Scroll[1]/Content"));
+			Assert.Contains ("はるか", Api ("{\"ope\":\"Friend/GetFriend\",\"sess\":\"" + Api ("{\"ope\":\"Login/login\",\"sess\":\"\",\"udid\":\"device-friend-a\"}").getString ("sess") + "\"}").ToString ());
+			Run (OnUser (1, "bt_release").Concat (new[] { "until フレンドを解除しました。 10" }).Concat (FriendOk).Concat (FriendTab (1)).ToArray ());
+			Assert.Equal (0, Rows (Friends + "UIO_Top/Scroll[1]/Content"));
+			Assert.True (Served ("Friend/FriendOrderCancel") && Served ("Friend/FriendReject") && Served ("Friend/FriendRemove"));
+		}
+
+		[Fact]
+		public void AFriendsRoomIsVisitedAMessageLeftThereIsListedInTheOwnersRoomAndAnEmptyOneIsNotSent ()
+		{
+			JSON2Object b = Register ("device-room-b", "はるか");
+			ToMain ("device-room-a");
+			Api (b, "Friend/FriendOrder", "\"friend_id\":" + UserData.Get ().user_id);
+			Run (new[] { "click " + UI + "bt_friend", "frames 120" }.Concat (FriendTab (2)).Concat (OnUser (1, "bt_approval")).Concat (FriendOk)
+				.Concat (FriendTab (1)).Concat (OnUser (1, "bt_visit")).Concat (new[] { "frames 300", "click " + Messages + "btn_trans", "frames 30", "touch 300 800", "frames 200",
+				"click " + Messages + "area_message", "frames 10", "type " + Messages + "area_message[0] また来ますね", "click " + Messages + "btn_trans", "frames 90" }).ToArray ());
+			Assert.Equal (1, server.Log.ToString ().Split ("API Message/send").Length - 1);
+			Assert.Contains (player.Find ("MessageRoom(Clone)/UICanvas/RectMask/BalloonRect").GetComponentsInChildren<UnityEngine.UI.Text> (), t => t.text == "はるか");
+			OnDevice ("device-room-b");
+			Run ("click " + UI + "btn_message", "frames 300", "until また来ますね 10");
+			Assert.Equal (1, Rows (Messages + "Scroll/Content"));
+		}
+
+		[Fact]
+		public void CoinsAreBoughtWithDiamondsAndAPackTheyDoNotCoverShowsTheLack ()
+		{
+			const string Trade = "TradeDialog(Clone)/UICanvas/RectMask/UIO_List/Scroll/Content/";
+			ToMain ("device-trade");
+			int money = UserData.Get ().money, dia = UserData.Get ().coin;
+			Run ("click " + UI + "bt_plus_01", "frames 60", "click " + Trade + "1/btn_buy", "frames 60", "click " + Dialog + "btn_yes", "until 1000コイン購入しました。 90",
+				"click " + Dialog + "btn_ok", "frames 60", "click " + Trade + "2/btn_buy", "frames 60", "click " + Dialog + "btn_yes", "until ダイヤが不足しています 60");
+			Start ();
+			Assert.Equal (new[] { money + 1000, dia - 10 }, new[] { UserData.Get ().money, UserData.Get ().coin });
+		}
+
+		[Fact]
+		public void ADiamondPackTheStoreDoesNotPayForAddsNothingAndAPaidOneIsCreditedUpToItsLimit ()
+		{
+			const string Packs = "PaymentDialog(Clone)/UICanvas/RectMask/UIO_List/Scroll/Content";
+			ToMain ("device-payment");
+			int dia = UserData.Get ().coin;
+			// The list comes from the server, the 50-dia pack last with its bonus and its limit of one.
+			Run ("click " + UI + "bt_plus_02", "frames 90", "until まで1回限り 10", "click " + Packs + "/4/btn_buy", "frames 60", "click " + Dialog + "btn_yes",
+				"until 購入処理に失敗しました。 120", "click " + Dialog + "btn_ok", "frames 30");
+			Assert.Equal (dia, UserData.Get ().coin);
+			UnityEngine.Purchasing.FakeStore.SetPaying (true);
+			try {
+				Run ("click " + Packs + "/4/btn_buy", "frames 60", "click " + Dialog + "btn_yes", "frames 300");
+			} finally {
+				UnityEngine.Purchasing.FakeStore.SetPaying (false);
+			}
+			Start ();
+			Assert.Equal (dia + 50, UserData.Get ().coin);
+			Run ("click " + UI + "bt_plus_02", "frames 90");
+			Assert.Equal (3, Rows (Packs));
+		}
+
+		[Fact]
+		public void TheDebugMenuSetsMoneyDiaExpAndAnItemKeptAtTheNextStartAndTheCharaCheckShowsAModel ()
+		{
+			const string Debug = "DebugMenu(Clone)/UICanvas/RectMask/", Row = Debug + "TopMenu/Window/Scroll/Content/TopMenuScrollOne(Clone)";
+			const string Chara = "DebugCharaCheck(Clone)/UICanvas/RectMask/";
+			ToMain ("device-debug");
+			int money = UserData.Get ().money, dia = UserData.Get ().coin, copies = UserData.Get ().haveCard [1].count;
+			Run ("send Main onDebugMenuOpen", "frames 30", "click " + Row + "[0]/Button1", "frames 10", "click " + Debug + "MoneyEdit/Window/Plus1000Button", "frames 10",
+				"click " + Debug + "MoneyEdit/BackButton", "frames 60", "click " + Row + "[0]/Button2", "frames 10", "click " + Debug + "MoneyEdit/Window/Plus10Button", "frames 10",
+				"click " + Debug + "MoneyEdit/BackButton", "frames 60", "click " + Row + "[1]/Button1", "frames 10", "click " + Debug + "ExpEdit/Window/Plus10Button", "frames 10",
+				"click " + Debug + "ExpEdit/BackButton", "frames 60", "click " + Row + "[4]/Button1", "frames 10", "send DebugMenu(Clone) OnItemGet", "frames 60",
+				"click " + Debug + "ItemGet/BackButton", "frames 30", "click " + Row + "[5]/Button4", "frames 60", "click " + Chara + "MainScreen/MenuButton", "frames 10",
+				"click " + Chara + "MainMenu/Window/Scroll/Content/MainMenuButton(Clone)[0]", "frames 30", "click " + Chara + "CharaModelMenu/HideMenu/LoadButton", "frames 60",
+				"click " + Chara + "CharaModelMenu/Motion/PlusButton", "frames 10");
+			Assert.NotNull (player.Find ("DebugCharaCheck(Clone)/3DLayer/MainObject").GetComponentInChildren<UnityEngine.Animator> ());
+			Start ();
+			Assert.Equal (new[] { money + 1000, dia + 10, 10, copies + 1 }, new[] { UserData.Get ().money, UserData.Get ().coin, UserData.Get ().playerExp, UserData.Get ().haveCard [1].count });
+		}
+}
 }
