@@ -1,5 +1,5 @@
-// Stand-in of the Unity engine: the frame loop (Awake/OnEnable/Start/Update/coroutines/LateUpdate, destroy at
-// the end of the frame), simulated time, scene loading and the blank placeholders for scene and prefab content.
+// Stand-in of the Unity engine: the frame loop (Awake/OnEnable/Start/Update/coroutines/LateUpdate/OnPostRender,
+// destroy at the end of the frame), simulated time, scene loading and the blank placeholders for scene and prefab content.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -350,6 +350,9 @@ namespace UnityEngine
 			foreach (MonoBehaviour b in list) if (Live(b) && b.started) Send(b, "Update");
 			foreach (MonoBehaviour b in behaviours.ToArray()) StepCoroutines(b, false);
 			foreach (MonoBehaviour b in list) if (Live(b) && b.started) Send(b, "LateUpdate");
+			// Rendering draws nothing; the scripts on an enabled camera's object get OnPostRender.
+			foreach (MonoBehaviour b in list)
+				if (Live(b) && b.started && b.gameObject.GetComponentRaw(typeof(Camera)) is Camera c && c.enabled) Send(b, "OnPostRender");
 			foreach (MonoBehaviour b in behaviours.ToArray()) StepCoroutines(b, true);
 			while (destroyQueue.Count > 0)
 			{
