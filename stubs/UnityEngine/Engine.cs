@@ -135,10 +135,11 @@ namespace UnityEngine
 			{ "Prefab/Dance/Drop/jewel_*", go => { go.layer = LayerMask.NameToLayer("Jewel"); go.AddComponent<BoxCollider>(); } },
 		};
 		/// <summary>Inspector arrays (by class and field) and renderers' materials (by path, as in Content) that the code
-		/// indexes without a length check: how many blanks a placeholder holds.</summary>
+		/// indexes without a length check, or works on each element of as a scene fills them: how many blanks a placeholder holds.</summary>
 		static readonly Dictionary<string, int> Indexed = new Dictionary<string, int>
 		{
 			{ "MaterialData.textBalloon", 2 },		// GetTextBalloon(0) Avatar.cs:357, GetTextBalloon(1) MessageAvatar.cs:79
+			{ "SpringManager.springBones", 2 },		// a rig's bones, each given the wind by RandomWind.cs:31-32
 			{ "*/SelectTile/select_cube", 2 },		// its MeshRenderer's materials[0] and [1], MoveInterior.cs:751-753, 773-775
 		};
 		static bool Matches(string path, string key) { return Regex.IsMatch(path, "^" + Regex.Escape(key).Replace("\\*", ".*") + "$"); }

@@ -94,7 +94,7 @@ namespace UnityEngine.EventSystems
 		public Vector2 screenPosition;
 	}
 
-	/// <summary>Nothing is drawn, so a UI raycast hits nothing; the player sends pointer events to objects by path.</summary>
+	/// <summary>The player sends pointer events to objects by path; a UI raycast hits what would be drawn at a screen point.</summary>
 	public class EventSystem : UIBehaviour
 	{
 		static EventSystem current_;
@@ -104,7 +104,22 @@ namespace UnityEngine.EventSystems
 			set { current_ = value; }
 		}
 		public int pixelDragThreshold { get; set; } = 10;
-		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults) { }
+		/// <summary>Under each active GraphicRaycaster's canvas, the active graphics that are raycast targets and whose rect
+		/// (CanvasLayout) holds the point, the one drawn last (on top) first.</summary>
+		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
+		{
+			foreach (UI.GraphicRaycaster r in FindObjectsOfType<UI.GraphicRaycaster>())
+			{
+				if (!r.enabled) continue;
+				UI.Graphic[] gs = r.GetComponentsInChildren<UI.Graphic>();
+				for (int i = gs.Length - 1; i >= 0; i--)
+				{
+					Rect? rect = CanvasLayout.ScreenRect(gs[i].transform);
+					if (gs[i].enabled && gs[i].raycastTarget && rect.HasValue && rect.Value.Contains(eventData.position))
+						raycastResults.Add(new RaycastResult { gameObject = gs[i].gameObject, screenPosition = eventData.position });
+				}
+			}
+		}
 	}
 
 	public enum EventTriggerType

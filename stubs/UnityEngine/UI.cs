@@ -1,5 +1,6 @@
 // Stand-in of the Unity engine: UnityEngine.UI and the canvas. UI components keep their state and raise
-// their events; nothing is drawn.
+// their events, a scroll rect's content glides on after a drag; nothing is drawn, but CanvasLayout says where
+// a UI object lies on the screen.
 using System;
 using System.Collections.Generic;
 using UnityEngine.Events;
@@ -48,6 +49,35 @@ namespace UnityEngine
 			return cam == null ? new Vector2(worldPoint.x, worldPoint.y) : (Vector2)cam.WorldToScreenPoint(worldPoint);
 		}
 		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam) { return false; }
+	}
+
+	/// <summary>Where a UI object lies on the screen (the stand-in's, not Unity's): laid out as Unity lays out RectTransforms
+	/// on a canvas that spans the screen (sized by its CanvasScaler). The player's taps and the UI raycast use it.</summary>
+	public static class CanvasLayout
+	{
+		/// <summary>The object's rect in screen pixels (a canvas's own: the screen), or null when no canvas holds it.</summary>
+		public static Rect? ScreenRect(Transform t)
+		{
+			Transform canvas = t;
+			while (canvas != null && canvas.GetComponents<Canvas>().Length == 0 && canvas.GetComponents<UI.CanvasScaler>().Length == 0) canvas = canvas.parent;
+			if (canvas == null) return null;
+			UI.CanvasScaler[] scaler = canvas.GetComponents<UI.CanvasScaler>();
+			Vector2 size = scaler.Length > 0 ? scaler[0].referenceResolution : new Vector2(Screen.width, Screen.height);
+			Rect r = t == canvas ? new Rect(size * -0.5f, size) : t is RectTransform ? ((RectTransform)t).rect : new Rect();
+			Vector2 a = r.position, b = r.position + r.size;
+			for (; t != canvas; t = t.parent)
+			{
+				// Unity's local position is the anchored position from the anchors' point in the parent's rect.
+				RectTransform rt = t as RectTransform, parent = t.parent as RectTransform;
+				Rect pr = t.parent == canvas ? new Rect(size * -0.5f, size) : parent != null ? parent.rect : new Rect();
+				Vector2 anchor = rt == null ? Vector2.zero : pr.position + Vector2.Scale(pr.size, rt.anchorMin + Vector2.Scale(rt.anchorMax - rt.anchorMin, rt.pivot));
+				a = anchor + (Vector2)t.localPosition + Vector2.Scale(t.localScale, a);
+				b = anchor + (Vector2)t.localPosition + Vector2.Scale(t.localScale, b);
+			}
+			a = new Vector2(Screen.width * (0.5f + a.x / size.x), Screen.height * (0.5f + a.y / size.y));
+			b = new Vector2(Screen.width * (0.5f + b.x / size.x), Screen.height * (0.5f + b.y / size.y));
+			return new Rect(Mathf.Min(a.x, b.x), Mathf.Min(a.y, b.y), Mathf.Abs(b.x - a.x), Mathf.Abs(b.y - a.y));
+		}
 	}
 }
 
@@ -229,8 +259,10 @@ namespace UnityEngine.UI
 		public enum MovementType { Unrestricted, Elastic, Clamped }
 		public enum ScrollbarVisibility { Permanent, AutoHide, AutoHideAndExpandViewport }
 		[Serializable] public class ScrollRectEvent : UnityEvent<Vector2> { }
-		Vector2 dragStart, contentStart;
-		public RectTransform content { get; set; }
+		[SerializeField] RectTransform m_Content;
+		Vector2 dragStart, contentStart, prevPosition;
+		bool dragging;
+		public RectTransform content { get { return m_Content; } set { m_Content = value; } }
 		public RectTransform viewport { get; set; }
 		public bool horizontal { get; set; } = true;
 		public bool vertical { get; set; } = true;
@@ -256,6 +288,7 @@ namespace UnityEngine.UI
 		{
 			dragStart = eventData.position;
 			if (content != null) contentStart = content.anchoredPosition;
+			dragging = true;
 		}
 		public virtual void OnDrag(PointerEventData eventData)
 		{
@@ -264,7 +297,23 @@ namespace UnityEngine.UI
 			content.anchoredPosition = contentStart + new Vector2(horizontal ? d.x : 0, vertical ? d.y : 0);
 			onValueChanged.Invoke(normalizedPosition);
 		}
-		public virtual void OnEndDrag(PointerEventData eventData) { }
+		public virtual void OnEndDrag(PointerEventData eventData) { dragging = false; }
+		/// <summary>While dragged, the velocity follows the content's movement; let go, the content glides on, slowed by
+		/// decelerationRate each second until under 1 unit/s, as Unity's inertia does (the bounds are not kept).</summary>
+		protected virtual void LateUpdate()
+		{
+			if (content == null) return;
+			float dt = Time.deltaTime;
+			if (!dragging && velocity != Vector2.zero)
+			{
+				Vector2 v = inertia ? velocity * Mathf.Pow(decelerationRate, dt) : Vector2.zero;
+				velocity = new Vector2(Mathf.Abs(v.x) < 1 ? 0 : v.x, Mathf.Abs(v.y) < 1 ? 0 : v.y);
+				content.anchoredPosition += velocity * dt;
+				onValueChanged.Invoke(normalizedPosition);
+			}
+			if (dragging && inertia) velocity = Vector2.Lerp(velocity, (content.anchoredPosition - prevPosition) / dt, dt * 10);
+			prevPosition = content.anchoredPosition;
+		}
 	}
 
 	public class CanvasScaler : UIBehaviour
