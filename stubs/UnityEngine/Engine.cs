@@ -135,12 +135,22 @@ namespace UnityEngine
 			{ "Prefab/Dance/Drop/jewel_*", go => { go.layer = LayerMask.NameToLayer("Jewel"); go.AddComponent<BoxCollider>(); } },
 		};
 		/// <summary>Inspector arrays (by class and field) and renderers' materials (by path, as in Content) that the code
-		/// indexes without a length check: how many blanks a placeholder holds.</summary>
+		/// indexes without a length check: how many blanks a placeholder holds (each named after its field and index).</summary>
 		static readonly Dictionary<string, int> Indexed = new Dictionary<string, int>
 		{
 			{ "MaterialData.textBalloon", 2 },		// GetTextBalloon(0) Avatar.cs:357, GetTextBalloon(1) MessageAvatar.cs:79
 			{ "*/SelectTile/select_cube", 2 },		// its MeshRenderer's materials[0] and [1], MoveInterior.cs:751-753, 773-775
+			{ "ImageNumber.Images", 10 },			// the sprites of digits 0-9, ImageNumber.cs:84, 97, 120, 125
+			{ "ShopReputation.Images", 5 },		// a sprite a value, ShopReputation.cs:22 (no data names the values: five)
 		};
+		/// <summary>Scripts that look up their children "1", "2", … until one is missing (ImageNumber.cs:21-31): how many
+		/// of them a placeholder carrying the script holds.</summary>
+		static readonly Dictionary<string, int> Numbered = new Dictionary<string, int> { { "ImageNumber", 5 } };
+		internal static bool Holds(GameObject go, string child)
+		{
+			int n, max;
+			return !int.TryParse(child, out n) || !go.components.Any(c => Numbered.TryGetValue(c.GetType().Name, out max) && n > max);
+		}
 		static bool Matches(string path, string key) { return Regex.IsMatch(path, "^" + Regex.Escape(key).Replace("\\*", ".*") + "$"); }
 		/// <summary>Gives a placeholder just made what Content and Indexed list for its path (by default its path from the root).</summary>
 		internal static void Placed(GameObject go, string path = null)
@@ -165,7 +175,7 @@ namespace UnityEngine
 						int n;
 						Indexed.TryGetValue(t.Name + "." + f.Name, out n);
 						Array a = Array.CreateInstance(ft.GetElementType(), n);
-						for (int i = 0; i < n; i++) a.SetValue(Blank(ft.GetElementType(), f.Name, b.transform), i);
+						for (int i = 0; i < n; i++) a.SetValue(Blank(ft.GetElementType(), f.Name + i, b.transform), i);
 						f.SetValue(b, a);
 					}
 					else if (typeof(Object).IsAssignableFrom(ft) && (Object)f.GetValue(b) == null)

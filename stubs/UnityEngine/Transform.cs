@@ -55,7 +55,7 @@ namespace UnityEngine
 			if (before != after) Engine.ActiveChanged(gameObject_, after);
 		}
 
-		/// <summary>The child at a '/'-separated path; on a placeholder object, missing parts are made blank.</summary>
+		/// <summary>The child at a '/'-separated path; on a placeholder object, missing parts are made blank (but what Engine.Holds denies).</summary>
 		public Transform Find(string path)
 		{
 			Transform t = this;
@@ -66,7 +66,7 @@ namespace UnityEngine
 				foreach (Transform c in t.children) if (c.gameObject_.name == part) { next = c; break; }
 				if (next == null)
 				{
-					if (!t.gameObject_.placeholder) return null;
+					if (!t.gameObject_.placeholder || !Engine.Holds(t.gameObject_, part)) return null;
 					next = new GameObject(part, true).transform;
 					next.SetParent(t, false);
 					Engine.Placed(next.gameObject_);
