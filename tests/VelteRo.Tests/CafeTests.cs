@@ -743,6 +743,21 @@ namespace VelteRo.Tests
 		}
 
 		[Fact]
+		public void TheTabAMenuOpensAtIsChosenAgainOnceAnotherWasInTheFriendsAndTheInteriorShop ()
+		{
+			JSON2Object c = Register ("device-tabs-c");
+			ToMain ("device-tabs");
+			Api (c, "Friend/FriendOrder", "\"friend_id\":" + UserData.Get ().user_id);
+			// Each menu opens at the tab last chosen: the requests to me (one) and the wall items (the clock alone).
+			Run (new[] { "click " + UI + "bt_friend", "frames 120" }.Concat (FriendTab (2)).Concat (new[] { "click " + Friends + "Back", "frames 60", "click " + UI + "bt_friend",
+				"frames 120" }).Concat (FriendTab (3)).Concat (FriendTab (2)).ToArray ());
+			Assert.Equal (1, Rows (Friends + "UIO_Top/Scroll[1]/Content"));
+			Run (new[] { "click " + Friends + "Back", "frames 60" }.Concat (Tab (3)).Concat (new[] { Close, "frames 60" }).Concat (Tab (2))
+				.Concat (new[] { "click " + Shop + "Scroll[0]/Content/3/bt_cate_all", "frames 10" }).ToArray ());
+			Assert.Equal (1, Rows (Shop + "Scroll[1]/Content"));
+		}
+
+		[Fact]
 		public void AFriendsRoomIsVisitedAMessageLeftThereIsListedInTheOwnersRoomAndAnEmptyOneIsNotSent ()
 		{
 			JSON2Object b = Register ("device-room-b", "はるか");
