@@ -252,10 +252,11 @@ namespace VelteRo.Tests
 		public void AnotherFloorAndWallAreBoughtAFloorHeldIsChosenAgainAndAClockHangsOnAWall ()
 		{
 			ToMain ("device-w");
-			// 木の床 is bought; the list shows the old フローリング as held once the tab is chosen again, and it is laid back.
+			// 木の床 is bought; the list shows the old フローリング as held once its tab is chosen again after another, and it is laid back.
 			Run (Tab (5).Concat (new[] { Drop (1, Floor), "frames 30", Buy, "frames 60" }).ToArray ());
 			Assert.Equal (8, Room.area_floor_id);
-			Run ("click " + Shop + "Scroll[0]/Content/5/bt_cate_all", "frames 10", Drop (2, Floor), "frames 60", Close, "frames 60");
+			Run ("click " + Shop + "Scroll[0]/Content/4/bt_cate_all", "frames 10", "click " + Shop + "Scroll[0]/Content/5/bt_cate_all", "frames 10", Drop (2, Floor), "frames 60",
+				Close, "frames 60");
 			Assert.True (Served ("Room/BuyRoomInterior") && Served ("Room/UpdateRoom"));
 			// The walls are off the start camera: a pan first.
 			Run (new[] { "drag 300 700 414 616", "frames 30" }.Concat (Tab (4)).Concat (new[] { Drop (1, Wall), "frames 30", Buy, "frames 60",
