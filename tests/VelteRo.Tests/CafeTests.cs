@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using GameServer;
 using jp_co_norterix_data;
 using Xunit;
@@ -35,15 +33,7 @@ namespace VelteRo.Tests
 			Directory.Delete (dir, true);
 		}
 
-		JSON2Object Api (string json)
-		{
-			byte[] key = Encoding.UTF8.GetBytes ("ENCODE_KEY_PLACEHOLDER");
-			byte[] body = Encoding.UTF8.GetBytes (json);
-			for (int i = 0; i < body.Length; i++) body [i] ^= key [i % key.Length];
-			byte[] reply = new HttpClient ().PostAsync (server.Url + "100/if/ms_if.php", new ByteArrayContent (body)).Result.Content.ReadAsByteArrayAsync ().Result;
-			for (int i = 0; i < reply.Length; i++) reply [i] ^= key [i % key.Length];
-			return JSON2Parser.parseObject (Encoding.UTF8.GetString (reply));
-		}
+		JSON2Object Api (string json) { return StartTests.Api (server, json); }
 		void Run (params string[] lines)
 		{
 			foreach (string l in lines) {
@@ -59,13 +49,7 @@ namespace VelteRo.Tests
 		int Held (int material) { return UserData.Get ().HaveFoodMaterialNum (material); }
 
 		/// <summary>A user registered and through the tutorial as the client does it: its reply (sess, user_id, user_code).</summary>
-		JSON2Object Register (string udid, string name = "みお")
-		{
-			JSON2Object user = Api ("{\"ope\":\"Login/regist\",\"sess\":\"\",\"udid\":\"" + udid + "\"}");
-			Api ("{\"ope\":\"Tutorial/setName\",\"sess\":\"" + user.getString ("sess") + "\",\"name\":\"" + name + "\",\"sname\":\"ゆり\",\"birthday\":412,\"step\":100}");
-			Api ("{\"ope\":\"Tutorial/end\",\"sess\":\"" + user.getString ("sess") + "\"}");
-			return user;
-		}
+		JSON2Object Register (string udid, string name = "みお") { return StartTests.Register (server, udid, name); }
 		/// <summary>A user through the tutorial, on this device, at the main screen.</summary>
 		void ToMain (string udid, int frames = 1000)
 		{
@@ -741,6 +725,20 @@ namespace VelteRo.Tests
 			Run (OnUser (1, "bt_release").Concat (new[] { "until フレンドを解除しました。 10" }).Concat (FriendOk).Concat (FriendTab (1)).ToArray ());
 			Assert.Equal (0, Rows (Friends + "UIO_Top/Scroll[1]/Content"));
 			Assert.True (Served ("Friend/FriendOrderCancel") && Served ("Friend/FriendReject") && Served ("Friend/FriendRemove"));
+		}
+
+		[Fact]
+		public void ACursorAddedInMainSnapsToTheFloorCellClampedInsideTheShop ()
+		{
+			ToMain ("device-cursor");
+			Run ("add Main/Main3D/UIEffect VelteRo.Cursor");
+			UnityEngine.Transform cursor = player.Find ("Main/Main3D/UIEffect").transform;
+			Run ("touch 375 500");  // on the floor at (4.39, 4.39) of the 8×8 shop: the centre of its cell
+			Assert.Equal (new UnityEngine.Vector3 (4.5f, 0, 4.5f), cursor.position);
+			Run ("touch 0 0");      // (8.71, 6.33): x past its 8 cells
+			Assert.Equal (new UnityEngine.Vector3 (7.5f, 0, 6.5f), cursor.position);
+			Run ("touch 0 1334");   // (0.37, -2.01): z before its first cell
+			Assert.Equal (new UnityEngine.Vector3 (0.5f, 0, 0.5f), cursor.position);
 		}
 
 		[Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace VelteRo.Tests
 {
-	/// <summary>The maker's test scenes, each loaded and driven as the player does.</summary>
+	/// <summary>The maker's test scenes, and the pieces that only a scene attaches, each loaded and driven as the player does.</summary>
 	public class SceneTests : IDisposable
 	{
 		readonly string dir = Directory.CreateTempSubdirectory ("velte").FullName;
@@ -125,6 +125,55 @@ namespace VelteRo.Tests
 			Assert.Equal (2, Engine.Log.Count (l => l == "WebViewObject.LoadURL: http://m.yahoo.co.jp"));
 			Assert.Equal (2, Engine.Log.Count (l => l.StartsWith ("WebViewObject destroyed")));
 			Assert.Equal (2, Engine.Roots ().Count (r => r.name == "WebViewObject"));
+		}
+	
+
+		string Digit (int slot) { return player.Find ("ImageNumber/" + slot).GetComponent<Image> ().sprite.name; }
+
+		[Fact]
+		public void ImageNumberShowsTheDigitsInItsSlots ()
+		{
+			player.Load ("VelteRo.ImageNumber");
+			Run ("send ImageNumber SetNumber 305");
+			// LEFT: the lowest digit from the first slot shown on; the first two slots of five hidden.
+			Assert.False (player.Find ("ImageNumber/2").activeSelf);
+			Assert.Equal (new[] { "Images5", "Images0", "Images3" }, new[] { Digit (3), Digit (4), Digit (5) });
+			Run ("set ImageNumber mode RIGHT_ZERO", "send ImageNumber SetNumber 42");
+			Assert.Equal (new[] { "Images2", "Images4", "Images0", "Images0", "Images0" }, new[] { Digit (1), Digit (2), Digit (3), Digit (4), Digit (5) });
+		}
+
+		[Fact]
+		public void TextBalloonTakesItsChildsSizeAtLeast140Wide ()
+		{
+			player.Load ("VelteRo.TextBalloon");
+			Run ("set TextBalloon/DummyBalloon sizeDelta 90,40", "frames 1");
+			Assert.Equal (new Vector2 (140, 40), ((RectTransform)player.Find ("TextBalloon").transform).sizeDelta);
+			Run ("set TextBalloon/DummyBalloon sizeDelta 200,60", "frames 1");
+			Assert.Equal (new Vector2 (200, 60), ((RectTransform)player.Find ("TextBalloon").transform).sizeDelta);
+		}
+
+		[Fact]
+		public void GetAffectionEffectFliesToItsTargetAndFinishes ()
+		{
+			player.Load ("VelteRo.GetAffectionEffect");
+			Run ("send GetAffectionEffect SetInit 0,0,0 3,1,6", "send GetAffectionEffect Drive", "frames 24");
+			// At its end the flight is on the target, lifted 0.02 a frame as it goes.
+			Vector3 end = player.Find ("GetAffectionEffect/affection(Clone)").transform.position;
+			Assert.True (Vector3.Distance (new Vector3 (3, 1.02f, 6), end) < 0.001f, end.ToString ());
+			Run ("frames 50");
+			Assert.True (player.Find ("GetAffectionEffect").GetComponent<GetAffectionEffect> ().isFinish);
+			Assert.Null (player.Find ("GetAffectionEffect/affection(Clone)"));
+		}
+
+		[Fact]
+		public void ItemControllerLimitedHidesTheItemsPastItsMax ()
+		{
+			player.Load ("SmoothScrollRect");
+			Run ("add SmoothScrollRect UnityEngine.UI.GraphicRaycaster", "add SmoothScrollRect/m_Content ItemControllerLimited", "frames 1", "drag 375 300 375 1300", "frames 60");
+			Text[] items = player.Find ("SmoothScrollRect/m_Content").GetComponentsInChildren<Text> (true);
+			// Scrolled on to indices 26..34 with max 30: 26..29 show, the five items given 30..34 are hidden.
+			Assert.Equal (new[] { "26", "27", "28", "29" }, items.Where (t => t.gameObject.activeInHierarchy).Select (t => t.text).OrderBy (int.Parse));
+			Assert.Equal (5, items.Count (t => !t.gameObject.activeInHierarchy));
 		}
 	}
 }

@@ -62,7 +62,7 @@ namespace VelteRo.Tests
 		const string Bonus = "click LoginBonus(Clone)/UICanvas/RectMask/TouchLayer";
 
 		/// <summary>One API call as the client makes it (XOR-ed JSON), for setting up the server's users.</summary>
-		JSON2Object Api (string json)
+		internal static JSON2Object Api (Server server, string json)
 		{
 			byte[] key = Encoding.UTF8.GetBytes ("ENCODE_KEY_PLACEHOLDER");
 			byte[] body = Encoding.UTF8.GetBytes (json);
@@ -72,13 +72,15 @@ namespace VelteRo.Tests
 			return JSON2Parser.parseObject (Encoding.UTF8.GetString (reply));
 		}
 		/// <summary>A user made on the server as the client makes one, named and through the tutorial; gives the registration's reply (sess, user_code).</summary>
-		JSON2Object Register (string udid, string name)
+		internal static JSON2Object Register (Server server, string udid, string name)
 		{
-			JSON2Object user = Api ("{\"ope\":\"Login/regist\",\"sess\":\"\",\"udid\":\"" + udid + "\"}");
-			Api ("{\"ope\":\"Tutorial/setName\",\"sess\":\"" + user.getString ("sess") + "\",\"name\":\"" + name + "\",\"sname\":\"ゆり\",\"birthday\":412,\"step\":100}");
-			Api ("{\"ope\":\"Tutorial/end\",\"sess\":\"" + user.getString ("sess") + "\"}");
+			JSON2Object user = Api (server, "{\"ope\":\"Login/regist\",\"sess\":\"\",\"udid\":\"" + udid + "\"}");
+			Api (server, "{\"ope\":\"Tutorial/setName\",\"sess\":\"" + user.getString ("sess") + "\",\"name\":\"" + name + "\",\"sname\":\"ゆり\",\"birthday\":412,\"step\":100}");
+			Api (server, "{\"ope\":\"Tutorial/end\",\"sess\":\"" + user.getString ("sess") + "\"}");
 			return user;
 		}
+		JSON2Object Api (string json) { return Api (server, json); }
+		JSON2Object Register (string udid, string name) { return Register (server, udid, name); }
 		void ThisDevice (string udid) { File.WriteAllText (Path.Combine (dir, "android_id"), udid); }
 
 		/// <summary>Story pages shown one after another, each read to its end with a tap.</summary>
