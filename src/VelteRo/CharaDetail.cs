@@ -948,7 +948,6 @@ namespace VelteRo
 
 			item_uio.ChangeSpotTag("pattern_conditi", 0, 0, true);
 			// The playing marker goes only on the row of the voice that is currently sounding.
-			// Rows are refreshed on scroll, so the marker can fall behind until the next refresh.
 			if(sound_.IsPlayingVoice() && lastPlayVoice_ == item_id)
 			{
 				item_uio.ChangeSpotTag("pattern_voice", 1, 0, true);

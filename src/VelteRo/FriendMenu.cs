@@ -493,13 +493,6 @@ namespace VelteRo
 			button.onClick.AddListener(() => {
 				mainButton_ = MainButton.CATEGORY;
 				tempTabIndex_ = index;
-				// Only the tapped tab is drawn selected and disabled; the one selected before is tappable again.
-				for (int i = 0; i < tabUIOs_.Count; ++i) {
-					tabUIOs_[i].ChangeSpotTag("bt_cate_all", 0, 0);
-					tabButtons_[i].interactable = true;
-				}
-				uio.ChangeSpotTag("bt_cate_all", 1, 0);
-				button.interactable = false;
 			});
 		}
 

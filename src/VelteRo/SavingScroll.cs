@@ -7,7 +7,7 @@ namespace VelteRo
 {
     /// <summary>
     /// 軽量スクロール本体
-    /// 少数の項目を使い回し、スクロール位置に合わせて並べ替え、onUpdateItem で表示するデータ番号を知らせる
+    /// 少数の項目を使い回し、スクロール位置に合わせて並べ替え、表示中は毎フレーム onUpdateItem で表示するデータ番号を知らせる
     /// </summary>
     public class SavingScroll : UnityEngine.EventSystems.UIBehaviour
     {
@@ -102,7 +102,6 @@ namespace VelteRo
                 RectTransform item = items_[0];
                 items_.RemoveAt(0);
                 items_.Add(item);
-                Place(item, firstIndex_ + items_.Count);
                 firstIndex_++;
             }
             while (firstIndex_ > first)
@@ -111,7 +110,11 @@ namespace VelteRo
                 items_.RemoveAt(items_.Count - 1);
                 items_.Insert(0, item);
                 firstIndex_--;
-                Place(item, firstIndex_);
+            }
+            // 表示中は毎フレーム、全項目に表示するデータ番号を知らせ、中身を今の状態に合わせる
+            for (int i = 0; i < items_.Count; i++)
+            {
+                Place(items_[i], firstIndex_ + i);
             }
         }
 

@@ -128,6 +128,8 @@ namespace UnityEngine
 		{
 			// The Main scene's camera rig: CameraMove moves the camera in this parent's frame, which frames the field at yaw 45.
 			{ "Main/Camera/MainCamera", go => go.transform.localEulerAngles = new Vector3(0, 45, 0) },
+			// The message room's camera rig, which its CameraMove moves the same way (MessageRoom.cs:65, 375-378).
+			{ "MessageRoom(Clone)/Camera/MainCamera", go => go.transform.localEulerAngles = new Vector3(0, 45, 0) },
 			{ "*/Main Camera", go => go.tag = "MainCamera" },
 			// An interior model's collider, which AreaObject tags Kitchen, Stage or Object (AreaObject.cs:1163-1186, 1283-1305, 1360-1380).
 			{ "*/Collider", go => go.AddComponent<BoxCollider>() },

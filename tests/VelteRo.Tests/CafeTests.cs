@@ -46,6 +46,12 @@ namespace VelteRo.Tests
 		const string Orders = "OrderMenu(Clone)/OrderListCanvas/RectMask/TopMenu/", Made = "GetItemEffect(Clone)/UICanvas/RectMask/UIO_Effect/box00001";
 		const string Finished = "Main/EmotionCanvas/RectMask/FinishedCook/cooked_item(Clone)/Image";
 		bool Served (string ope) { return server.Log.ToString ().Contains ("API " + ope + " -> result 0"); }
+		/// <summary>The wait the order list's first card shows, in seconds (its number spots).</summary>
+		int Wait ()
+		{
+			UIO.UIOScene card = player.Find (Orders + "Scroll/Content/1/order_2.uio").GetComponent<UIO.UIOScene> ();
+			return card.FindSpot ("num_minute").m_number * 60 + card.FindSpot ("num_second").m_number;
+		}
 		int Held (int material) { return UserData.Get ().HaveFoodMaterialNum (material); }
 
 		/// <summary>A user registered and through the tutorial as the client does it: its reply (sess, user_id, user_code).</summary>
@@ -92,10 +98,17 @@ namespace VelteRo.Tests
 		{
 			// Just after the start the orders are still to come: one is called now for a diamond.
 			ToMain ("device-c", 60);
-			Run ("click " + UI + "bt_order", "frames 60", "click " + Orders + "Scroll/Content/1/btn_comesoon", "frames 30",
-				"click OrderMenu(Clone)/UICanvas/RectMask/UIO_Dialog/btn_immediately", "frames 60", "click " + Orders + "bt_back", "frames 1800");
+			// The list left open counts the card's wait down.
+			Run ("click " + UI + "bt_order", "frames 60");
+			int wait = Wait ();
+			Run ("frames 90");
+			Assert.True (Wait () < wait, wait + " then " + Wait ());
+			Run ("click " + Orders + "Scroll/Content/1/btn_comesoon", "frames 30", "click OrderMenu(Clone)/UICanvas/RectMask/UIO_Dialog/btn_immediately", "frames 1800");
 			Assert.True (Served ("Food/Yobikomi"));
 			Assert.Equal (99, UserData.Get ().coin);
+			// Still open, the card is redrawn once the customer sits: its order can be cancelled.
+			Assert.True (player.Find (Orders + "Scroll/Content/1/btn_cancel").activeInHierarchy);
+			Run ("click " + Orders + "bt_back", "frames 60");
 			// A customer has walked in and sits: the kitchen side lists the seated one.
 			Run ("click " + UI + "bt_chouri", "frames 200");
 			Assert.NotNull (player.Find (UI + "Scroll/Content/1/spot_icon"));
@@ -136,14 +149,18 @@ namespace VelteRo.Tests
 			Materials ();
 			Sandwich ();
 			Assert.True (Served ("Food/CreateFood") && Served ("Food/OrderComplete"));
+			// The list left open shows the order that took the served one's place, whose customer has not come.
+			Assert.False (player.Find (Orders + "Scroll/Content/1/btn_offer").activeInHierarchy || player.Find (Orders + "Scroll/Content/1/btn_cancel").activeInHierarchy);
 			Assert.Equal (new[] { 1, 50, money + 4 + 8 }, new[] { UserData.Get ().playerLv, UserData.Get ().playerExp, UserData.Get ().money });
 			// The second order served passes level 1's 100 exp: the level-up opens ゆでたまご (limit_lv 2).
 			Run ("click " + Orders + "bt_back", "frames 120");
 			Materials ();
 			Sandwich ();
 			Run ("click LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/box00001", "frames 60", "until ゆでたまご 10", "click LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/btn_ok");
-			// Level 2 opens a short story, which plays at once, and once: the next start plays nothing.
-			Run (new[] { "until 新しいメニューを考えよう 900" }.Concat (Pages ("絵を描いている。", "考えてくれますか？")).Concat (new[] { "frames 60" }).ToArray ());
+			// Level 2 opens a short story, which plays at once, then the one it opens (Hiyori's at her level 1), each once:
+			// the next start plays nothing.
+			Run (new[] { "until 新しいメニューを考えよう 900" }.Concat (Pages ("絵を描いている。", "考えてくれますか？", "紅茶を飲んでいる。", "いちばん好きなんです。"))
+				.Concat (new[] { "frames 60" }).ToArray ());
 			Assert.True (Served ("Player/ReadStory"));
 			Start ();
 			Assert.Equal (2, UserData.Get ().playerLv);
@@ -372,9 +389,9 @@ namespace VelteRo.Tests
 			for (int i = 1; i <= 3; i++) {
 				Materials ();
 				Sandwich ();
-				// The second one passes level 1: the level-up, then the short story level 2 opens.
-				if (i == 2) Run ("click LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/box00001", "frames 60", "click LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/btn_ok",
-					"until 絵を描いている。 900", "click Story(Clone)/UICanvas/RectMask/UIO_Window", "until 考えてくれますか？ 120", "click Story(Clone)/UICanvas/RectMask/UIO_Window", "frames 60");
+				// The second one passes level 1: the level-up, then the short story level 2 opens and the one that follows it.
+				if (i == 2) Run (new[] { "click LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/box00001", "frames 60", "click LevelupEffect(Clone)/UICanvas/RectMask/UIO_dia/btn_ok",
+					"until 絵を描いている。 900", Window }.Concat (Pages ("考えてくれますか？", "紅茶を飲んでいる。", "いちばん好きなんです。")).Concat (new[] { "frames 60" }).ToArray ());
 				Run ("click " + Orders + "bt_back", "frames 120");
 			}
 			Run ("frames 300", Stage, "frames 60", "click " + Dance + "UIO_SelectDeck/btn_start", "frames 320");
@@ -483,12 +500,19 @@ namespace VelteRo.Tests
 		}
 
 		[Fact]
-		public void ACharactersPageShowsHerProfileAndListsAndGoesBackToTheMenu ()
+		public void ACharactersPageShowsHerProfileAndListsOpensHerShortStoryAndGoesBackToTheMenu ()
 		{
 			const string Chara = "CharaDetail(Clone)/UICanvas/RectMask/", Back = "click CharaDetail(Clone)/BgUICanvas/RectMask/UIO_BgUI/btn_return";
 			ToMain ("device-chara");
 			Run ("click " + UI + "bt_menu", "frames 30", "click Main/UICanvas/RectMask/UIO_menu/bt_chara", "frames 120", "click " + Chara + "UIO_Select/btn_hyuuga",
-				"until 4/12 60", "click " + Chara + "UIO_Prof/btn_shortstory", "frames 30", Back, "frames 30", "click " + Chara + "UIO_Prof/btn_still", "frames 30",
+				"until 4/12 60", "click " + Chara + "UIO_Prof/btn_shortstory", "frames 30");
+			// Her short stories: the one at her level 1 opens and is read; the one at level 3 shows locked and opens nothing.
+			Assert.Equal (2, Rows (Chara + "UIO_Story/Scroll/Content"));
+			Run ("click " + Chara + "UIO_Story/Scroll/Content/2/btn_story", "frames 60");
+			Assert.Null (player.Find ("Story(Clone)"));
+			Run (new[] { "click " + Chara + "UIO_Story/Scroll/Content/1/btn_story" }.Concat (Pages ("紅茶を飲んでいる。", "いちばん好きなんです。")).Concat (new[] { "frames 120" }).ToArray ());
+			Assert.True (Served ("Player/ReadStory") && UserData.Get ().IsReadShortStory (2));
+			Run (Back, "frames 30", "click " + Chara + "UIO_Prof/btn_still", "frames 30",
 				"click " + Chara + "UIO_Still/btn_return", "frames 30", "click " + Chara + "UIO_Prof/btn_voice", "frames 30", Back, "frames 30",
 				"click " + Chara + "UIO_Prof/btn_card", "frames 30", "click " + Chara + "UIO_Card/Scroll/Content/2/pattern_card", "until ゆかたのひより 60",
 				"click CardDetail(Clone)/UICanvas/RectMask/UIO_Detail/btn_return", "frames 60", "click " + Chara + "UIO_Card/btn_return", "frames 30", Back, "frames 30",
@@ -519,11 +543,13 @@ namespace VelteRo.Tests
 			ToMain ("device-short");
 			UserData user = UserData.Get ();
 			Assert.Equal (0, user.ActiveShortStoryID ());
-			// short_story.csv: story 1 at player level 2.
+			// short_story.csv: story 1 at player level 2; story 2, at Hiyori's level 1, once its parent 1 is read.
 			user.AddPlayerExp (100);
 			Assert.Equal (1, user.ActiveShortStoryID ());
 			user.ReadShortStory (1);
 			user.CheckShortStoryPlayerLv ();
+			Assert.Equal (2, user.ActiveShortStoryID ());
+			user.ReadShortStory (2);
 			Assert.Equal (0, user.ActiveShortStoryID ());
 		}
 
@@ -700,6 +726,7 @@ namespace VelteRo.Tests
 		static string[] OnUser (int row, string button) { return new[] { "click " + Friends + "UIO_Top/Scroll[1]/Content/" + row + "/bt_friend", "frames 60", "click " + FriendDialog + button, "frames 60" }; }
 		static string[] Search (string code) { return new[] { "type " + Friends + "UIO_Search/win00000 " + code, "click " + Friends + "UIO_Search/btn_search", "frames 60" }; }
 		static readonly string[] Apply = { "click " + Friends + "UIO_Search/btn_application", "frames 60" }, FriendOk = { "click " + FriendDialog + "btn_ok", "frames 30" };
+		(int, int) Tile (string path) { UnityEngine.Vector3 p = player.Find (path).transform.position; return ((int)p.x, (int)p.z); }
 		int Rows (string scroll) { return player.Find (scroll).transform.Cast<UnityEngine.Transform> ().Count (t => t.gameObject.activeSelf); }
 		string Api (JSON2Object user, string ope, string fields) { return Api ("{\"ope\":\"" + ope + "\",\"sess\":\"" + user.getString ("sess") + "\"," + fields + "}").getInt ("result").ToString (); }
 
@@ -767,9 +794,13 @@ namespace VelteRo.Tests
 				"click " + Messages + "area_message", "frames 10", "type " + Messages + "area_message[0] また来ますね", "click " + Messages + "btn_trans", "frames 90" }).ToArray ());
 			Assert.Equal (1, server.Log.ToString ().Split ("API Message/send").Length - 1);
 			Assert.Contains (player.Find ("MessageRoom(Clone)/UICanvas/RectMask/BalloonRect").GetComponentsInChildren<UnityEngine.UI.Text> (), t => t.text == "はるか");
+			// The touch walked the visitor (the room's first avatar) to the floor tile under it, where the message is left.
+			Assert.Equal ((2, 2), Tile ("MessageRoom(Clone)/Main3D/MessageAvatar[0]"));
 			OnDevice ("device-room-b");
 			Run ("click " + UI + "btn_message", "frames 300", "until また来ますね 10");
 			Assert.Equal (1, Rows (Messages + "Scroll/Content"));
+			// The owner's room shows the visitor (after the owner) at the message's tile.
+			Assert.Equal ((2, 2), Tile ("MessageRoom(Clone)/Main3D/MessageAvatar[1]"));
 		}
 
 		[Fact]
