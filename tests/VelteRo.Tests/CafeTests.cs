@@ -76,12 +76,13 @@ namespace VelteRo.Tests
 			player.Load ("Root");
 			Run ("frames 200", "click Title/UICanvas/RectMask/UIO_Title/box00000", "until / 3 3000", "frames " + frames);
 		}
-		/// <summary>パン and たまご made in the kitchen and taken on the field, on the kitchen side.</summary>
-		void Materials ()
+		/// <summary>パン and たまご made in the kitchen and taken on the field, on the kitchen side (meanwhile run as they are made, back on that side).</summary>
+		void Materials (Action meanwhile = null)
 		{
 			Run ("click " + UI + "bt_chouri", "frames 200", "tap Main/Main3D/Area[1]/Interior/キッチン/Collider", "frames 60", "click " + Kitchen + "UIO_top/bt_thumb_food1",
-				"frames 10", "click " + Kitchen + "UIO_top/bt_thumb_food2", "frames 10", "click " + Kitchen + "Back", "frames 600", "click " + Finished, "frames 30",
-				"click " + Finished, "frames 330");
+				"frames 10", "click " + Kitchen + "UIO_top/bt_thumb_food2", "frames 10", "click " + Kitchen + "Back");
+			meanwhile?.Invoke ();
+			Run ("frames 600", "click " + Finished, "frames 30", "click " + Finished, "frames 330");
 		}
 		/// <summary>A sandwich cooked from them and served to the first order, on the shop side.</summary>
 		void Sandwich ()
@@ -121,7 +122,15 @@ namespace VelteRo.Tests
 		public void MaterialsAreMadeTakenOnTheFieldAndStoredAndASlotIsBought ()
 		{
 			ToMain ("device-m");
-			Materials ();
+			// The shop side's icon of the kitchen follows it: the count done while one of the two is, a check once both are.
+			Materials (() => {
+				Run ("frames 10", "click " + UI + "bt_chouri", "frames 200");
+				UIO.UIOScene icon = player.Find (UI + "Scroll/Content/1/kitchen_icon.uio").GetComponent<UIO.UIOScene> ();
+				Assert.Equal (new[] { 2, 1 }, new[] { icon.FindSpot ("onoff_check").m_spotTagID, icon.FindSpot ("num_notice").m_number });
+				Run ("frames 150");
+				Assert.Equal (1, icon.FindSpot ("onoff_check").m_spotTagID);
+				Run ("click " + UI + "bt_chouri", "frames 200");
+			});
 			Assert.True (Served ("Food/CreateFoodMaterial") && Served ("Food/GetFoodMaterial"));
 			Assert.Equal (new[] { 1, 1 }, new[] { Held (5011), Held (13007) });
 			// The storage lists them; an item opens its detail.
@@ -149,8 +158,9 @@ namespace VelteRo.Tests
 			Materials ();
 			Sandwich ();
 			Assert.True (Served ("Food/CreateFood") && Served ("Food/OrderComplete"));
-			// The list left open shows the order that took the served one's place, whose customer has not come.
-			Assert.False (player.Find (Orders + "Scroll/Content/1/btn_offer").activeInHierarchy || player.Find (Orders + "Scroll/Content/1/btn_cancel").activeInHierarchy);
+			// The list left open draws its card (the first order by open time) as things stand: served or cancelled only once that order's customer sits.
+			bool sits = player.Find ("Main").GetComponent<MainField> ().IsExistClient (UserData.Get ().clientOrder.orders[0].slot);
+			Assert.Equal (sits, player.Find (Orders + "Scroll/Content/1/btn_offer").activeInHierarchy || player.Find (Orders + "Scroll/Content/1/btn_cancel").activeInHierarchy);
 			Assert.Equal (new[] { 1, 50, money + 4 + 8 }, new[] { UserData.Get ().playerLv, UserData.Get ().playerExp, UserData.Get ().money });
 			// The second order served passes level 1's 100 exp: the level-up opens ゆでたまご (limit_lv 2).
 			Run ("click " + Orders + "bt_back", "frames 120");
