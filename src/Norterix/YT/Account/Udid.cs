@@ -102,7 +102,15 @@ namespace Norterix.YT.Account
 				return false;
 			}
 			string	json = Encoding.UTF8.GetString( ba );
-			DeviceConfigure	newDeviceConfigure = JsonUtility.FromJson<DeviceConfigure>( json );
+			DeviceConfigure	newDeviceConfigure = null;
+			try {
+				newDeviceConfigure = JsonUtility.FromJson<DeviceConfigure>( json );
+			}
+			catch( Exception ) {
+			}
+			if( newDeviceConfigure == null ) {
+				return false;
+			}
 			deviceConfigure_.Copy( newDeviceConfigure );
 			return true;
 		}
