@@ -142,6 +142,13 @@ using UnityEngine.UI;
 						}
 					}
 				}
+				else if (0 <= this.touchFingure) {
+					// The tracked touch is gone although no Ended phase was seen.
+					var pos_event = new PointerEventData(EventSystem.current);
+					pos_event.dragging = false;
+					base.OnEndDrag(pos_event);
+					this.touchFingure = -1;
+				}
 			}
         }
         private bool IsAncestorOrSelf(Transform ancestor, Transform descendant)
