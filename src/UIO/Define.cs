@@ -759,6 +759,10 @@ namespace UIO
 			m_pSpotGroupRotation = null;
 			m_pSpotGroupTransparency = null;
 			m_layoutAlign = 0;
+			m_useOutline = false;
+			m_outluneDistX = 0.0f;
+			m_outluneDistY = 0.0f;
+			m_outlineColor = Color.white;
 			m_isAnimation = true;
 		}
 
