@@ -316,10 +316,10 @@ namespace UIO
 				while( i<nameBase.Length )
 				{
 					int si = i;
-					while( nameBase[i]!='\0' && nameBase[i]!='\r' && nameBase[i]!='\n' ) ++i;
+					while( i<nameBase.Length && nameBase[i]!='\0' && nameBase[i]!='\r' && nameBase[i]!='\n' ) ++i;
 					materials.Add( nameBase.Substring( si, i-si ) );
-					if( nameBase[i] == '\r' ) ++i;
-					if( nameBase[i] == '\n' ) ++i;
+					if( i<nameBase.Length && nameBase[i] == '\r' ) ++i;
+					if( i<nameBase.Length && nameBase[i] == '\n' ) ++i;
 				}
 
 				if( U.IsEquals( data, filePointer, D.Environment ) )
@@ -2042,7 +2042,7 @@ namespace UIO
 						moji++;
 					}
 
-					if( spot.m_text[moji]=='n' )
+					if( moji<spot.m_text.Length && spot.m_text[moji]=='n' )
 					{
 						moji++;
 						if( useBold ) mojiretsu += "</b>";
@@ -2054,7 +2054,7 @@ namespace UIO
 					}
 
 					// Bold
-					if( spot.m_text[moji]=='r' )
+					if( moji<spot.m_text.Length && spot.m_text[moji]=='r' )
 					{
 						if( useBold )
 						{
@@ -2063,7 +2063,7 @@ namespace UIO
 						}
 						moji++;
 					}
-					if( spot.m_text[moji]=='b' )
+					if( moji<spot.m_text.Length && spot.m_text[moji]=='b' )
 					{
 						if( !useBold )
 						{
@@ -2134,14 +2134,15 @@ namespace UIO
 							SetColor( 255, 255, 255, (int)(spot.m_alpha * 255f / 1000f) );
 
 							//グループ基準スポットから従属スポットへの位置補正
-							matrixDIS.Translate( m_x + baseSpot.m_x + baseSpot.m_width / 2f, -(m_y + baseSpot.m_y + baseSpot.m_bottom / 2f) );
+							int baseHeight = baseSpot.m_type == (int)(Type.Window) ? baseSpot.m_bottom : baseSpot.m_height;
+							matrixDIS.Translate( m_x + baseSpot.m_x + baseSpot.m_width / 2f, -(m_y + baseSpot.m_y + baseHeight / 2f) );
 							matrixDIS.Rotate( -spot.m_rotation / 10f );		//グループ回転補正
 							if	( ( (spot.m_animationAttribute & 2)!=0 ) )
 							{
 								SetFlip( Flip.Horizontal );	//左右反転
 							}
 							matrixDIS.Scale( spot.m_scaleX / 1000f, spot.m_scaleY / 1000f );	//グループスケール補正
-							matrixDIS.Translate( -baseSpot.m_width / 2f, (baseSpot.m_bottom) / 2f  );
+							matrixDIS.Translate( -baseSpot.m_width / 2f, (baseHeight) / 2f  );
 							matrixDIS.Translate( spot.m_x - baseSpot.m_x, -(spot.m_y - baseSpot.m_y) );	//＊グループ属性ではないので「GROUPX、GROUPY」による座標補正はローカル変数で行う＊
 
 							//サイズ補正
@@ -2954,7 +2955,7 @@ namespace UIO
 					}
 				}
 
-				else
+				else if( spot.m_maxAnimationCount>3 )
 				{
 					if((spot.m_attribute & 8) == 0)
 					{
@@ -3346,8 +3347,8 @@ namespace UIO
 
 
 		/// <summary>
-		/// Resets the scene while keeping the list entries. The spot and name lists are cleared in
-		/// place, not emptied, and m_spotDic keeps its entries, so a later Load adds to both.
+		/// Resets the scene. Each spot is cleared, then the spot, name and sample lists and
+		/// m_spotDic are emptied, so a later Load starts from nothing. Backup spots are cleared in place.
 		/// </summary>
 		void Clear()
 		{
@@ -3387,6 +3388,12 @@ namespace UIO
 			{
 				m_sampleImages[i] = null;
 			}
+
+			m_spot.Clear();
+			m_spotDic.Clear();
+			m_materialName.Clear();
+			m_sampleName.Clear();
+			m_sampleImages.Clear();
 
 			m_offsetX = 0f;
 			m_offsetY = 0f;
