@@ -32,6 +32,7 @@ namespace Utils
 				using (MemoryStream dstStream = new MemoryStream ()) {
 					DeflateStream decompressor = new DeflateStream (dstStream, CompressionMode.Decompress);
 					decompressor.Write (src, srcofs, compressedSize);
+					decompressor.Close ();
 					dst = dstStream.ToArray ();
 					isSuccess = true;
 				}
