@@ -554,12 +554,8 @@ namespace VelteRo
 
 				int x = seat.x;
 				int z = seat.z;
+				// seat.rotate already holds the chair type's offset (SetMapStatus).
 				int rot = seat.rotate;
-				byte spot = statusMapLand[seat.z, seat.x];
-				if(MInteriorFigureType.Type.CHAIR_0 <= spot
-				&& spot <= MInteriorFigureType.Type.CHAIR_270){
-					rot = (rot + (spot - MInteriorFigureType.Type.CHAIR_0)) % 4;
-				}
 				// Direction 0 faces +z, 1 faces +x, 2 faces -z and 3 faces -x. The cell in front
 				// must hold the table.
 				if(0 == rot){
