@@ -681,7 +681,7 @@ namespace VelteRo
             {
                 walkRootStep_++;
                 
-                targetPosition_ = new Vector3(targetLastPosition_.x + 0.5f, 0.0f, targetLastPosition_.z + 0.5f);
+                targetPosition_ = new Vector3(targetLastPosition_.x, 0.0f, targetLastPosition_.z);
                 
                 // Only players, with a positive user_id, are shifted 0.3 in the direction given by
                 // targetLastRotate_.
