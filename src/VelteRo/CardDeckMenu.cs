@@ -1889,7 +1889,7 @@ namespace VelteRo
 			}
 			if (null != inputButtonObj_)
 			{
-				inputButtonObj_.SetActive(false);
+				inputButtonObj_.SetActive(true);
 			}
 			lastSelectChara_ = selectChara_;
 		}
