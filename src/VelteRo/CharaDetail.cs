@@ -1287,6 +1287,10 @@ namespace VelteRo
 			uio_chara_bg_.SetActive(false);					
 			uio_chara_prof_.SetActive(false);	
 			emoteLayer_.gameObject.SetActive(false);
+			foreach(var item_id in stillListIDs_) 
+			{
+				MaterialData.Get().ReleaseCharaStillThumbnail(item_id, 1);
+			}
 			stillListIDs_.Clear();
 			stillListObjs_.Clear();
 			stillListUIOs_.Clear();
