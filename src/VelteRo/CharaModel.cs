@@ -226,9 +226,9 @@ namespace VelteRo
 		public IEnumerator CreatePlayer(MonoBehaviour mono, Dictionary<int, int> avatar, Transform parent, ModelSetting setting)
 		{
 			MaterialData		materialData = MaterialData.Get();
-			RuntimeAnimatorController	baseAnim = materialData.GetCharaCommonAnimCtrl();
-			// This second lookup returns the same getter as the first, so only the load below can
-			// change the result.
+			RuntimeAnimatorController	baseAnim = setting.baseAnim;
+			// The shared common controller is used only when the setting supplies none, and is
+			// loaded when not yet available.
 			if(null == baseAnim) {
 				baseAnim = materialData.GetCharaCommonAnimCtrl();
 				if(null == baseAnim) {
