@@ -452,7 +452,7 @@ namespace VelteRo {
 
         var texture       = textures_[layer.tex];
         
-        var offset_u          = Util.NormalizeValue(layer.lft - 0.5f, texture.width);
+        var offset_u          = Util.NormalizeValue(layer.lft + 0.5f, texture.width);
         // Texture v runs bottom-up, so the rect's lower edge is the layer's bottom row (top + h)
         // flipped against the texture height. The half-texel offsets here and on lft keep sampling
         // inside the part so neighbouring parts in the packed image do not bleed in.
