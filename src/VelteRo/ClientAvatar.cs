@@ -186,8 +186,7 @@ namespace VelteRo
 			int[,] cost_map = new int[areaObject_.size_z, areaObject_.size_x];
 			int max_cost = 0;
 			{
-				// Only the cost-map origin is clamped into the grid; CreateRoute below still uses
-				// the unclamped now_x and now_z.
+				// The origin is clamped into the grid for both the cost map and the route.
 				int from_x = now_x;
 				int from_z = now_z;
 				if (from_x < 0) from_x = 0;
@@ -195,10 +194,10 @@ namespace VelteRo
 				if (from_z < 0) from_z = 0;
 				if (from_z > areaObject_.size_z -1) from_z = areaObject_.size_z - 1;
 				max_cost = CreateMoveCostMap(cost_map, from_x, from_z);
+				// route entries are {z, x}. With fewer than two entries the walk loop below does not
+				// run.
+				CreateRoute(route, cost_map, from_x, from_z, dst_x, dst_z);
 			}
-			// route entries are {z, x}. With fewer than two entries the walk loop below does not
-			// run.
-			CreateRoute(route, cost_map, now_x, now_z, dst_x, dst_z);
 
 			//航路で移動
 			bool motionChange = false;
