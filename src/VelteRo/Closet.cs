@@ -497,7 +497,7 @@ namespace VelteRo {
             }
             groupTexturesOn_.Clear();
             foreach (KeyValuePair<int, Texture> wk in groupTexturesOff_) {
-                materialData_.ReleaseAvatarGroupIconOn(wk.Key);
+                materialData_.ReleaseAvatarGroupIconOff(wk.Key);
             }
             groupTexturesOff_.Clear();
             SavingScrollObject.Release(ref tabScrollObj_);
