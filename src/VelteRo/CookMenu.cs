@@ -2155,7 +2155,7 @@ namespace VelteRo
         // レベル以下
         if (this.userData_.playerLv < mFoodMaterial.limit_lv)
         {
-          this.mainButton_ = MainButton.JUMP;
+          this.mainButton_ = MainButton.LIMITED;
         }
         else
         {
