@@ -774,9 +774,10 @@ namespace VelteRo
 					else if (SelectDeckExec.START == selectDeckExec_)
 					{
 						sound_.PlaySe(Sound.SeID.OK);
-						// The dance is looked up by selectDanceID and used without a null check,
-						// so a valid selection is assumed when Start is pressed.
-						if (0 < masterData_.mDance.Get(selectDanceID).event_id)
+						// The dance is looked up by selectDanceID; with no match it is treated as
+						// a non-event dance.
+						var startDance = masterData_.mDance.Get(selectDanceID);
+						if (startDance != null && 0 < startDance.event_id)
 						{
 							// イベントダンス
 							yield return DanceStep();
@@ -882,7 +883,7 @@ namespace VelteRo
 				var slot = index + 1;
 				var cardSpot = string.Format("pattern_card{0}", slot);
 				// カード機能追加
-				var cardObj = uio_party_choice_2_[0].CreateSpotObject(cardSpot, true);
+				var cardObj = uio_party_choice_2_[1].CreateSpotObject(cardSpot, true);
 				var trigger = UIHelper.CreateEventTrigger(cardObj);
 				EnableSlideAndClickEvent(trigger, slideArea, onLeft, onRight, () => {
 					var deck = userData_.NowDeck();
@@ -994,7 +995,8 @@ namespace VelteRo
 		// 画像の更新
 		void UpdateDeckImage()
 		{
-			var eventDanceId = masterData_.mDance.Get(selectDanceID).event_id;
+			var selectDance = masterData_.mDance.Get(selectDanceID);
+			var eventDanceId = (selectDance != null) ? selectDance.event_id : 0;
 			for (int i = 0; i < 3; ++i)
 			{
 				// Three deck panels: left, centre and right of the selected deck, wrapping over
@@ -1339,6 +1341,10 @@ namespace VelteRo
 		{
 			sound_.PlaySe(Sound.SeID.OPEN_DIALOG);
 			InitDancePlayed();
+			if (uio_dance_ui_ == null)
+			{
+				yield break;
+			}
 			while (true)
 			{
 				UpdateDancePlayed();
@@ -1371,8 +1377,8 @@ namespace VelteRo
 		// UIO初期化
 		void InitDancePlayed()
 		{
-			// If the archive cannot be made, uio_dance_ui_ stays unset and the first
-			// UpdateDancePlayed in the loop will use it anyway.
+			// If the archive cannot be made, uio_dance_ui_ stays unset and DancePlayedStep
+			// leaves before its loop.
 			uio_dance_ui_archive_ = UIOZipDataHolder.CreateDanceUI();
 			if (uio_dance_ui_archive_ == null)
 			{
