@@ -17,7 +17,7 @@ namespace VelteRo
 		// 一ヶ月あたりの秒数
 		public static readonly int MONTH = DAY * 30;
 		// 一年あたりの秒数
-		public static readonly int YEAR = MONTH * 365;
+		public static readonly int YEAR = DAY * 365;
 		// 1 秒
 		public static readonly int NANO_SEC = 10000000;
 		// 日本のタイムスタンプ
