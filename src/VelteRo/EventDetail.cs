@@ -423,8 +423,8 @@ public class EventDetail : SubScene {
 						ClearMemberList();
 					}
 				} else if (mainExec_ == MainExec.EVENT_MOVE_RIGHT) {
-					// Right moves only from a non-zero index. With two events, +1 mod 2 takes
-					// index 1 back to 0.
+					// Right moves only from a non-zero index. It steps back one, so index 1
+					// returns to 0.
 					if (1 < eventList_.Count && 0 < selectEventIndex_) {
 						// リスト選択SE
 						sound_.PlaySe( Sound.SeID.LIST_MOVE );
@@ -433,7 +433,7 @@ public class EventDetail : SubScene {
 						ReleaseEventButton();
 
 						// Event移動
-						selectEventIndex_ = (selectEventIndex_+1)%eventList_.Count;
+						selectEventIndex_ = (selectEventIndex_+eventList_.Count-1)%eventList_.Count;
 						selectEventID_ = eventList_[ selectEventIndex_ ];
 
 						// 表示決定
@@ -1860,6 +1860,7 @@ public class EventDetail : SubScene {
 				ReleaseUserModel( selectItem_ );
 				// The list only shrinks to fit FOLLOWER after the server agrees. A limit error
 				// leaves the row in place.
+				CreateMemberList();
 				variableListScrollObj_.Resize( memberList_[ MemberType.FOLLOWER ].Count );
 			} else if ( SvrConnect.NakamaOkResult.NOT_EXIST == result ) {
 				// Note: 相手に拒否された
@@ -1868,6 +1869,7 @@ public class EventDetail : SubScene {
 				memberList_[ MemberType.FOLLOWER ].Remove( selectItem_ );
 				// モデルを削除
 				ReleaseUserModel( selectItem_ );
+				CreateMemberList();
 				variableListScrollObj_.Resize( memberList_[ MemberType.FOLLOWER ].Count );
 			} else if ( SvrConnect.NakamaOkResult.MY_LIMIT == result ) {
 				// Note: 自分が人数制限を超えている
@@ -1906,6 +1908,7 @@ public class EventDetail : SubScene {
 				memberList_[ MemberType.FOLLOWER ].Remove( selectItem_ );
 				// モデルを削除
 				ReleaseUserModel( selectItem_ );
+				CreateMemberList();
 				variableListScrollObj_.Resize( memberList_[ MemberType.FOLLOWER ].Count );
 			}
 			else {
