@@ -1171,12 +1171,12 @@ namespace VelteRo
                         if (diffTime < Date.HOUR)
                         {
                             gachaHelper.ChangeSpotTag("ctrl_countdown", 2, 0);
-                            gachaHelper.SetNumber("num_limitday", diffTime % Date.HOUR);
+                            gachaHelper.SetNumber("num_limitday", diffTime / Date.MINUTE);
                         }
                         else if (diffTime < Date.DAY)
                         {
                             gachaHelper.ChangeSpotTag("ctrl_countdown", 1, 0);
-                            gachaHelper.SetNumber("num_limitday", diffTime % Date.DAY);
+                            gachaHelper.SetNumber("num_limitday", diffTime / Date.HOUR);
                         }
                         else
                         {
@@ -1190,7 +1190,8 @@ namespace VelteRo
                     // Index 1 is taken as the multi-draw goods. The first number is the single
                     // price times its lot count and the second the actual bundle price. With price
                     // 15 and a 10-draw bundle at 135, it shows 150 against 135.
-                    MGachaGoods.One goods2 = masterData_.mGachaGoods.Get(gachaGoodsIDDict_[id][1]);
+                    int goods2Id = 1 < gachaGoodsIDDict_[id].Count ? gachaGoodsIDDict_[id][1] : goodsId;
+                    MGachaGoods.One goods2 = masterData_.mGachaGoods.Get(goods2Id);
                     gachaHelper.ChangeSpotTag("pattern_price_2", 1, 0);
                     gachaHelper.SetNumber("num_11price_01", goods.price * goods2.lot_count);
                     gachaHelper.SetNumber("num_11price_02", goods2.price);
