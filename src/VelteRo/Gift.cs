@@ -232,9 +232,6 @@ namespace VelteRo
 				materialData_.ReleaseInteriorIcon(item.Key);
 			}
 			foreach( KeyValuePair<int, Texture> item in cacheTextures_[(int)TextureType.FOOD_MATERIAL] ) {
-				materialData_.ReleaseFoodIcon(item.Key);
-			}
-			foreach( KeyValuePair<int, Texture> item in cacheTextures_[(int)TextureType.FOOD_MATERIAL] ) {
 				materialData_.ReleaseFoodAfterIcon(item.Key);
 			}
 			foreach( KeyValuePair<int, Texture> item in cacheTextures_[(int)TextureType.ITEM] ) {
@@ -1142,11 +1139,13 @@ namespace VelteRo
 					MInterior.One interior = masterData_.mInterior.Get(gift_item.item_id);
 					// Interior icons are keyed by the model id from master data, not by the gift's
 					// item id.
-					int index = interior.model_id;
-					if( cacheTextures_[(int)TextureType.INTERIOR].ContainsKey(index) == false ){
-						cacheTextures_[(int)TextureType.INTERIOR][index] = materialData_.GetInteriorIcon(index);
+					if( null != interior ){
+						int index = interior.model_id;
+						if( cacheTextures_[(int)TextureType.INTERIOR].ContainsKey(index) == false ){
+							cacheTextures_[(int)TextureType.INTERIOR][index] = materialData_.GetInteriorIcon(index);
+						}
+						ret = cacheTextures_[(int)TextureType.INTERIOR][index];
 					}
-					ret = cacheTextures_[(int)TextureType.INTERIOR][index];
 				}
 				break;
 			case ConstValue.GIFT_TYPE_FOOD:
