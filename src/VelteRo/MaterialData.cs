@@ -530,8 +530,8 @@ namespace VelteRo
         void ReleaseAssetData( Dictionary<int, CountData<AssetData<GameObject>>> dict, int key, int count )
         {
             // Same rule for bundle-backed models. An entry whose load is still pending is null
-            // here.
-            if( true == dict.ContainsKey( key ) )
+            // here and is left as is.
+            if( true == dict.ContainsKey( key ) && null != dict[key] )
             {
                 var v = dict[key];
                 v.count -= count;
@@ -622,6 +622,10 @@ namespace VelteRo
 
             AssetBundleCreateRequest    ab  = AssetBundle.LoadFromFileAsync( fileName );
             yield return ab;
+            if( null == ab.assetBundle ) {
+                dict.Remove( id );
+                yield break;
+            }
 
             AssetBundleRequest          req = ab.assetBundle.LoadAssetAsync( contentName );
             yield return req;
@@ -1285,15 +1289,22 @@ namespace VelteRo
         /// <returns>コルーチンパラメータ</returns>
         public IEnumerator	LoadCharaDanceAnimCtrl( int dance_id )
         {
-            // Only a finished load is skipped here; a load still running for this id is not
-            // detected.
+            // A finished load is skipped here; a load still running for this id is waited for.
             if( true == charaDanceAnim_.ContainsKey( dance_id ) ) {
+                while( true == charaDanceAnim_.ContainsKey( dance_id ) && null == charaDanceAnim_[dance_id] ) {
+                    yield return null;
+                }
                 yield break;
             }
+            charaDanceAnim_[dance_id] = null;
 
             AssetBundleCreateRequest ab = AssetBundle.LoadFromFileAsync(
                     FileName.DanceAnimAssetCache( dance_id ) );
             yield return ab;
+            if( null == ab.assetBundle ) {
+                charaDanceAnim_.Remove( dance_id );
+                yield break;
+            }
 
             // リクエストが正しく処理されたか確認
             AssetBundleRequest	request = ab.assetBundle.LoadAssetAsync( FileName.DanceAnimAssetContent( dance_id ) );
@@ -1301,9 +1312,12 @@ namespace VelteRo
             RuntimeAnimatorController	anim = request.asset as RuntimeAnimatorController;
             if( null != anim ) {
                 // Same rule as models: the dance entry starts at count 0 and GetCharaDanceAnimCtrl
-                // adds the uses. Unlike LoadModel there is no pending placeholder, so two loads
-                // for the same id started in the same frame both pass the ContainsKey check.
+                // adds the uses. As in LoadModel, a null entry marks a pending load, so a second
+                // load for the same id waits instead of loading the bundle again.
                 charaDanceAnim_[dance_id] = new CountData<AssetData<RuntimeAnimatorController>>( new AssetData<RuntimeAnimatorController>( ab.assetBundle, anim ), 0 );
+            }
+            else {
+                charaDanceAnim_.Remove( dance_id );
             }
         }
 
@@ -1315,7 +1329,7 @@ namespace VelteRo
         public RuntimeAnimatorController	GetCharaDanceAnimCtrl( int dance_id )
         {
             // Each Get adds one use; returns null while the id is not loaded.
-            if( true == charaDanceAnim_.ContainsKey( dance_id ) ) {
+            if( true == charaDanceAnim_.ContainsKey( dance_id ) && null != charaDanceAnim_[dance_id] ) {
                 var data    = charaDanceAnim_[dance_id];
                 data.count += 1;
                 return data.data.data;
@@ -1330,7 +1344,7 @@ namespace VelteRo
         /// <param name="count">解放個数</param>
         public void	ReleaseCharaDanceAnimCtrl( int dance_id, int count = 1 )
         {
-            if( true == charaDanceAnim_.ContainsKey( dance_id ) ) {
+            if( true == charaDanceAnim_.ContainsKey( dance_id ) && null != charaDanceAnim_[dance_id] ) {
                 var data    = charaDanceAnim_[dance_id];
                 // Count at zero or below releases the bundle and drops the entry.
                 data.count -= count;
@@ -1347,7 +1361,9 @@ namespace VelteRo
         {
             // Frees every dance controller whatever its count.
             foreach( var i in charaDanceAnim_ ) {
-                i.Value.data.Release();
+                if( null != i.Value ) {
+                    i.Value.data.Release();
+                }
             }
             charaDanceAnim_.Clear();
         }
@@ -1592,7 +1608,7 @@ namespace VelteRo
         public void UseInterior( int model_id, int count = 1 ) {
             // Adds uses without returning the model; ids that are not loaded, or whose load is
             // still pending, are ignored, so the count is not kept for them.
-            if( true == interiorModel_.ContainsKey( model_id ) ) {
+            if( true == interiorModel_.ContainsKey( model_id ) && null != interiorModel_[model_id] ) {
                 var v   = interiorModel_[model_id];
                 v.count += count;
             }
