@@ -61,7 +61,7 @@ public class MessageAvatar : Avatar
 
 		areaObject_ = areaObject;
 
-		SetSpeedRate(moveSpeed_);
+		SetSpeedRate(speed_rate_);
 	}
 
 	public override void Release()
