@@ -395,9 +395,9 @@ namespace VelteRo
 				}
 			}
 
-			// MessageUser takes hair first and face second, but FACE is passed first here. The
+			// MessageUser takes hair first and face second. The
 			// same argument order is used at every call site.
-			messageUsers_[userData_.user_id] = new MessageUser(userData_.user_id, userData_.user_name, userData_.equipPlayerAvatar[MAvatar.Type.FACE],userData_.equipPlayerAvatar[MAvatar.Type.HAIR],userData_.equipPlayerAvatar[MAvatar.Type.TOP],userData_.equipPlayerAvatar[MAvatar.Type.BOTTOM],userData_.equipPlayerAvatar[MAvatar.Type.EYE]);
+			messageUsers_[userData_.user_id] = new MessageUser(userData_.user_id, userData_.user_name, userData_.equipPlayerAvatar[MAvatar.Type.HAIR],userData_.equipPlayerAvatar[MAvatar.Type.FACE],userData_.equipPlayerAvatar[MAvatar.Type.TOP],userData_.equipPlayerAvatar[MAvatar.Type.BOTTOM],userData_.equipPlayerAvatar[MAvatar.Type.EYE]);
 
 			if (userData_.user_id == owner_user_id_) {
 				yield return CreateDancer(userData_.NowDeck());
@@ -710,7 +710,7 @@ namespace VelteRo
 				playerAvatar_[MAvatar.Type.EYE] = c.getInt("eye");
 			}
 
-			messageUsers_[owner_user_id_] = new MessageUser(owner_user_id_, player_name_, playerAvatar_[MAvatar.Type.FACE],playerAvatar_[MAvatar.Type.HAIR],playerAvatar_[MAvatar.Type.TOP],playerAvatar_[MAvatar.Type.BOTTOM],playerAvatar_[MAvatar.Type.EYE]);
+			messageUsers_[owner_user_id_] = new MessageUser(owner_user_id_, player_name_, playerAvatar_[MAvatar.Type.HAIR],playerAvatar_[MAvatar.Type.FACE],playerAvatar_[MAvatar.Type.TOP],playerAvatar_[MAvatar.Type.BOTTOM],playerAvatar_[MAvatar.Type.EYE]);
 
 
 			// お店を抜き出す
@@ -1711,7 +1711,7 @@ namespace VelteRo
 						int eye = each.getInt("eye");
 						string name = each.getString("name");
 
-						messageUsers_[user_id] = new MessageUser(user_id, name, face, hair, top, bottom, eye);
+						messageUsers_[user_id] = new MessageUser(user_id, name, hair, face, top, bottom, eye);
 					}
 				} else {
 					Util.Tr("MESSAGE GET ERROR");
