@@ -262,6 +262,8 @@ namespace VelteRo
 				}
 				
 				max_cost = CreateMoveCostMap(cost_map, x, z);
+				now_x = x;
+				now_z = z;
 			}
 
 			int min_walk_cost = 0;
@@ -384,6 +386,8 @@ namespace VelteRo
 					}
 					
 					CreateMoveCostMap(cost_map_from_chara, x, z);
+					now_x = x;
+					now_z = z;
 				}
 
 			}
