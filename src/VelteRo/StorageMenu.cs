@@ -391,8 +391,8 @@ public class StorageMenu : SubScene {
 					rectTransformOne.anchorMax = new Vector2( 0.0f, 1.0f );
 					rectTransformOne.pivot = new Vector2( 0.0f, 1.0f );
 					// Cells are anchored and pivoted at the top-left corner, so the thum_NN spot
-					// coordinates map straight to their place in the row.
-					rectTransformOne.anchoredPosition = new Vector2( spot.m_x, spot.m_y );
+					// coordinates map to their place in the row, with y negated as spot y grows downward.
+					rectTransformOne.anchoredPosition = new Vector2( spot.m_x, -spot.m_y );
 					rectTransformOne.sizeDelta = new Vector2( width, height );
 
 					// 行に追加
