@@ -80,7 +80,7 @@ namespace VelteRo
 				obj_ = null;
 				charaPlayer_ = null;
 				emotePlayer_ = null;
-				emoteOrder_ = 0;
+				emoteOrder_ = -1;
 				isEmoteOrder_ = false;
 
 				setScale(1.0f);
@@ -446,11 +446,12 @@ namespace VelteRo
 			}
 
 			/// <summary>
-			/// Only drops the effects; isAct_ and the stored scale, position and colour are left as
+			/// Drops the effects and clears isAct_; the stored scale, position and colour are left as
 			/// they are.
 			/// </summary>
 			public void ResetEffect()
 			{
+				this.isAct_ = false;
 				this.alpha_ = null;
 				this.moveX_ = null;
 				this.moveY_ = null;
@@ -888,7 +889,7 @@ namespace VelteRo
 								this.effectNow_ += this.effectVal_ * UnityEngine.Time.deltaTime / this.effectSec_;
 							}
 							else{
-								this.effectNow_ = this.effectTarget_;
+								this.effectNow_ = this.origin;
 							}
 							
 							if(this.origin <= this.effectNow_){
@@ -901,7 +902,7 @@ namespace VelteRo
 								this.effectNow_ -= this.effectVal_ * UnityEngine.Time.deltaTime / this.effectSec_;
 							}
 							else{
-								this.effectNow_ = this.effectTarget_;
+								this.effectNow_ = this.origin;
 							}
 							
 							if(this.effectNow_ <= this.origin){
