@@ -777,7 +777,7 @@ public class StoryEffect{
 				//位置指定で書き換え.
 				RectTransform rectTr = bgObj_.GetComponent<RectTransform>();
 				Vector2 vec = rectTr.anchoredPosition;
-				vec.x = swingBgCtl_.origin + swingBgCtl_.effectNow_;
+				vec.x = swingBgCtl_.effectNow_;
 				rectTr.anchoredPosition = vec;
 			}
 
@@ -790,7 +790,7 @@ public class StoryEffect{
 			if (swingWindowCtl_.update()) {
 				Vector2 vec = windowRect_.anchoredPosition;
 				// Abs keeps the window on or left of origin whatever the sign of effectNow_.
-				vec.x = swingWindowCtl_.origin - System.Math.Abs(swingWindowCtl_.effectNow_);
+				vec.x = swingWindowCtl_.origin - System.Math.Abs(swingWindowCtl_.effectNow_ - swingWindowCtl_.origin);
 				windowRect_.anchoredPosition = vec;
 			} else {
 				// Once the swing stops, the window is put back exactly at origin.
