@@ -97,7 +97,7 @@ namespace VelteRo
                 if (item_[i].obj_ != null)
                 {
                     Image image = item_[i].obj_.GetComponent<Image>();
-                    if (image != null)
+                    if (image != null && image.sprite != null)
                     {
                         // The texture is destroyed before the sprite, while the sprite reference
                         // can still reach it.
@@ -220,7 +220,7 @@ namespace VelteRo
             if (item_[index].obj_ != null)
             {
                 Image image = item_[index].obj_.GetComponent<Image>();
-                if (image != null)
+                if (image != null && image.sprite != null)
                     Util.DestroyAny(image.sprite.texture);
             }
             // Runs even when obj_ is null, so it relies on Util.DestroyGameObject handling null
@@ -884,11 +884,12 @@ namespace VelteRo
             }
 
             /// <summary>
-            /// Clears every effect but leaves isAct_ alone. init calls this just before the slot is
+            /// Clears every effect and isAct_. init calls this just before the slot is
             /// freed.
             /// </summary>
             public void ResetEffect()
             {
+                isAct_ = false;
                 alpha_ = null;
                 moveX_ = null;
                 moveY_ = null;
@@ -1314,7 +1315,7 @@ namespace VelteRo
                             if (0 < effectSec_)
                                 effectNow_ += effectVal_ * Time.deltaTime / effectSec_;
                             else
-                                effectNow_ = effectTarget_;
+                                effectNow_ = origin;
 
                             if (origin <= effectNow_)
                             {
@@ -1327,7 +1328,7 @@ namespace VelteRo
                             if (0 < effectSec_)
                                 effectNow_ -= effectVal_ * Time.deltaTime / effectSec_;
                             else
-                                effectNow_ = effectTarget_;
+                                effectNow_ = origin;
 
                             if (effectNow_ <= origin)
                             {
