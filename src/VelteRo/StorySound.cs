@@ -248,6 +248,7 @@ public class StorySound{
 		} else {
 			// Nothing is tracked, so any untracked BGM is stopped before the fade-in.
 			sound_.StopBgm();
+			sound_.PlayBgm(id, 0.0f, true);
 			bgmMainCtl_.setFadeIn(id, Story.volBgm_, sec);
 			bgmSubCtl_.set();
 		}
