@@ -174,9 +174,12 @@ namespace VelteRo
         public void SetButtonFunc(ButtonNo no, SimpleFunc func)
         {
             // Stored even when no button exists yet, so buttons created later pick it up. Null
-            // clears the existing listener, but CreateButton would then add a handler that calls
-            // null.
-            buttonFuncs[no] = func;
+            // clears the existing listener and removes the entry, so later buttons get no
+            // handler.
+            if (func != null)
+                buttonFuncs[no] = func;
+            else
+                buttonFuncs.Remove(no);
             if (buttons.ContainsKey(no))
             {
                 buttons[no].onClick.RemoveAllListeners();
