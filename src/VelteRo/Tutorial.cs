@@ -93,9 +93,9 @@ namespace VelteRo
 				userData_.AddPlayerExp(-TutorialStep.ORDER_FOOD_CREATE_EXP_2);
 				userData_.SubMoney(TutorialStep.ORDER_FOOD_COMPLETE_MONEY_2);
 			}
-			// Strictly less than: once CHARA_ORDER has been reached, the level and experience of
-			// this capture target are left as they are.
-			if(userData_.tutorialStep < TutorialStep.CHARA_ORDER) {
+			// The level-up of this capture target happens inside CHARA_ORDER, so its level and
+			// experience are reset while that stage or an earlier one is still ahead.
+			if(userData_.tutorialStep <= TutorialStep.CHARA_ORDER) {
 				userData_.captureTarget[TutorialStep.ORDER_CLIENT_CHARA_ID_2].DebugSetLv(1);
 				userData_.captureTarget[TutorialStep.ORDER_CLIENT_CHARA_ID_2].DebugSetExp(0);
 			}
