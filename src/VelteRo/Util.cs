@@ -170,7 +170,7 @@ namespace VelteRo
 			{
 				try
 				{
-					return float.Parse(str);
+					return float.Parse(str, System.Globalization.CultureInfo.InvariantCulture);
 				}
 				catch(System.Exception)
 				{
@@ -1028,14 +1028,15 @@ namespace VelteRo
 
 			int num = width * height;
 			Color32[] pixels = new Color32[num];
-			int ptr = 0x12;
+			int ptr = 0x12 + (data[0x0] & 0xFF);//ID領域を飛ばす
+			int bytesPerPixel = (data[0x10] & 0xFF) / 8;
 
 			for(int i = 0; i < num; ++i)
 			{
 				var b = data[ptr++];
 				var g = data[ptr++];
 				var r = data[ptr++];
-				var a = data[ptr++];
+				var a = 4 <= bytesPerPixel ? data[ptr++] : (byte)0xFF;
 				pixels[i] = new Color32(r, g, b, a);
 			}
 
@@ -1361,6 +1362,7 @@ namespace VelteRo
 
 			var clipboardManager = currentActivity.Call<AndroidJavaObject>("getSystemService", "clipboard");
 			var clipData = clipboardManager.Call<AndroidJavaObject>("getPrimaryClip");
+			if(null == clipData) return res;
 			var item = clipData.Call<AndroidJavaObject>("getItemAt", 0);
 
 			res = item.Call<string>("getText");
