@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 
 namespace jp_co_norterix_data
 {
@@ -133,9 +134,8 @@ namespace jp_co_norterix_data
 		{
 			JSON2Node node = new JSON2Node ();
 			node.type = JSONType.JTFloat;
-			// ToString uses the current culture, so in locales with a decimal comma 1.5 is written
-			// as "1,5" and read back as two tokens.
-			node.sVal = val.ToString ();
+			// ToString uses the invariant culture, so 1.5 is written as "1.5" in every locale.
+			node.sVal = val.ToString (CultureInfo.InvariantCulture);
 			nodes.Insert (index, node);
 			return true;
 		}
