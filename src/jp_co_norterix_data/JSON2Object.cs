@@ -133,8 +133,8 @@ namespace jp_co_norterix_data
 			}
 			JSON2Node node = new JSON2Node ();
 			node.type = JSONType.JTFloat;
-			// Formatted with the current culture, as in JSON2Array.putFloat.
-			node.sVal = val.ToString ();
+			// Formatted with the invariant culture so the decimal separator is always a dot.
+			node.sVal = val.ToString (System.Globalization.CultureInfo.InvariantCulture);
 			nodes [key] = node;
 			return true;
 		}
