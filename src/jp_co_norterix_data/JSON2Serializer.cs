@@ -1,9 +1,37 @@
 using System.Collections.Generic;
+using System.Text;
 
 namespace jp_co_norterix_data
 {
 	public static class JSON2Serializer
 	{
+		private static string escapeJSON2String (string v)
+		{
+			if (v == null) {
+				return string.Empty;
+			}
+			StringBuilder sb = new StringBuilder (v.Length);
+			foreach (char c in v) {
+				switch (c) {
+				case '"': sb.Append ("\\\""); break;
+				case '\\': sb.Append ("\\\\"); break;
+				case '\b': sb.Append ("\\b"); break;
+				case '\f': sb.Append ("\\f"); break;
+				case '\n': sb.Append ("\\n"); break;
+				case '\r': sb.Append ("\\r"); break;
+				case '\t': sb.Append ("\\t"); break;
+				default:
+					if (c < 0x20) {
+						sb.Append ("\\u").Append (((int)c).ToString ("x4"));
+					} else {
+						sb.Append (c);
+					}
+					break;
+				}
+			}
+			return sb.ToString ();
+		}
+
 		/// <summary>
 		/// Appends to s in place; elements are comma-separated, so an empty array writes "[]".
 		/// </summary>
@@ -22,11 +50,10 @@ namespace jp_co_norterix_data
 				} else if (node.type == JSONType.JTFloat) {
 					s += node.sVal;
 				} else if (node.type == JSONType.JTString) {
-					// String values are wrapped in quotes exactly as stored, with no escaping, so
-					// a value holding a quote or backslash produces output the parser here cannot
-					// read back.
+					// String values are wrapped in quotes, with quote, backslash and control
+					// characters escaped.
 					s += "\"";
-					s += node.sVal;
+					s += escapeJSON2String (node.sVal);
 					s += "\"";
 				} else if (node.type == JSONType.JTBoolean) {
 					s += node.sVal;
@@ -51,8 +78,8 @@ namespace jp_co_norterix_data
 				if (i != 0) {
 					s += ",";
 				}
-				// Keys are written without escaping, the same way as string values.
-				s += "\"" + key + "\"";
+				// Keys are escaped the same way as string values.
+				s += "\"" + escapeJSON2String (key) + "\"";
 				s += ":";
 				if (node.type == JSONType.JTInteger) {
 					s += node.sVal;
@@ -60,7 +87,7 @@ namespace jp_co_norterix_data
 					s += node.sVal;
 				} else if (node.type == JSONType.JTString) {
 					s += "\"";
-					s += node.sVal;
+					s += escapeJSON2String (node.sVal);
 					s += "\"";
 				} else if (node.type == JSONType.JTBoolean) {
 					s += node.sVal;

@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 using System.Web;
 using jp_co_norterix_data;
 
@@ -166,7 +167,9 @@ namespace GameServer
 
 		JsonObject CallApi(string text)
 		{
-			JSON2Object req = JSON2Parser.parseObject(text) ?? new JSON2Object();
+			// A request is plain JSON, its strings escaped (JSON2Serializer); it is read as the client reads a reply (Json:
+			// a double quote in a string comes in as a single one).
+			JSON2Object req = JSON2Parser.parseObject(Regex.Unescape(Json.Write(JsonNode.Parse(text)))) ?? new JSON2Object();
 			JsonObject reply;
 			lock (api)
 			{
