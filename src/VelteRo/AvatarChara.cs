@@ -340,8 +340,8 @@ namespace VelteRo
 			}
 			else
 			{
-				int now_x = intPosX;
-				int now_z = intPosZ;
+				int now_x = Util.SmallOf(Util.LargeOf(intPosX, 0), areaObject_.size_x - 1);
+				int now_z = Util.SmallOf(Util.LargeOf(intPosZ, 0), areaObject_.size_z - 1);
 				int dst_x = 0;
 				int dst_z = 0;
 
@@ -351,8 +351,7 @@ namespace VelteRo
 				int[,] cost_map = new int[areaObject_.size_z, areaObject_.size_x];
 				// The start cell is clamped into the grid before the cost map is built, so a
 				// character standing just off the edge still gets a valid map.
-				int max_cost = CreateMoveCostMap(cost_map, Util.SmallOf(Util.LargeOf(now_x, 0), areaObject_.size_x - 1),
-														   Util.SmallOf(Util.LargeOf(now_z, 0), areaObject_.size_z - 1));
+				int max_cost = CreateMoveCostMap(cost_map, now_x, now_z);
 				
 				int min_walk_cost = 0;
 				int max_walk_cost = 0;
@@ -456,8 +455,8 @@ namespace VelteRo
 			}
 			else
 			{
-				int now_x = intPosX;
-				int now_z = intPosZ;
+				int now_x = Util.SmallOf(Util.LargeOf(intPosX, 0), areaObject_.size_x - 1);
+				int now_z = Util.SmallOf(Util.LargeOf(intPosZ, 0), areaObject_.size_z - 1);
 				int dst_x = 0;
 				int dst_z = 0;
 
@@ -465,8 +464,7 @@ namespace VelteRo
 
 				// キャラ視点でプレイヤーへのコストマップの作成
 				int[,] cost_map_from_chara = new int[areaObject_.size_z, areaObject_.size_x];
-				CreateMoveCostMap(cost_map_from_chara, Util.SmallOf(Util.LargeOf(now_x, 0), areaObject_.size_x - 1),
-													   Util.SmallOf(Util.LargeOf(now_z, 0), areaObject_.size_z - 1));
+				CreateMoveCostMap(cost_map_from_chara, now_x, now_z);
 
 				// プレイヤーから一番近いコストを探す
 				int[] nearest_pos = new int[2];

@@ -221,6 +221,8 @@ public class MessageAvatar : Avatar
 				sz = areaObject_.size_z - 1;
 			}
 			max_cost = CreateMoveCostMap( cost_map , sx , sz );
+			now_x = sx;
+			now_z = sz;
 		}
 
 		// The returned bool is ignored; when no route is found, the route may be partial or hold
