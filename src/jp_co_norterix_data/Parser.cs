@@ -32,9 +32,8 @@ namespace jp_co_norterix_data
 		{
 			if (!string.IsNullOrEmpty(str)) {
 				try {
-					// float.Parse follows the current culture, matching the way the put methods
-					// format floats.
-					return float.Parse (str);
+					// Read in the invariant culture, as the put methods write floats.
+					return float.Parse (str, System.Globalization.CultureInfo.InvariantCulture);
 				} catch {
 				}
 			}
