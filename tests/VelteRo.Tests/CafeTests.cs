@@ -332,9 +332,9 @@ namespace VelteRo.Tests
 				"click " + Deck + "Main/Mask/pattern_card2", "frames 30", "click " + Deck + "Card/Scroll/Content/2/pattern_card", "frames 30",
 				"click " + Deck + "Main/btn_decision", "frames 120" }).ToArray ());
 			Assert.True (Served ("Card/UpdateDeck"));
-			// Changed and left without saving: the saved deck stays.
+			// Changed and left without saving: the saved deck stays. Back from the card list, the name can be edited again.
 			Run (DeckMenu.Concat (new[] { "click " + Deck + "Main/Mask/pattern_card2", "frames 30", "click " + Deck + "Card/Scroll/Content/1/pattern_card", "frames 30",
-				"click " + Deck + "Main/btn_return", "frames 120" }).ToArray ());
+				"click " + Deck + "Main/ctl_btn_edit", "frames 10", "click " + Deck + "Main/btn_return", "frames 120" }).ToArray ());
 			Assert.Equal (4, NowDeck.center);
 			Run (DeckMenu.Concat (new[] { "dragto " + Deck + "Main/Mask/pattern_card3 " + Deck + "Main/Mask/pattern_card1", "frames 30", "click " + Deck + "Main/btn_decision", "frames 120" }).ToArray ());
 			Assert.True (Served ("Card/UpdateDeckSlot"));

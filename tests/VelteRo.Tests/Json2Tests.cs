@@ -43,6 +43,26 @@ namespace VelteRo.Tests
 		}
 
 		[Fact]
+		public void WhatIsSentIsJsonAJsonReaderReadsBackUnderADecimalCommaCulture()
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture, comma = (CultureInfo)CultureInfo.InvariantCulture.Clone ();
+			comma.NumberFormat.NumberDecimalSeparator = ",";
+			comma.NumberFormat.NumberGroupSeparator = ".";
+			CultureInfo.CurrentCulture = comma;
+			try {
+				JSON2Object root = new JSON2Object ();
+				root.putString ("s", "a \"quote\", a \\ and\na new line");
+				root.putFloat ("f", 1.5f);
+				System.Text.Json.Nodes.JsonNode back = System.Text.Json.Nodes.JsonNode.Parse (root.ToString ());
+				Assert.Equal ("a \"quote\", a \\ and\na new line", (string)back ["s"]);
+				Assert.Equal (1.5, (double)back ["f"]);
+				Assert.Equal (1.5f, JSON2Object.loadJSON2Object (root.ToString ()).getFloat ("f"));
+			} finally {
+				CultureInfo.CurrentCulture = culture;
+			}
+		}
+
+		[Fact]
 		public void MalformedInputGivesWhatWasReadBeforeTheFault()
 		{
 			JSON2Object obj = JSON2Parser.parseObject ("{\"a\":1,\"b\":]");

@@ -105,6 +105,8 @@ namespace VelteRo.Tests
 			Assert.Equal ("Hello", title.m_text);
 			Assert.Equal (20, title.m_fontSize);
 			Assert.True (title.m_textWidth > 0);
+			// A line break code at the end of the text is measured as a line of its own.
+			uio.SetText ("txt_title", "Bye@n");
 			uio.SetText ("txt_title", "Bye");
 			Assert.Equal ("Bye", title.m_text);
 			uio.SetText ("missing", "ignored");
