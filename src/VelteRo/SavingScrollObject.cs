@@ -322,15 +322,15 @@ namespace VelteRo
         }
 
         /// <summary>
-        /// Keeps the pooled objects and changes only the data count. The scrollbar is reset to the
-        /// start whatever normalizedPosition is given.
+        /// Keeps the pooled objects and changes only the data count. The scrollbar is set to
+        /// normalizedPosition, measured from the start.
         /// </summary>
         public void Resize(int max, float normalizedPosition = 0.0f)
         {
             savingScrollController_.Init(max, padding_);
             savingScroll_.Realignment();
             NormalizedPosition(normalizedPosition);
-            ScrollBarPosition(0.0f);
+            ScrollBarPosition(normalizedPosition);
         }
 
         /// <summary>
