@@ -608,10 +608,8 @@ namespace VelteRo
 			}
 			cardLargeSpriteDict_.Clear ();
 
-			// After images are released through the same ReleaseCardImageLarge call, keyed by card
-			// id.
 			foreach (KeyValuePair<int, Texture> pair in cardLargeAfterSpriteDict_) {
-				materialData_.ReleaseCardImageLarge(pair.Key);
+				materialData_.ReleaseCardImageLargeAfter(pair.Key);
 			}
 			cardLargeAfterSpriteDict_.Clear ();
 		}

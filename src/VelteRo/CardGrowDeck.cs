@@ -496,7 +496,7 @@ namespace VelteRo
 			}
 			cardImages_.Clear();
 			foreach (var item in cardAfterImages_) {
-				materialData_.GetCardImageSmallAfter(item.Key);
+				materialData_.ReleaseCardImageSmallAfter(item.Key, 1);
 			}
 			cardAfterImages_.Clear();
 		}

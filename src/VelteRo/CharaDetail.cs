@@ -1800,7 +1800,7 @@ namespace VelteRo
 
 			foreach(var kv in cardAfterImages_) 
 			{
-				materialData_.GetCardImageSmallAfter(kv.Key);
+				materialData_.ReleaseCardImageSmallAfter(kv.Key, 1);
 			}
 			cardAfterImages_.Clear();
 		}
