@@ -51,16 +51,15 @@ namespace VelteRo
 		public byte ReadInt8()
 		{
 			try {
-				 // On overrun, offest is still incremented before the exception, and 0 is returned
-				 // after logging.
-				 return this.data[this.offest++];
+				 byte ret = this.data[this.offest];
+				 this.offest++;
+				 return ret;
 			}
 			catch (Exception e)
 			{
 				Util.Err(string.Empty + this.offest + " / " + this.Length);
-				Util.Err(e.StackTrace);
+				throw e;
 			}
-			return 0;
 		}
 
 		/// <summary>
@@ -73,8 +72,6 @@ namespace VelteRo
 				Int16 ret;
 				if (this.endian == Endian.BIG)
 				{
-					// On failure this returns 0 without advancing, while ReadInt32 rethrows.
-					// Callers cannot tell a real 0 from an error.
 					ret = (Int16)(((this.data[this.offest] & 0xff) << 8) | (this.data[this.offest+1] & 0xff));
 				}
 				else
@@ -87,9 +84,8 @@ namespace VelteRo
 			catch (Exception e)
 			{
 				Util.Err(string.Empty + this.offest + " / " + this.Length);
-				Util.Err(e.StackTrace);
+				throw e;
 			}
-			return 0;
 		}
 
 		/// <summary>

@@ -33,5 +33,16 @@ namespace VelteRo.Tests
 			Assert.Equal (stored, files ["a.txt"]);
 			Assert.Equal (deflated, files ["dir/b.txt"]);
 		}
+
+		[Fact]
+		public void AnImageCutShortIsRefusedNotReadAsZeros()
+		{
+			// A JPEG cut inside its frame header, before the height and width.
+			Assert.Throws<System.IndexOutOfRangeException> (() => Util.CreateTexture2D (new byte[] { 0xFF, 0xD8, 0xFF, 0xC0, 0x00, 0x11, 0x08 }));
+			DataInputStream stream = new DataInputStream (new byte[] { 0xFF });
+			stream.ReadInt8 ();
+			Assert.Throws<System.IndexOutOfRangeException> (() => stream.ReadInt8 ());
+			Assert.Equal (1, stream.offest);
+		}
 	}
 }
