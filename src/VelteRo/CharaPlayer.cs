@@ -499,12 +499,13 @@ namespace VelteRo {
     }
 
     /// <summary>
-    /// The face's eyes and mouth are shown again right away with fresh timers. EyeUpdate and
-    /// MouthUpdate run before the tables exist only if this is called before loading.
+    /// The face's eyes and mouth are shown again right away with fresh timers. Before loading
+    /// the face is only stored, and LoadData then starts on face 1.
     /// </summary>
     public void SetFace(int face_id) {
 
       this.face_id_              = face_id;
+      if (!this.isLoaded) { return; }
 
       EyeReset();
       MouthReset();
@@ -516,6 +517,7 @@ namespace VelteRo {
     public void SetTalk(bool is_talk) {
 
       this.is_talk_              = is_talk;
+      if (!this.isLoaded) { return; }
       MouthReset();
     }
 

@@ -576,6 +576,14 @@ namespace VelteRo.Tests
 			Assert.Equal (new object[] { "bg001", 0.5f, 9 }, new object[] { lines [1].getStr (0), lines [1].getSec (2), lines [2].getInt (0) });
 		}
 
+		[Fact]
+		public void AFigureWhoseLoadHasNotEndedTakesATalkAndAFace ()
+		{
+			CharaPlayer figure = new UnityEngine.GameObject ().AddComponent<CharaPlayer> ();
+			figure.SetTalk (true);
+			figure.SetFace (2);
+		}
+
 		const string GiftBox = "Gift(Clone)/UICanvas/";
 		static readonly string[] OpenGiftBox = { "click " + UI + "bt_menu", "frames 30", "click Main/UICanvas/RectMask/UIO_menu/btn_present", "frames 60" };
 
