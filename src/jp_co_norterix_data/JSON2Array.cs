@@ -22,7 +22,7 @@ namespace jp_co_norterix_data
 			if (index < 0 || size () <= index) {
 				return fallback;
 			}
-			// Returns the stored text for any node type, and null for object and array nodes.
+			// Returns the stored text for any node type, and null for object, array and null nodes.
 			return nodes [index].sVal;
 		}
 		public long getLong (int index, long fallback)

@@ -114,6 +114,11 @@ namespace jp_co_norterix_data
 					node.type = JSONType.JTBoolean;
 					node.sVal = t;
 					jsonAry.nodes.Add (node);
+				} else if (t == "null") {
+					++index;
+					JSON2Node node = new JSON2Node ();
+					node.type = JSONType.JTNull;
+					jsonAry.nodes.Add (node);
 				} else {
 					return false;
 				}
@@ -212,6 +217,9 @@ namespace jp_co_norterix_data
 						node.sVal = t;
 						json.nodes[key] = node;
 					}
+				} else if (t == "null") {
+					// A null value stores nothing, so its key reads as missing.
+					++index;
 				} else {
 					return false;
 				}
@@ -220,9 +228,8 @@ namespace jp_co_norterix_data
 		}
 
 		/// <summary>
-		/// Splits s into punctuation, quoted strings, runs of number characters, and true/false;
-		/// whitespace and any other character are dropped without notice, so "null" produces no
-		/// token.
+		/// Splits s into punctuation, quoted strings, runs of number characters, and true/false/null;
+		/// whitespace and any other character are dropped without notice.
 		/// </summary>
 		private static List<string> lexicalAnalysis (string s)
 		{
@@ -266,6 +273,10 @@ namespace jp_co_norterix_data
 				} else if (string.CompareOrdinal (s, index, "false", 0, 5) == 0) {
 					index += 5;
 					list.Add ("false");
+					continue;
+				} else if (string.CompareOrdinal (s, index, "null", 0, 4) == 0) {
+					index += 4;
+					list.Add ("null");
 					continue;
 				} else {
 					++index;

@@ -61,6 +61,8 @@ namespace jp_co_norterix_data
 					writeJSON2Object (ref s, node.oVal);
 				} else if (node.type == JSONType.JTArray) {
 					writeJSON2Array (ref s, node.aAry);
+				} else if (node.type == JSONType.JTNull) {
+					s += "null";
 				}
 			}
 			s += "]";

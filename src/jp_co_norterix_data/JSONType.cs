@@ -11,5 +11,6 @@ namespace jp_co_norterix_data
 		JTBoolean,
 		JTObject,
 		JTArray,
+		JTNull,
 	}
 }

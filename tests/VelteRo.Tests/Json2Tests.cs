@@ -63,6 +63,19 @@ namespace VelteRo.Tests
 		}
 
 		[Fact]
+		public void ANullKeepsItsPlaceInAnArrayAndReadsAsMissingInAnObject()
+		{
+			JSON2Object obj = JSON2Parser.parseObject ("{\"a\":[null,2],\"b\":null,\"c\":3}");
+			JSON2Array a = obj.getJSON2Array ("a");
+			Assert.Equal (2, a.size ());
+			Assert.Null (a.getJSON2Object (0));
+			Assert.Equal (2, a.getInt (1));
+			Assert.False (obj.has ("b"));
+			Assert.Equal (3, obj.getInt ("c"));
+			Assert.Contains ("[null,2]", obj.ToString ());
+		}
+
+		[Fact]
 		public void MalformedInputGivesWhatWasReadBeforeTheFault()
 		{
 			JSON2Object obj = JSON2Parser.parseObject ("{\"a\":1,\"b\":]");
